@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+
+public class BoatSpotMarker : GroundSpotMarker
+{
+	public List<int> adjacentIndices;
+}

@@ -1,0 +1,55 @@
+using UnityEngine;
+
+public class IntroController : ModuleControllerBase
+{
+	private DataManager _dm;
+	
+	[SerializeField] private GameObject _videoObject;
+	[SerializeField] private GameObject _clickToSkip;
+	[SerializeField] private Texture _englishCaptionsVideo;
+	[SerializeField] private Texture _spanishCaptionsVideo;
+	
+	
+	private void Start()
+	{
+		if (CheckForMainScene())
+		{
+			_dm = DataManager.Instance;
+			_clickToSkip.SetActive(false);
+
+
+			if (_dm.HavePlayedIntro())
+			{
+				_clickToSkip.SetActive(true);
+			}
+
+			StartVideo();
+			
+		}
+	}
+
+
+	
+	public void OnAnimationDone()
+	{
+		_dm.SetIntroAsPlayed();
+		_dm.IntroDone();
+	}
+	
+	
+	public void OnPlayClick()
+	{
+		_dm.IntroDone();
+	}
+	
+	
+	protected override void Update()
+	{
+		base.Update();
+	}
+
+
+	private void StartVideo()
+	{
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class PossibleTiles:MonoBehaviour
+{
+	public List<int> tiles;
+}

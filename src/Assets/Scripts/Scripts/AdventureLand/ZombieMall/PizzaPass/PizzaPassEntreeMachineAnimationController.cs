@@ -1,0 +1,7 @@
+public class PizzaPassEntreeMachineAnimationController : SortedEntityAnimationController
+{
+	public void LaunchPizza()
+	{
+		GoToAndPlay("newpizza", "newpizza_end");
+	}
+}

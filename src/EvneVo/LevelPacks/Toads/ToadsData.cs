@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ToadsData : ScriptableObject {	
+	
+	public ToadsTileGridCollection gridCollection;	
+	
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public abstract class ZoombiniAttributeChecker
+{
+	protected List<ZoombiniAttribute> _attributes;
+	
+	public ZoombiniAttributeChecker ()
+	{
+		_attributes = new List<ZoombiniAttribute>();
+	}
+
+	public void AddAttribute(ZoombiniAttribute attribute)
+	{
+		_attributes.Add(attribute);
+	}
+
+	public bool HasTrait(int attributeID, int traitID)
+	{
+		foreach (ZoombiniAttribute zombieAttribute in _attributes)
+		{
+			if (zombieAttribute.AttributeID == attributeID && zombieAttribute.TraitID == traitID)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public void ClearTraits()
+	{
+		_attributes.Clear();
+	}
+}

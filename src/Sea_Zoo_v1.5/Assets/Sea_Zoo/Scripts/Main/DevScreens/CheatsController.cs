@@ -1,0 +1,19 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CheatsController : MonoBehaviour
+{
+	//-----------------------------------------------------------
+	//
+	void Start()
+	{
+
+	}
+
+	//-----------------------------------------------------------
+	//
+	void Update()
+	{
+
+	}
+}
