@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using pumpkin.display;
-using pumpkin.text;
 
 public class RoadController : ModuleControllerBase
 {
@@ -145,7 +144,7 @@ public class RoadController : ModuleControllerBase
         NarrationType type = NarrationTypes.GetNarrationTypeForModule(Module.Zoombiniville, _pathIndex);
         
         switch (type) {
-            case (NarrationType.Logic):
+            case (NarrationType.GENERIC):
                 switch(Random.Range(0, 4)) {
                     case 0:
                         narration = "Transition2A";

@@ -54,7 +54,7 @@ public class LogOutput : MonoBehaviour
 
 	#region MonoBehaviour
 
-	void Start ()
+	void Awake ()
 	{
 		_instance = this;
 		ClearAll ();

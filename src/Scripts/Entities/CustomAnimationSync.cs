@@ -1,9 +1,7 @@
 using System;
-using pumpkin.swf;
 using UnityEngine;
 using pumpkin.events;
 using pumpkin.display;
-using pumpkin.geom;
 
 public class CustomAnimationSync
 {

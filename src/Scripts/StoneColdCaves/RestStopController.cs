@@ -1,10 +1,9 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using MapPaths;
+using static MapPaths;
 using UnityEngine.UI;
 using System;
-using DataArcadeUtils;
 
 public class RestStopController : ModuleControllerBase
 {

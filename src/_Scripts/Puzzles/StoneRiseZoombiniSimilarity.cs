@@ -53,11 +53,11 @@ public class ZoombiniSimilarityInfo
 	private void CheckMatch(ZoombiniController potentialMatch)
 	{
 		bool match = false;
-		if (_zoombini.Data._hair == potentialMatch.Data._hair) {
+		if (_zoombini.Data.hair == potentialMatch.Data.hair) {
 			_hairMatches++;
 			match = true;
 		}
-		if (_zoombini.Data._eyes == potentialMatch.Data._eyes) {
+		if (_zoombini.Data.eyes == potentialMatch.Data.eyes) {
 			_eyeMatches++;
 			match = true;
 		}
@@ -114,10 +114,10 @@ public class ZoombiniSimilarityInfo
 		System.Collections.Generic.List<ZoombiniAttributes> attributes = new System.Collections.Generic.List<ZoombiniAttributes> ();
 
 		//Build list of attributes we have in common
-		if (_zoombini.Data._hair == match.Data._hair) {
+		if (_zoombini.Data.hair == match.Data.hair) {
 			attributes.Add(ZoombiniAttributes.HAIR);
 		}
-		if (_zoombini.Data._eyes == match.Data._eyes) {
+		if (_zoombini.Data.eyes == match.Data.eyes) {
 			attributes.Add (ZoombiniAttributes.EYES);
 		}
 		if (_zoombini.Data.nose == match.Data.nose) {
@@ -143,10 +143,10 @@ public class ZoombiniSimilarityInfo
 		if (contained) {
 			_matches.Remove (zoombini);
 			//Adjust matchcounts
-			if (_zoombini.Data._hair == zoombini.Data._hair) {
+			if (_zoombini.Data.hair == zoombini.Data.hair) {
 				_hairMatches--;
 			}
-			if (_zoombini.Data._eyes == zoombini.Data._eyes) {
+			if (_zoombini.Data.eyes == zoombini.Data.eyes) {
 				_eyeMatches--;
 			}
 			if (_zoombini.Data.nose == zoombini.Data.nose) {

@@ -57,7 +57,8 @@ public enum ZoombiniAnimations
     Walk_34FRONT_ANGLE2,
     FLY,
     FALL_ON_BUTT,
-    SYNCED
+    SYNCED,
+    SIT
 };
 
 public enum ZoombiniSound

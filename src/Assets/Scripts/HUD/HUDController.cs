@@ -139,7 +139,7 @@ public class HUDController : MonoBehaviour
 
 	public void ShowActiveZoombiniName(Zoombini z)
 	{
-		if(z != null && DataManager.Instance.CurrentPuzzleMode == GameMode.WORLD && gameObject.activeInHierarchy)
+		if(z != null && DataManager.Instance.CurrentPuzzleMode == PuzzleMode.JOURNEY && gameObject.activeInHierarchy)
 		{
 			string name = DataManager.Instance.names.GetNameByIndex(z.name_id);
 			_activeZoombiniName.gameObject.SetActive(true);

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections;
 
 public class IntroController : ModuleControllerBase
 {
@@ -8,6 +9,7 @@ public class IntroController : ModuleControllerBase
 	[SerializeField] private GameObject _clickToSkip;
 	[SerializeField] private Texture _englishCaptionsVideo;
 	[SerializeField] private Texture _spanishCaptionsVideo;
+	private const float VIDEO_LENGTH = 5f;
 	
 	
 	private void Start()
@@ -51,5 +53,14 @@ public class IntroController : ModuleControllerBase
 
 	private void StartVideo()
 	{
+		Texture video = (_dm.CurrentUserData != null && _dm.CurrentUserData.language == Language.SPANISH) ? _spanishCaptionsVideo : _englishCaptionsVideo;
+		_videoObject.SetActive(true);
+		StartCoroutine(PlayVideo(video));
+	}
+
+	private IEnumerator PlayVideo(Texture video)
+	{
+		yield return new WaitForSeconds(VIDEO_LENGTH);
+		OnAnimationDone();
 	}
 }

@@ -359,7 +359,7 @@ public class DestinationGroup : MonoBehaviour
         }
     }
 
-    public void AllZoombiniMoveIntoPositionSingleFile(float timeBetween, float timeToEnd = -1, Action callbackOnComplete=null, Action callbackPerMoved=null)
+    public void AllZoombiniMoveIntoPositionSingleFile(float timeBetween = 1f, float timeToEnd = -1, Action callbackOnComplete=null, Action callbackPerMoved=null)
     {
         singleFileTimeBetween = timeBetween;
         singleFileTimeToEnd = timeToEnd;

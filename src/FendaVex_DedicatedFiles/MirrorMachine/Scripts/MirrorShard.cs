@@ -63,10 +63,10 @@ public class MirrorShard : MultipartBodyController
     public override Zoombini Data {
 
         get {
-            if (zmbData == null)
-                zmbData = new Zoombini();
+            if (_data == null)
+                _data = new Zoombini();
 
-            return zmbData; }
+            return _data; }
     }
 
     public override void InitWithData(Zoombini initData = null)
@@ -77,7 +77,7 @@ public class MirrorShard : MultipartBodyController
         initData = initData.Clone();
         _spriteControllerFlat.InitWithData(initData);
         _spriteControllerSkewed.InitWithData(initData);
-        zmbData = initData;
+        _data = initData;
     }
 
     public void InitWithDataPlatform(Zoombini initData = null)
@@ -87,7 +87,7 @@ public class MirrorShard : MultipartBodyController
 
         initData = initData.Clone();
         _spriteControllerSkewed.InitWithData(initData);
-        zmbData = initData;
+        _data = initData;
 
         StartCoroutine(BlurIn());
 
@@ -105,7 +105,7 @@ public class MirrorShard : MultipartBodyController
         _isCycling = false;
     }
 
-    public void StartCyclingAttribute(ZoombiniAttributes attrib, int traitValue)
+    public void StartCyclingAttribute(ZoombiniAttributes attrib, int traitValue = -1)
     {
         Data.SetAttributeValue(attrib, traitValue);
 

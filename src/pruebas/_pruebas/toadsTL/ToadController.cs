@@ -1,5 +1,4 @@
 using System;
-using pumpkin.swf;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

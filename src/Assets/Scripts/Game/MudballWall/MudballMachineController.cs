@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using UnityEngine.UI;
-using pumpkin.swf;
 
 public class MudballMachineController : EntityAnimationController
 {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using pumpkin.events;
-using pumpkin.swf;
 
 public class MudballSplatArmController : SortedEntityAnimationController
 {

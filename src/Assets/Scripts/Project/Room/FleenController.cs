@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using pumpkin.swf;
 
 public class FleenController : MultipartBodyController
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using pumpkin.swf;
-using pumpkin.tween;
 using pumpkin.events;
 using System;
 

@@ -1,4 +1,3 @@
-using LibUniSWF;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -27,7 +27,7 @@ public class ZoombiniController : MultipartBodyController
 
 	public override Zoombini Data
 	{
-		get { return gj; }
+		get { return _data; }
 	}
 	
 	public override Boolean Draggable
@@ -352,15 +352,15 @@ public class ZoombiniController : MultipartBodyController
 	//
 	public override void InitWithData(Zoombini initData)
 	{
-		gj = initData;
+		_data = initData;
 
-		string baseName = "zmb_feet_" + gj.feet;
+		string baseName = "zmb_feet_" + _data.feet;
 		_feet.movieClip.setSymbolName( baseName );
 		_body.movieClip.setSymbolName(baseName + "_head");
-		_eyes.movieClip.setSymbolName(baseName + "_eyes_" + gj.eyes);
-		_hair.movieClip.setSymbolName(baseName + "_hair_" + gj.hair);
-		_nose.movieClip.setSymbolName(baseName + "_nose_" + gj.nose);
-		_noseBehind.movieClip.setSymbolName(baseName + "_nose_behind_" + gj.nose);
+		_eyes.movieClip.setSymbolName(baseName + "_eyes_" + _data.eyes);
+		_hair.movieClip.setSymbolName(baseName + "_hair_" + _data.hair);
+		_nose.movieClip.setSymbolName(baseName + "_nose_" + _data.nose);
+		_noseBehind.movieClip.setSymbolName(baseName + "_nose_behind_" + _data.nose);
 	}
 
 	//-----------------------------------------------------------
@@ -388,7 +388,7 @@ public class ZoombiniController : MultipartBodyController
 
 	//-----------------------------------------------------------
 	//
-	public override void SetSortingLayer(string layerName, Boolean setAsDefault)
+	public override void SetSortingLayer(string layerName, Boolean setAsDefault = false)
 	{
 		if (setAsDefault)
 		{
@@ -405,7 +405,7 @@ public class ZoombiniController : MultipartBodyController
 
 	//-----------------------------------------------------------
 	//
-	public override void SetSortingOrder(int i, Boolean setAsDefault)
+	public override void SetSortingOrder(int i, Boolean setAsDefault = false)
 	{
 		if (setAsDefault)
 		{
@@ -563,7 +563,7 @@ public class ZoombiniController : MultipartBodyController
 	//-----------------------------------------------------------
 	// timeToComplete = -1 means "don't use time to calc complete"
 	// if timeToComplete > 0, we use it to calculate complete		
-	public override void TweenAlongPath(Vector3[] path, int targetSlot, float timeToComplete = -1)
+	public override void TweenAlongPath(Vector3[] path, int targetSlot = -1, float timeToComplete = -1)
 	{
 		if (!_isTweening)
 		{
@@ -718,7 +718,7 @@ public class ZoombiniController : MultipartBodyController
 	}
 
 	//--------------------------------------------------------
-	private string[]					_zoombiniAnimations								= {"front","34front", "idle_blink", "idle_bop", "idle_turn","walk_34front_angle1", "jump", "walk_profile", "dangle", "walk_34back", "walk_34front_angle2", "fly", "fallOnButt"};
+	private string[]					_zoombiniAnimations								= {"front","34front", "idle_blink", "idle_bop", "idle_turn","walk_34front_angle1", "jump", "walk_profile", "dangle", "walk_34back", "walk_34front_angle2", "fly", "fallOnButt", "synced", "sit"};
 	private ZoombiniAnimations[]		_idleAnimations									= {ZoombiniAnimations.IDLE_BLINK, ZoombiniAnimations.IDLE_BOP, ZoombiniAnimations.IDLE_TURN};
 	private float[]						_idleProbability								= { 0.50f, 0.25f, 0.25f	};	// make sure they add up to 1
 	private ZoombiniSound[]				_idleSounds										= { ZoombiniSound.Mutter1, ZoombiniSound.Mutter2 };

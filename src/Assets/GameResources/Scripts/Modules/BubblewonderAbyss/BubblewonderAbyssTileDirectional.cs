@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using pumpkin.swf;
 using pumpkin.display;
 using pumpkin.events;
-using LibUnity;
 using System;
 
 public class BubblewonderAbyssTileDirectional : BubblewonderAbyssTile

@@ -1,8 +1,6 @@
 using UnityEngine;
-using pumpkin.swf;
 using pumpkin.display;
 using pumpkin.events;
-using LibUnity;
 
 public class BubblewonderAbyssTileExit : BubblewonderAbyssTile
 {

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using pumpkin.swf;
 using pumpkin.display;
 using pumpkin.events;
-using LibUnity;
 
 public class BubblewonderAbyssTileSwitch : BubblewonderAbyssTile
 {

@@ -76,9 +76,9 @@ public class MultipartBodyController : MonoBehaviour
 
     public virtual void SetOrientation(Orient orientation) { }
 
-    public virtual void SetSortingLayer(string layerName, bool setAsDefault) { }
+    public virtual void SetSortingLayer(string layerName, bool setAsDefault = false) { }
 
-    public virtual void SetSortingOrder(int i, bool setAsDefault) { }
+    public virtual void SetSortingOrder(int i, bool setAsDefault = false) { }
 
     public virtual void ReturnToDefaultSortLayer() { }
 
@@ -96,7 +96,7 @@ public class MultipartBodyController : MonoBehaviour
 
     public virtual void ClearOnTweenCompleteEvent() { }
 
-    public virtual void TweenAlongPath(Vector3[] path, int targetSlot, float timeToComplete = -1)
+    public virtual void TweenAlongPath(Vector3[] path, int targetSlot = -1, float timeToComplete = -1)
     { }
 
     public virtual void StopTweening() { }

@@ -319,38 +319,38 @@ public class ZoombiniAttributePool
         int occurancesOfLeastCommon = -1;
 
         //Check eyes
-        int eyesOccurances = GetTraitOccurances((int)ZoombiniAttributes.EYES, z._eyes);
+        int eyesOccurances = GetTraitOccurances((int)ZoombiniAttributes.EYES, z.eyes);
         if (eyesOccurances > 0)
         {
             leastCommonAttrib = ZoombiniAttributes.EYES;
-            leastCommonValue = z._eyes;
+            leastCommonValue = z.eyes;
             occurancesOfLeastCommon = eyesOccurances;
         }
 
         //Check Nose
-        int noseOccurances = GetTraitOccurances((int)ZoombiniAttributes.NOSE, z._nose);
+        int noseOccurances = GetTraitOccurances((int)ZoombiniAttributes.NOSE, z.nose);
         if (noseOccurances > 0 && noseOccurances < occurancesOfLeastCommon)
         {
             leastCommonAttrib = ZoombiniAttributes.NOSE;
-            leastCommonValue = z._nose;
+            leastCommonValue = z.nose;
             occurancesOfLeastCommon = noseOccurances;
         }
 
         //Check Hair
-        int hairOccurances = GetTraitOccurances((int)ZoombiniAttributes.HAIR, z._hair);
+        int hairOccurances = GetTraitOccurances((int)ZoombiniAttributes.HAIR, z.hair);
         if (hairOccurances > 0 && hairOccurances < occurancesOfLeastCommon)
         {
             leastCommonAttrib = ZoombiniAttributes.HAIR;
-            leastCommonValue = z._hair;
+            leastCommonValue = z.hair;
             occurancesOfLeastCommon = hairOccurances;
         }
 
         //Check Feet
-        int feetOccurances = GetTraitOccurances((int)ZoombiniAttributes.FEET, z._feet);
+        int feetOccurances = GetTraitOccurances((int)ZoombiniAttributes.FEET, z.feet);
         if (feetOccurances > 0 && feetOccurances < occurancesOfLeastCommon)
         {
             leastCommonAttrib = ZoombiniAttributes.FEET;
-            leastCommonValue = z._feet;
+            leastCommonValue = z.feet;
             occurancesOfLeastCommon = feetOccurances;
         }
 
@@ -358,7 +358,7 @@ public class ZoombiniAttributePool
         if (leastCommonAttrib == ZoombiniAttributes.NONE)
         {
             leastCommonAttrib = ZoombiniAttributes.HAIR;
-            leastCommonValue = z._hair;
+            leastCommonValue = z.hair;
         }
 
         return new AttributeInfo((int)leastCommonAttrib, leastCommonValue);

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System;
 
 public class MudballWallGrid : MonoBehaviour
 {
@@ -33,7 +34,7 @@ public class MudballWallGrid : MonoBehaviour
 
     public MudballWallTile GetRandomTile()
     {
-        int randomIndex1 = Random.Range(0, _rows.Count);
+        int randomIndex1 = UnityEngine.Random.Range(0, _rows.Count);
         MudballWallGridRow row = _rows[randomIndex1];
         MudballWallTile tile = row.GetRandomTile();
         return tile;

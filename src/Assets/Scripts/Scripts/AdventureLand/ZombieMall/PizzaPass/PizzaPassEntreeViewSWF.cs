@@ -1,7 +1,6 @@
 using System;
 using pumpkin.display;
 using pumpkin.events;
-using pumpkin.swf;
 using UnityEngine;
 
 public class PizzaPassEntreeViewSWF : SortedEntityAnimationController

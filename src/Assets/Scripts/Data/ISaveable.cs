@@ -1,0 +1,7 @@
+using SimpleJSON;
+
+public interface ISaveable
+{
+	JSONNode ToJSON();
+	void FromJSON(JSONNode input);
+}

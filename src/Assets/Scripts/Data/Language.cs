@@ -1,0 +1,5 @@
+public enum Language
+{
+	ENGLISH = 0,
+	SPANISH = 1
+}

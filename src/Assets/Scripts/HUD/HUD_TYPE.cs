@@ -1,0 +1,4 @@
+public enum HUD_TYPE
+{
+	DEFAULT = 0
+}

@@ -1,0 +1,5 @@
+public enum MapLocationDisplayMode
+{
+	ACTIVE,
+	INACTIVE
+}

@@ -1,0 +1,5 @@
+public enum LogPanelType
+{
+	LOG,
+	ERROR
+}

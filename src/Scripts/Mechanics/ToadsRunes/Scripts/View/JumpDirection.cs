@@ -1,0 +1,7 @@
+public enum JumpDirection
+{
+	LEFT,
+	RIGHT,
+	UP,
+	DOWN
+}

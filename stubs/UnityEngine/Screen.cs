@@ -1,0 +1,16 @@
+// Stand-in for Unity's UnityEngine.Screen and SleepTimeout (no engine here): a fixed-size screen that keeps the sleep setting it is given.
+namespace UnityEngine
+{
+	public static class Screen
+	{
+		public static int width { get { return 1024; } }
+		public static int height { get { return 768; } }
+		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+	}
+
+	public static class SleepTimeout
+	{
+		public const int NeverSleep = -1;
+		public const int SystemSetting = -2;
+	}
+}
