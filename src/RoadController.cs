@@ -81,7 +81,7 @@ public class RoadController : ModuleControllerBase
     /// Go collect all the new zoombinis and drop them into position
     /// </summary>
     private void InitializeZoombinis() {
-        _zoombinis = _dm.GetZoombinisForPuzzle(ZoombiniPlace.Road1);
+        _zoombinis = _dm.GetZoombinisForPuzzle(16);
         StartCoroutine(SpawnZoombinisOverTime());
     }
     

@@ -22,7 +22,7 @@ public class DataArcadeServerEvent
 
 public class DataArcadeServer
 {
-	public const string CodeField = "EventCode";
+	public const string CodeField = "EventType";
 
 	private int _port;
 	private int _gameId;

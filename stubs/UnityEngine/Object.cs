@@ -223,9 +223,16 @@ namespace UnityEngine
 					r.Add(CopyValue(e, map, depth + 1));
 				return r;
 			}
-			object copy = Activator.CreateInstance(t, true);
+			object copy = NewSerializable(t);
 			CopyFields(v, copy, map, depth + 1);
 			return copy;
+		}
+
+		internal static object NewSerializable(Type t)
+		{
+			if (t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+				return Activator.CreateInstance(t, true);
+			return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 		}
 	}
 }

@@ -289,7 +289,7 @@ public class RestStopController : ModuleControllerBase
     }
     else if ( _groundDestinationGroup.Contains( zc ) )
     {
-      _dataArcadePickupLocation = _thisRestStop == Module.ShelterRock ? ZMBLogLocation.FIRST_REST : ZMBLogLocation.SECOND_REST;
+      _dataArcadePickupLocation = _thisRestStop == Module.ShelterRock ? ZMBLogLocation.SHELTER_ROCK : ZMBLogLocation.SHADE_TREE;
       zld.eventData[ "location" ] = _dataArcadePickupLocation.ToString();
     }
     MainController.Instance.DataArcadeLog( zld ); 
@@ -356,7 +356,7 @@ public class RestStopController : ModuleControllerBase
         
         dropSuccessful = true;
         
-        ZMBLogLocation loc = _thisRestStop == Module.ShelterRock ? ZMBLogLocation.FIRST_REST : ZMBLogLocation.SECOND_REST;
+        ZMBLogLocation loc = _thisRestStop == Module.ShelterRock ? ZMBLogLocation.SHELTER_ROCK : ZMBLogLocation.SHADE_TREE;
         zld.eventData[ "location" ] = loc.ToString();
       }
     }

@@ -81,7 +81,7 @@ public class CreatorController : ModuleControllerBase
 
 	private void ShowUserManagement()
 	{
-		UserManagementMode mode = _dm.GetUserNames().Count > 0 ? UserManagementMode.SELECT_NAME : UserManagementMode.NEW_ONLY;
+		UserManagementMode mode = _dm.GetUserNames().Count > 0 ? UserManagementMode.LOAD_REQUIRED : UserManagementMode.SAVE_REQUIRED;
 		_umc = HUDController.Instance.ShowUserManagement( mode );
 		_umc.newUserCreated += OnNewUserCreated;
 		_umc.userSelected += OnUserSelected;
@@ -731,7 +731,7 @@ public class CreatorController : ModuleControllerBase
 	private void ContinueWithCurrentSet()
 	{
 		SaveCurrentSet();
-		_dm.BreakCamp( Module.ZoombiniIsle );
+		_dm.BreakCamp( Module.ZoombiniIsle, 0 );
 	}
 
 	private void OnMapButton()

@@ -53,12 +53,11 @@ public class IntroController : ModuleControllerBase
 
 	private void StartVideo()
 	{
-		Texture video = (_dm.CurrentUserData != null && _dm.CurrentUserData.language == Language.SPANISH) ? _spanishCaptionsVideo : _englishCaptionsVideo;
 		_videoObject.SetActive(true);
-		StartCoroutine(PlayVideo(video));
+		StartCoroutine(PlayVideo());
 	}
 
-	private IEnumerator PlayVideo(Texture video)
+	private IEnumerator PlayVideo()
 	{
 		yield return new WaitForSeconds(VIDEO_LENGTH);
 		OnAnimationDone();

@@ -801,7 +801,7 @@ public class AllergicCliffsController : ModuleControllerBase
 		
 		int leftBehindCount = _introDestinationGroup.Occupants.Count + _upperBridgeFailureDestinationGroup.Occupants.Count + _lowerBridgeFailureDestinationGroup.Occupants.Count;
 		
-		if( DataManager.Instance.CurrentUserData.currentPuzzleMode == EPuzzleMode.ANY_TIME ||
+		if( DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.PRACTICE ||
 		    (!_bridgeCollapsed && leftBehindCount > 0) )
 		{
 			ZMBLogData zmbLogData = new ZMBLogData(ZMBLogEventType.LOCATION_QUIT);

@@ -19,16 +19,16 @@ public class Fleen : Zoombini
 	{
 		switch(traitMap)
 		{
-		case (int)GameManager.TraitMap.HAIR:
+		case (int)ZoombiniAttributes.HAIR:
 			hair = attributeMap;
 			break;
-		case (int)GameManager.TraitMap.EYES:
+		case (int)ZoombiniAttributes.EYES:
 			eyes = attributeMap;
 			break;
-		case (int)GameManager.TraitMap.NOSE:
+		case (int)ZoombiniAttributes.NOSE:
 			nose = attributeMap;
 			break;
-		case (int)GameManager.TraitMap.FEET:
+		case (int)ZoombiniAttributes.FEET:
 			feet = attributeMap;
 			break;
 		}
