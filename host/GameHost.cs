@@ -10,6 +10,17 @@ public static class GameHost
 	public const string MAIN_SCENE = "MainScene";
 	public const float FRAME_TIME = 1f / 30f;
 
+	// The Data Arcade settings that the scene gives DASession: the environment, or the local replacement server's defaults (README).
+	public static int DataArcadeGameId = int.Parse(Setting("ZOOMBINIS_DA_GAME_ID", "42"));
+	public static string DataArcadeKey = Setting("ZOOMBINIS_DA_KEY", "0123456789abcdef");
+	public static string DataArcadeApiPath = Setting("ZOOMBINIS_DA_API", "http://127.0.0.1:8080/");
+
+	static string Setting(string name, string fallback)
+	{
+		string value = System.Environment.GetEnvironmentVariable(name);
+		return string.IsNullOrEmpty(value) ? fallback : value;
+	}
+
 	public static void Boot()
 	{
 		Application.RegisterScene(SPLASH_SCENE, BuildSplash);
@@ -67,6 +78,9 @@ public static class GameHost
 
 		GameObject dataArcade = Child(root, "DataArcade");
 		DASession session = dataArcade.AddComponent<DASession>();
+		SceneFields.Set(session, "_game_id", DataArcadeGameId);
+		SceneFields.Set(session, "_private_key", DataArcadeKey);
+		SceneFields.Set(session, "_API_path", DataArcadeApiPath);
 		GameObject widgetObject = Child(dataArcade, "DAUIWidget");
 		DAUIWidget widget = widgetObject.AddComponent<DAUIWidget>();
 		GameObject errorPanel = Child(widgetObject, "ErrorPanel");

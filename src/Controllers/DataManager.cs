@@ -297,6 +297,7 @@ public class DataManager : MonoBehaviour
 					// increment arrival counts
 					CurrentUserData.cohortCounts.IncrementCohortCount (type, true);
 					CurrentUserData.cohortCounts.IncrementZoombiniCount (type, true, cnt);
+					SaveCurrentUserData ();
 				}
 			}
 		}
@@ -647,6 +648,8 @@ public class DataManager : MonoBehaviour
 
 	public void SaveDataArcadeUsernamePassword (string username, string password)
 	{
+		PlayerPrefs.SetString ("DA_credentials", username + "|" + password);
+		PlayerPrefs.Save ();
 	}
 
 	public string[] GetDataArcadeUsernamePassword ()

@@ -58,6 +58,7 @@ public class MainController : MonoBehaviour
 	{
 		HUDController.Instance.onHelpButton += OnHelpButton;
 		HUDController.Instance.onMapButton += OnMapButton;
+		StartCoroutine(StartDataArcade());
 		if (!DataManager.Instance.HavePlayedIntro())
 		{
 			PlayIntro();
@@ -118,6 +119,29 @@ public class MainController : MonoBehaviour
 	}
 
 	#region Data Arcade
+	private IEnumerator StartDataArcade()
+	{
+		yield return null;
+		DASession.Instance.Initialize();
+		DASession.Instance.GameStatus(OnDataArcadeStatus);
+	}
+
+	private void OnDataArcadeStatus(string xml)
+	{
+		if (DAGameStatus.LoadFromText(xml).dataArcadeEnabled)
+		{
+			DAUILogin login = HUDController.Instance.ShowDALogin();
+			login.loginSuccess += OnDataArcadeLogin;
+			login.InitLogin(DataManager.Instance.GetDataArcadeUsernamePassword());
+		}
+	}
+
+	private void OnDataArcadeLogin()
+	{
+		DataManager.Instance.SaveDataArcadeUsernamePassword(DASession.Instance.LastUsername, DASession.Instance.LastPassword);
+		HUDController.Instance.HideDALogin();
+	}
+
 	public void DataArcadeLog(ZMBLogData data)
 	{
 		if (DASession.Instance != null)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Events (no engine here): runtime listener lists only (not copied by Instantiate, as in Unity); scene-wired persistent calls are not modelled.
+// Stand-in for Unity's UnityEngine.Events (no engine here): runtime listener lists (not copied by Instantiate, as in Unity) and Inspector-wired persistent calls (m_PersistentCalls: target object + method name, copied and remapped by Instantiate).
 using System;
 using System.Collections.Generic;
 
@@ -11,7 +11,36 @@ namespace UnityEngine.Events
 	[Serializable]
 	public abstract class UnityEventBase
 	{
+		[SerializeField]
+		List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
 		public abstract void RemoveAllListeners();
+
+		protected void InvokePersistent(object[] args)
+		{
+			foreach (PersistentCall p in m_PersistentCalls)
+				p.Invoke(args);
+		}
+	}
+
+	[Serializable]
+	public class PersistentCall
+	{
+		public GameObject target;
+		public string method;
+
+		internal void Invoke(object[] args)
+		{
+			if (target == null)
+				return;
+			foreach (Component c in target.GetComponents<Component>())
+				foreach (System.Reflection.MethodInfo m in c.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+					if (m.Name == method && m.GetParameters().Length == args.Length)
+					{
+						m.Invoke(c, args);
+						return;
+					}
+		}
 	}
 
 	[Serializable]
@@ -27,6 +56,7 @@ namespace UnityEngine.Events
 
 		public void Invoke()
 		{
+			InvokePersistent(new object[0]);
 			foreach (UnityAction call in Calls.ToArray())
 				call();
 		}
@@ -45,6 +75,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0)
 		{
+			InvokePersistent(new object[] { arg0 });
 			foreach (UnityAction<T0> call in Calls.ToArray())
 				call(arg0);
 		}

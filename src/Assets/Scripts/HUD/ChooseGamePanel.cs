@@ -93,7 +93,7 @@ public class ChooseGamePanel : MonoBehaviour
 	{
 		_startButton.interactable = true;
 		NameToggle t = GetSelectedToggle();
-		_deleteButton.interactable = !t.IsNewUserToggle;
+		_deleteButton.interactable = t != null && !t.IsNewUserToggle;
 		if(on)
 		{
 			MainController.Instance.PlayUIClick();

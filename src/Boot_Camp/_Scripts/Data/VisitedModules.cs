@@ -146,9 +146,9 @@ public class VisitedModules : ISaveable {
     {
         if (mode == PuzzleMode.JOURNEY)
         {
-            if(m >= (Module)this._journeyVisitCounts.Count)
+            while (m >= (Module)this._journeyVisitCounts.Count)
             {
-                this._journeyVisitCounts[(int)m] = 0;
+                this._journeyVisitCounts.Add(0);
             }
 
             int count = this._journeyVisitCounts[(int)m];
@@ -157,9 +157,9 @@ public class VisitedModules : ISaveable {
             this._journeyVisitCounts[(int)m] = newCount;
 
             if (level == 1) {
-                if (m >= (Module)this._level2Counts.Count)
+                while (m >= (Module)this._level2Counts.Count)
                 {
-                    this._level2Counts[(int)m] = 0;
+                    this._level2Counts.Add(0);
                 }
 
                 int l2 = this._level2Counts[(int)m];
@@ -169,9 +169,9 @@ public class VisitedModules : ISaveable {
             }
         }
 
-        if (m >= (Module)this._totalVisitCounts.Count)
+        while (m >= (Module)this._totalVisitCounts.Count)
         {
-            this._totalVisitCounts[(int)m] = 0;
+            this._totalVisitCounts.Add(0);
         }
         int total = this._totalVisitCounts[(int)m];
         int newTotal = UnityEngine.Mathf.Min(++total, 9999);

@@ -581,6 +581,7 @@ public class AllergicCliffsController : ModuleControllerBase
 	void BridgeCollapsePlayed()
 	{
 		MainController.Instance.PlayNarratorLose( Module.AllergicCliffs );
+		HUDController.Instance.EnableArrow(true);
 	}
 	
 	void MoveZoombiniToForeground( CEvent evt )

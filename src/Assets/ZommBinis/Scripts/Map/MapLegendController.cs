@@ -41,7 +41,7 @@ public class MapLegendController : MonoBehaviour
 
     }
 
-    void Destroy()
+    void OnDestroy()
     {
         foreach (var levelButton in _levelButtons)
         {

@@ -6,6 +6,7 @@ public class CliffSceneController : ModuleControllerBase
 {
     const int _pathIndex = 0;
     DataManager _dm;
+    bool _ended;
 
     [SerializeField]
     private ZoombiniPool _zoombiniPool;
@@ -56,6 +57,8 @@ public class CliffSceneController : ModuleControllerBase
 
     private void EndInterstitial()
     {
+        if (_ended) return;
+        _ended = true;
         _dm.MapInterstitialDone();
     }
 

@@ -51,6 +51,7 @@ public class MudballWallController : ModuleControllerBase
     private bool _zoombinisLaunching;
     private int _zoombinisMoving;
     private int _zoombinisMoved;
+    private bool _mudOut;
     #endregion
 
     #region Properties
@@ -86,7 +87,7 @@ public class MudballWallController : ModuleControllerBase
             HUDController.Instance.onArrowButton += OnHUDArrow;
 
             // Instantiate some number of Zoombinis ni MudBall Wall for this particular puzzle level.
-            List<Zoombini> zoombinisToLoad = DataManager.Instance.GetZoombinisForPuzzle((int)Module.MudballWall);
+            List<Zoombini> zoombinisToLoad = DataManager.Instance.GetZoombinisForPuzzle(16);
             _successfulZoombinis = new List<MultipartBodyController>();
             _zoombiniCount = zoombinisToLoad.Count;
             for (int index = 0; index < _zoombiniCount; index++)
@@ -281,6 +282,7 @@ public class MudballWallController : ModuleControllerBase
         }
 
         _zoombinisLaunching = false;
+        CheckOutOfMud();
     }
 
 
@@ -337,7 +339,7 @@ public class MudballWallController : ModuleControllerBase
     private void ZoombiniMovedOntoCatapult()
     {
         _zoombinisMoved++;
-        if (_zoombinisMoved == _zoombinisMoving)
+        if (_zoombinisMoved == _zoombinisMoving && !_finished)
         {
             _mudballMachineController.EnableArrowButton();
             _mudballMachineController.HighlightArrowButton();
@@ -361,8 +363,19 @@ public class MudballWallController : ModuleControllerBase
 
     private void LaunchZoombinis(int launchAmount, int hatch)
     {
-        _zoombinisToLaunch = launchAmount;
+        _zoombinisToLaunch = Mathf.Min(launchAmount, _catapultGroup.CountFilledSlots());
         _hatch = hatch;
+    }
+
+    private void CheckOutOfMud()
+    {
+        if (_mudOut && !_finished && _mudballTile == null && _zoombinisToLaunch == 0 && _wallGroup.Occupants.Count < _zoombinis.Count)
+        {
+            _finished = true;
+            MainController.Instance.PlayNarratorLose(Module.MudballWall);
+            _mudballMachineController.DisableAllButtons();
+            HUDController.Instance.EnableArrow(true);
+        }
     }
     #endregion
 
@@ -417,6 +430,7 @@ public class MudballWallController : ModuleControllerBase
             _instance._mudballTile._hit = true;
         }
         _instance._mudballTile=null;
+        _instance.CheckOutOfMud();
     }
 
     /// <summary>
@@ -424,9 +438,8 @@ public class MudballWallController : ModuleControllerBase
     /// </summary>
     public static void PuzzleFailed()
     {
-        _instance._finished = true;
-        MainController.Instance.PlayNarratorLose(Module.MudballWall);
-        _instance._mudballMachineController.DisableAllButtons();
+        _instance._mudOut = true;
+        _instance.CheckOutOfMud();
     }
     #endregion
 }

@@ -310,7 +310,7 @@ public class PizzaPassController : ModuleControllerBase
 
 	private void LoadZoombinis()
 	{
-		_zoombinis = DataManager.Instance.GetZoombinisForPuzzle((int)Module.PizzaPass);
+		_zoombinis = DataManager.Instance.GetZoombinisForPuzzle(16);
 		_puzzleStartZoombiniCount = _zoombinis.Count;
 		int length = _zoombinis.Count;
 		for(int i = 0; i < length; i++)
@@ -458,6 +458,11 @@ public class PizzaPassController : ModuleControllerBase
 
 			for(int i = 0; i < trolls.Count - 1 && !transferred; i++)
 			{
+				if(trolls[i].GetTotalToppingCount != 0 && trolls.Exists(t => t != _otherTroll && t.GetTotalToppingCount == 0))
+				{
+					continue;
+				}
+
 				for(int j = trolls.Count - 1; j >= 0 && !transferred; j--)
 				{
 					// Cant be itself
@@ -1304,6 +1309,14 @@ public class PizzaPassController : ModuleControllerBase
 	{
 		EventSequencer eMain = EventSequencer.GetNewSequencer();
 
+		EventSequence_Action eaPuzzleFail = EventSequence_Action.GetNewAction();
+		eaPuzzleFail.name = "PuzzleFailActions";
+		eaPuzzleFail.actionToExecute = delegate
+		{
+			HUDController.Instance.EnableArrow(true);
+			PuzzleEnd();
+		};
+		eMain.AddDataToQueue(eaPuzzleFail);
 
 		return eMain;
 	}
