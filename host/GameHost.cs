@@ -130,6 +130,7 @@ public static class GameHost
 		SceneFields.Set(achievement, "_nameField", NewText(popupObject, "Name"));
 		SceneFields.Set(achievement, "_descriptionField", NewText(popupObject, "Description"));
 		SceneFields.Set(hud, "_achievementPopup", popupObject.AddComponent<AchievementPopup>());
+		popupObject.SetActive(false);
 
 		GameObject panels = Child(root, "HUD Panels");
 		SceneFields.Set(hud, "_dialogBox", NewDialog<DialogBoxController>(panels, "DialogBox", 3));

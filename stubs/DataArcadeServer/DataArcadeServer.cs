@@ -102,16 +102,16 @@ public class DataArcadeServer
 			{
 				return;
 			}
-			string body;
-			lock (_lock)
-			{
-				body = Answer(context.Request);
-			}
-			byte[] bytes = Encoding.UTF8.GetBytes(body);
-			context.Response.ContentType = "text/xml; charset=utf-8";
-			context.Response.ContentLength64 = bytes.Length;
 			try
 			{
+				string body;
+				lock (_lock)
+				{
+					body = Answer(context.Request);
+				}
+				byte[] bytes = Encoding.UTF8.GetBytes(body);
+				context.Response.ContentType = "text/xml; charset=utf-8";
+				context.Response.ContentLength64 = bytes.Length;
 				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 				context.Response.Close();
 			}

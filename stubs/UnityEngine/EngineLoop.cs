@@ -75,6 +75,7 @@ namespace UnityEngine
 			Coroutines.Clear();
 			s_PendingDestroy.Clear();
 			s_PendingLevel = null;
+			s_Scenes.Clear();
 			s_DeferActivation = 0;
 			s_FixedAccumulator = 0f;
 			Application.loadedLevelName = "";
@@ -255,8 +256,9 @@ namespace UnityEngine
 					Messages.Call(b, "OnDestroy");
 				if (b is MonoBehaviour)
 					Coroutines.Stop((MonoBehaviour)b, x => true);
-				c.m_Destroyed = true;
 			}
+			foreach (Component c in g.m_Components)
+				c.m_Destroyed = true;
 			g.m_Destroyed = true;
 			Transform p = g.m_Transform.m_Parent;
 			if (top && (object)p != null)

@@ -739,6 +739,7 @@ public class FleensController : ModuleControllerBase {
 					_lostZoombinis.Add(zc.Data.id);
 					
 					_zmbChaseEndDestination.Remove(zc);
+					_fleensChaseEndPosition.Remove(fc);
 					
 					zc.ClearOnTweenCompleteEvent();
 					

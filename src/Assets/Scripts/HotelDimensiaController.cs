@@ -842,7 +842,7 @@ public class HotelDimensiaController : ModuleControllerBase
 
         _currentBackground.transform.parent = this.gameObject.transform;
 
-        foreach ( ZoombiniController zc in _introDestinationGroup.Occupants )
+        foreach ( ZoombiniController zc in new List<MultipartBodyController>( _introDestinationGroup.Occupants ) )
         {
             zc.gameObject.transform.localScale = new Vector3( 1.0f, 1.0f, 1.0f );
             _introDestinationGroup.Remove( zc );

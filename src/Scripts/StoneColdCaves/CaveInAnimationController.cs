@@ -24,5 +24,6 @@ public class CaveInAnimationController : SortedEntityAnimationController
 		GoToAndStop( animations[1] + "_end" );
         
         MainController.Instance.PlayNarratorLose(Module.StoneColdCaves);
+		HUDController.Instance.EnableArrow(true);
 	}
 }

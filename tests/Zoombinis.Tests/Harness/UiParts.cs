@@ -1,54 +1,31 @@
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
-// UI widgets as module scenes hold them (on RectTransforms, buttons wired to their handler), and the player's click on a toggle.
+// UI controls as a scene's canvas holds them (UiClicks does the player's clicks on them).
 public static class UiParts
 {
-	public static GameObject Rect(string name, Transform parent = null)
+	public static T Add<T>(string name, Transform parent = null) where T : Component
 	{
 		GameObject go = new GameObject(name);
-		go.AddComponent<RectTransform>();
 		if (parent != null)
 		{
 			go.transform.SetParent(parent, false);
 		}
-		return go;
+		return go.AddComponent<T>();
 	}
 
-	public static Button Button(string name, UnityAction onClick, Transform parent = null)
+	// A control inside its own holder object, for scenes that show or hide the holder.
+	public static T AddInHolder<T>(string name, Transform parent = null) where T : Component
 	{
-		Button b = Rect(name, parent).AddComponent<Button>();
-		Text(name + " Text", b.transform);
-		if (onClick != null)
+		GameObject holder = new GameObject(name + " Holder");
+		if (parent != null)
 		{
-			b.onClick.AddListener(onClick);
+			holder.transform.SetParent(parent, false);
 		}
-		return b;
+		return Add<T>(name, holder.transform);
 	}
 
-	public static Text Text(string name, Transform parent = null)
+	public static bool Click(UnityEngine.UI.Button button)
 	{
-		return Rect(name, parent).AddComponent<Text>();
-	}
-
-	public static Image Image(string name, Transform parent = null)
-	{
-		return Rect(name, parent).AddComponent<Image>();
-	}
-
-	public static Toggle Toggle(string name, Transform parent = null)
-	{
-		return Rect(name, parent).AddComponent<Toggle>();
-	}
-
-	// A click on a toggle: it flips, then its EventTrigger's pointer-click entry runs with the toggle as the selected object.
-	public static void Click(Toggle toggle, UnityAction<BaseEventData> pointerClick)
-	{
-		toggle.isOn = !toggle.isOn;
-		BaseEventData data = new BaseEventData();
-		data.selectedObject = toggle.gameObject;
-		pointerClick(data);
+		return UiClicks.Click(button);
 	}
 }

@@ -362,12 +362,7 @@ public class LionsLairController : ModuleControllerBase
 					
 					dt.DropEnabled = false;
 
-					if(_introDestinationGroup.CountFilledSlots() == 0)
-					{
-						MainController.Instance.PlayNarratorSucceed();
-						CelebrationController.Instance.DoCelebration(_tileDestinationGroup.Occupants);
-					}
-					else
+					if(!SucceedIfRowEmpty())
 					{
 						StartCoroutine(OneZoombiniCelebrate(zc, tileMarker));
 					}
@@ -553,7 +548,7 @@ public class LionsLairController : ModuleControllerBase
 	private void GateAnimationComplete()
 	{
 		_mistakeCount++;
-		if(_mistakeCount >= _maxMistakes)
+		if(!SucceedIfRowEmpty() && _mistakeCount >= _maxMistakes)
 		{
 			StartCoroutine("DoGateCrash");
 		}
@@ -568,6 +563,17 @@ public class LionsLairController : ModuleControllerBase
 		}
 	}
 	
+	private bool SucceedIfRowEmpty()
+	{
+		if(_introDestinationGroup.CountFilledSlots() > 0)
+		{
+			return false;
+		}
+		MainController.Instance.PlayNarratorSucceed();
+		CelebrationController.Instance.DoCelebration(_tileDestinationGroup.Occupants);
+		return true;
+	}
+
 	private IEnumerator DoGateCrash()
 	{
 		yield return new WaitForSeconds(0.1f);

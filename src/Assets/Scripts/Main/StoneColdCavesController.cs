@@ -64,6 +64,7 @@ public class StoneColdCavesController : ModuleControllerBase
 	private List<ZoombiniController> _zoombiniControllers;
 	private List<MultipartBodyController> _successfulZoombinis;
 	private ZoombiniController _zoombiniMoving;
+	private bool _zoombiniMovingPasses;
 	private Queue<CavesDropTargetController> _zoombinisWaiting;
 	private List<CaveTrollController> _caveTrolls;
 
@@ -369,6 +370,7 @@ public class StoneColdCavesController : ModuleControllerBase
 
 					bool firstTrollDecision = firstController.GateKeeper.CheckZoombini(zc.Data);
 					bool secondTrollDecision = secondController.GateKeeper.CheckZoombini(zc.Data);
+					_zoombiniMovingPasses = firstTrollDecision && secondTrollDecision;
 
 					if (firstTrollDecision)
 					{
@@ -813,15 +815,10 @@ public class StoneColdCavesController : ModuleControllerBase
 		List<int> passed = new List<int>();
 		foreach (ZoombiniController zc in _introGroup.Occupants)
 		{
-			if (zc != null)
+			if (zc != null && (zc != _zoombiniMoving || !_zoombiniMovingPasses))
 			{
 				passed.Add(zc.Data.id);
 			}
-		}
-
-		if (_zoombiniMoving != null)
-		{
-			passed.Add(_zoombiniMoving.Data.id);
 		}
 
 		DataManager.Instance.PuzzleDone(passed);

@@ -36,6 +36,10 @@ public class ToadsController : ModuleControllerBase {
 	[SerializeField] public AnimationCurve _zmbJumpBounce;					// Bounce curve for zoombini jumping off toad
 	#endregion
 
+	public const int GRID_SIZE = 11;
+	public const int NUM_TILES_PER_GRID = 144;
+	public const int NUM_TILES_PER_GRID_LENGTH = 12;
+
 	#region Private Consts
 	private const int MAX_LILY = 4;
 	private const int MAX_FLOWER = 3;
@@ -823,7 +827,7 @@ public class ToadsController : ModuleControllerBase {
 	/// Callback from wand to switch the game mode
 	/// </summary>
 	public static void SwitchGameMode() {	
-		if (_instance._remainingWandTurns <= 0) {
+		if (_instance._remainingWandTurns <= 0 && !_instance._isWandModeActive) {
 			return;
 		}
 		_instance._isWandModeActive = !_instance._isWandModeActive;

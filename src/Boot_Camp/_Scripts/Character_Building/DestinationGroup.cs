@@ -370,8 +370,9 @@ public class DestinationGroup : MonoBehaviour
 
     private IEnumerator DoAllZoombiniMoveIntoPositionSingleFile()
     {
-        foreach (MultipartBodyController zbc in _occupants)
+        for (int i = 0; i < _occupants.Count; i++)
         {
+            MultipartBodyController zbc = _occupants[i];
             if (zbc != null)
             {
                 bool moved = OneZoombiniMoveIntoPosition(zbc, singleFileTimeToEnd);

@@ -248,7 +248,7 @@ public class FerryboatController : ModuleControllerBase
 		
 		ZMBLogData log;
 
-        if (DataManager.Instance.CurrentUserData.currentPuzzleMode == DataMode.NEW || numOnDestinationGroup < numTotal)
+        if (DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.PRACTICE || numOnDestinationGroup < numTotal)
         {
             log = new ZMBLogData(ZMBLogEventType.LOCATION_QUIT, null);
 			log.eventData["numLeftBehind"] = numTotal.ToString();

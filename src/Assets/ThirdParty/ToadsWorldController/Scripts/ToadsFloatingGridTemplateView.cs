@@ -1,0 +1,5 @@
+public enum ToadsFloatingGridTemplateView
+{
+	Composite = 3,
+	Num = 4
+}

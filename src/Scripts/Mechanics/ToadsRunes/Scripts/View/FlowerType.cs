@@ -1,0 +1,6 @@
+public enum FlowerType
+{
+	DIAMOND = 0,
+	FLOWER = 1,
+	CROSS = 2
+}
