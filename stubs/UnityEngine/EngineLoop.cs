@@ -238,6 +238,16 @@ namespace UnityEngine
 		{
 			if (g.m_Destroyed)
 				return;
+			SendDestroyMessages(g);
+			MarkDestroyed(g);
+			Transform p = g.m_Transform.m_Parent;
+			if (top && (object)p != null)
+				Object.RemoveRef(p.m_Children, g.m_Transform);
+		}
+
+		// The whole tree gets OnDisable and OnDestroy before any of it reads as destroyed, so siblings and children stay reachable.
+		static void SendDestroyMessages(GameObject g)
+		{
 			foreach (Component c in g.m_Components.ToArray())
 			{
 				Behaviour b = c as Behaviour;
@@ -248,7 +258,8 @@ namespace UnityEngine
 				}
 			}
 			foreach (Transform child in g.m_Transform.m_Children.ToArray())
-				DestroyTree(child.gameObject, false);
+				if (!child.gameObject.m_Destroyed)
+					SendDestroyMessages(child.gameObject);
 			foreach (Component c in g.m_Components.ToArray())
 			{
 				Behaviour b = c as Behaviour;
@@ -257,12 +268,15 @@ namespace UnityEngine
 				if (b is MonoBehaviour)
 					Coroutines.Stop((MonoBehaviour)b, x => true);
 			}
+		}
+
+		static void MarkDestroyed(GameObject g)
+		{
+			foreach (Transform child in g.m_Transform.m_Children.ToArray())
+				MarkDestroyed(child.gameObject);
 			foreach (Component c in g.m_Components)
 				c.m_Destroyed = true;
 			g.m_Destroyed = true;
-			Transform p = g.m_Transform.m_Parent;
-			if (top && (object)p != null)
-				Object.RemoveRef(p.m_Children, g.m_Transform);
 		}
 	}
 

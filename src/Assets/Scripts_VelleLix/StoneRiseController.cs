@@ -160,6 +160,7 @@ public class StoneRiseController : ModuleControllerBase {
 	private void OnHUDArrow() {
 		if (!_zoombinisLeaving) {
 			_zoombinisLeaving = true;
+			_finished = true;
 
 			foreach (ZoombiniController zc in _zoombinis) {
 				zc.Draggable = false;

@@ -72,10 +72,10 @@ public class MirrorLevel3 : MirrorLevel2
         }
 
         MultipartBodyController startZoombini1 = _zoombiniControllers[MirrorMachineController.CartsSent.Count];
-        MultipartBodyController startZoombini2 = _zoombiniControllers[MirrorMachineController.CartsSent.Count + 1];
+        MultipartBodyController startZoombini2 = _zoombiniControllers[Mathf.Min(MirrorMachineController.CartsSent.Count + 1, _zoombiniControllers.Count - 1)];
 
-        Debug.Log("Start Zoombini 1: " + Zoombini.GetZoombiniDescription(_zoombiniControllers[MirrorMachineController.CartsSent.Count].Data));
-        Debug.Log("Start Zoombini 2: " + Zoombini.GetZoombiniDescription(_zoombiniControllers[MirrorMachineController.CartsSent.Count + 1].Data));
+        Debug.Log("Start Zoombini 1: " + Zoombini.GetZoombiniDescription(startZoombini1.Data));
+        Debug.Log("Start Zoombini 2: " + Zoombini.GetZoombiniDescription(startZoombini2.Data));
 
         Dictionary<ZoombiniAttributes, List<int>> attributes = new Dictionary<ZoombiniAttributes, List<int>>();
         attributes = PrimeDictionary(attributes);
@@ -571,7 +571,7 @@ public class MirrorLevel3 : MirrorLevel2
                                                                     () =>
                                                                     {
                                                                         SendCartAndZoombini(zmb, isCorrect, !isFirstRun);
-                                                                        if (isFirstRun)
+                                                                        if (isFirstRun && MirrorMachineController.PuzzleZoombinis.Count > 0)
                                                                         {
                                                                             isFirstRun = false;
 

@@ -1,0 +1,7 @@
+public enum BubblewonderAbyssDirection
+{
+	Up,
+	Down,
+	Left,
+	Right
+}
