@@ -208,19 +208,19 @@ public static class GameHost
 		return dialog;
 	}
 
-	static GameObject Child(GameObject parent, string name)
+	public static GameObject Child(GameObject parent, string name)
 	{
 		GameObject go = new GameObject(name);
 		go.transform.SetParent(parent.transform, false);
 		return go;
 	}
 
-	static Text NewText(GameObject parent, string name)
+	public static Text NewText(GameObject parent, string name)
 	{
 		return Child(parent, name).AddComponent<Text>();
 	}
 
-	static Button NewButton(GameObject parent, string name, UnityAction onClick)
+	public static Button NewButton(GameObject parent, string name, UnityAction onClick)
 	{
 		GameObject go = Child(parent, name);
 		Button b = go.AddComponent<Button>();

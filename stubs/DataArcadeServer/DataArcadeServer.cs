@@ -85,7 +85,7 @@ public class DataArcadeServer
 			return;
 		}
 		_listener.Close();
-		_thread.Join();
+		_thread.Join(2000);
 		_listener = null;
 	}
 

@@ -36,14 +36,26 @@ public class DataArcadeLogs : IDisposable
 		get { return _server.Events; }
 	}
 
+	public DataArcadeServer Server
+	{
+		get { return _server; }
+	}
+
 	public void SignIn()
+	{
+		SignInAs("player", "secret");
+		RunUntil(() => DASession.Instance.IsLoggedIn && Time.timeScale == 1f);
+	}
+
+	// Types the account into the game's sign-in panel once it shows, and presses its button.
+	public static DAUILogin SignInAs(string user, string password)
 	{
 		RunUntil(() => SceneFields.Get<DAUILogin>(HUDController.Instance, "_dataArcadeLogin") != null);
 		DAUILogin login = SceneFields.Get<DAUILogin>(HUDController.Instance, "_dataArcadeLogin");
-		SceneFields.Get<InputField>(login, "_usernameField").text = "player";
-		SceneFields.Get<InputField>(login, "_passwordField").text = "secret";
+		SceneFields.Get<InputField>(login, "_usernameField").text = user;
+		SceneFields.Get<InputField>(login, "_passwordField").text = password;
 		login.OnLoginClick();
-		RunUntil(() => DASession.Instance.IsLoggedIn && Time.timeScale == 1f);
+		return login;
 	}
 
 	// The codes of the events logged so far, waiting until one with the given code has arrived.

@@ -81,11 +81,11 @@ public class MapScene
 		GameObject root = new GameObject("Map");
 		map = root.AddComponent<MapController>();
 
-		GameObject legendObject = Child(root, "Legend");
-		Child(legendObject, "Container").AddComponent<SpriteRenderer>();
+		GameObject legendObject = GameHost.Child(root, "Legend");
+		GameHost.Child(legendObject, "Container").AddComponent<SpriteRenderer>();
 		for (int i = 0; i < 4; i++)
 		{
-			levelIndicators.Add(Child(legendObject, "LevelIndicator" + i));
+			levelIndicators.Add(GameHost.Child(legendObject, "LevelIndicator" + i));
 			levelButtons.Add(NewLegendButton(legendObject, "Level" + i, i));
 		}
 		journeyButton = NewLegendButton(legendObject, "Journey", 0);
@@ -95,8 +95,8 @@ public class MapScene
 		SceneFields.Set(legend, "_levelButtons", levelButtons);
 		SceneFields.Set(legend, "_journeyModeButton", journeyButton);
 		SceneFields.Set(legend, "_practiceModeButton", practiceButton);
-		SceneFields.Set(legend, "_legendText_en", Child(legendObject, "LegendText_en"));
-		SceneFields.Set(legend, "_legendText_es", Child(legendObject, "LegendText_es"));
+		SceneFields.Set(legend, "_legendText_en", GameHost.Child(legendObject, "LegendText_en"));
+		SceneFields.Set(legend, "_legendText_es", GameHost.Child(legendObject, "LegendText_es"));
 		SceneFields.Set(map, "_legend", legend);
 
 		List<MapLocationController> puzzles = new List<MapLocationController>();
@@ -116,52 +116,52 @@ public class MapScene
 		{
 			MapController.PathLabel label = new MapController.PathLabel();
 			label.id = i;
-			label.shadow = Child(root, "PathShadow" + i);
-			label.label = NewText(root, "PathLabel" + i);
+			label.shadow = GameHost.Child(root, "PathShadow" + i);
+			label.label = GameHost.NewText(root, "PathLabel" + i);
 			pathLabels.Add(label);
 		}
 		SceneFields.Set(map, "_pathLabels", pathLabels);
 
-		GameObject optionsButtonObject = Child(root, "OptionsButton");
+		GameObject optionsButtonObject = GameHost.Child(root, "OptionsButton");
 		optionsButtonObject.AddComponent<PolygonCollider2D>();
 		optionsButton = optionsButtonObject.AddComponent<OptionsButtonController>();
-		SceneFields.Set(optionsButton, "_activeState", Child(optionsButtonObject, "ActiveState"));
-		optionsButtonText = NewText(optionsButtonObject, "Text");
+		SceneFields.Set(optionsButton, "_activeState", GameHost.Child(optionsButtonObject, "ActiveState"));
+		optionsButtonText = GameHost.NewText(optionsButtonObject, "Text");
 		SceneFields.Set(map, "_optionsButton", optionsButton);
 		SceneFields.Set(map, "_optionsButtonText", optionsButtonText);
 
-		GameObject canvas = Child(root, "Canvas");
+		GameObject canvas = GameHost.Child(root, "Canvas");
 		canvas.AddComponent<Canvas>();
 		options = NewOptions(canvas, "OptionsPanel");
 		optionsPublicBeta = NewOptions(canvas, "OptionsPanelPublicBeta");
 		SceneFields.Set(map, "_optionsPanel", options.controller);
 		SceneFields.Set(map, "_optionsPanelPublicBeta", optionsPublicBeta.controller);
 
-		GameObject creditsObject = Child(canvas, "CreditsPanel");
+		GameObject creditsObject = GameHost.Child(canvas, "CreditsPanel");
 		credits = creditsObject.AddComponent<CreditsController>();
-		creditsContainer = Child(creditsObject, "TextContainer");
+		creditsContainer = GameHost.Child(creditsObject, "TextContainer");
 		creditsContainer.transform.position = new Vector3(0f, -1700f, 0f);
 		SceneFields.Set(credits, "_textContainer", creditsContainer);
-		creditsClose = NewButton(creditsObject, "Close", credits.OnCloseButton);
+		creditsClose = GameHost.NewButton(creditsObject, "Close", credits.OnCloseButton);
 		SceneFields.Set(map, "_creditsPanel", credits);
 
-		GameObject achievementsObject = Child(canvas, "AchievementsPanel");
+		GameObject achievementsObject = GameHost.Child(canvas, "AchievementsPanel");
 		achievements = achievementsObject.AddComponent<AchievementsPanel>();
-		achievementsList = Child(achievementsObject, "ScrollContainer");
+		achievementsList = GameHost.Child(achievementsObject, "ScrollContainer");
 		achievementsList.AddComponent<RectTransform>();
 		achievementsList.AddComponent<VerticalLayoutGroup>().spacing = 120f;
 		SceneFields.Set(achievements, "_scrollContainer", achievementsList);
-		SceneFields.Set(achievements, "_title", NewText(achievementsObject, "Title"));
-		achievementsNone = NewText(achievementsObject, "NoAchievements");
+		SceneFields.Set(achievements, "_title", GameHost.NewText(achievementsObject, "Title"));
+		achievementsNone = GameHost.NewText(achievementsObject, "NoAchievements");
 		SceneFields.Set(achievements, "_noAchievements", achievementsNone);
-		achievementsDismiss = NewButton(achievementsObject, "Dismiss", achievements.OnDismiss);
+		achievementsDismiss = GameHost.NewButton(achievementsObject, "Dismiss", achievements.OnDismiss);
 		SceneFields.Set(map, "_achievementsPanel", achievements);
-		achievementsButton = NewButton(canvas, "AchievementsButton", map.OnAchievementsButton);
+		achievementsButton = GameHost.NewButton(canvas, "AchievementsButton", map.OnAchievementsButton);
 
-		GameObject logObject = Child(canvas, "LogPanel");
+		GameObject logObject = GameHost.Child(canvas, "LogPanel");
 		logPanel = logObject.AddComponent<LogPanelController>();
-		logField = NewText(logObject, "LogField");
-		GameObject logTypes = Child(logObject, "LogTypes");
+		logField = GameHost.NewText(logObject, "LogField");
+		GameObject logTypes = GameHost.Child(logObject, "LogTypes");
 		ToggleGroup logGroup = logTypes.AddComponent<ToggleGroup>();
 		logToggle = NewToggle(logTypes, "Log", null);
 		logToggle.group = logGroup;
@@ -171,33 +171,33 @@ public class MapScene
 		SceneFields.Set(logPanel, "_logField", logField);
 		SceneFields.Set(logPanel, "_logToggle", logToggle);
 		SceneFields.Set(logPanel, "_errorToggle", errorToggle);
-		logClear = NewButton(logObject, "Clear", logPanel.OnClear);
-		logDismiss = NewButton(logObject, "Dismiss", logPanel.OnDismiss);
+		logClear = GameHost.NewButton(logObject, "Clear", logPanel.OnClear);
+		logDismiss = GameHost.NewButton(logObject, "Dismiss", logPanel.OnDismiss);
 		SceneFields.Set(map, "_logPanel", logPanel);
 	}
 
 	OptionsPanel NewOptions(GameObject parent, string name)
 	{
 		OptionsPanel p = new OptionsPanel();
-		GameObject go = Child(parent, name);
+		GameObject go = GameHost.Child(parent, name);
 		OptionsController c = go.AddComponent<OptionsController>();
 		p.controller = c;
-		p.title = NewText(go, "Title");
-		p.user = NewButton(go, "ChangeUser", c.OnChangeUser);
-		p.credits = NewButton(go, "Credits", map.OnCredits);
-		p.dismiss = NewButton(go, "Dismiss", c.OnDismiss);
+		p.title = GameHost.NewText(go, "Title");
+		p.user = GameHost.NewButton(go, "ChangeUser", c.OnChangeUser);
+		p.credits = GameHost.NewButton(go, "Credits", map.OnCredits);
+		p.dismiss = GameHost.NewButton(go, "Dismiss", c.OnDismiss);
 		SceneFields.Set(c, "_titleText", p.title);
 		SceneFields.Set(c, "_userButton", p.user);
 		SceneFields.Set(c, "_creditsButtons", p.credits);
 
-		GameObject audio = Child(go, "AudioElements");
+		GameObject audio = GameHost.Child(go, "AudioElements");
 		p.sfx = NewToggle(audio, "SFX", c.OnSFXToggle);
 		p.music = NewToggle(audio, "Music", c.OnMusicToggle);
 		SceneFields.Set(c, "_audioElements", audio);
 		SceneFields.Set(c, "_sfxToggle", p.sfx);
 		SceneFields.Set(c, "_musicToggle", p.music);
 
-		GameObject language = Child(go, "LanguageElements");
+		GameObject language = GameHost.Child(go, "LanguageElements");
 		ToggleGroup languages = language.AddComponent<ToggleGroup>();
 		p.english = NewToggle(language, "English", null);
 		p.english.group = languages;
@@ -209,20 +209,20 @@ public class MapScene
 		SceneFields.Set(c, "_spanishToggle", p.spanish);
 		SceneFields.Set(c, "_captionsToggle", p.captions);
 
-		p.developer = Child(go, "DeveloperElements");
+		p.developer = GameHost.Child(go, "DeveloperElements");
 		p.debug = NewToggle(p.developer, "Debug", c.OnDebugToggle);
-		p.reset = NewButton(p.developer, "ResetUserData", c.OnResetUserDataTapped);
-		p.print = NewButton(p.developer, "PrintUserData", c.OnPrintUserDataTapped);
-		p.visitAll = NewButton(p.developer, "VisitAll", c.VisitAll);
-		p.addShelterRock = NewButton(p.developer, "AddSixteenShelterRock", c.AddSixeenShelterRock);
-		p.addShadeTree = NewButton(p.developer, "AddSixteenShadeTree", c.AddSixteenShadeTree);
-		p.addZoombiniville = NewButton(p.developer, "AddSixteenZoombiniville", c.AddSixteenZoombiniville);
-		p.showLog = NewButton(p.developer, "ShowLog", c.ShowLog);
+		p.reset = GameHost.NewButton(p.developer, "ResetUserData", c.OnResetUserDataTapped);
+		p.print = GameHost.NewButton(p.developer, "PrintUserData", c.OnPrintUserDataTapped);
+		p.visitAll = GameHost.NewButton(p.developer, "VisitAll", c.VisitAll);
+		p.addShelterRock = GameHost.NewButton(p.developer, "AddSixteenShelterRock", c.AddSixeenShelterRock);
+		p.addShadeTree = GameHost.NewButton(p.developer, "AddSixteenShadeTree", c.AddSixteenShadeTree);
+		p.addZoombiniville = GameHost.NewButton(p.developer, "AddSixteenZoombiniville", c.AddSixteenZoombiniville);
+		p.showLog = GameHost.NewButton(p.developer, "ShowLog", c.ShowLog);
 		for (int i = 0; i < 4; i++)
 		{
 			int path = i;
-			p.pathLevel.Add(NewButton(p.developer, "PathLevel" + i, delegate() { c.ChangePathLevel(path); }));
-			p.levelIndicators.Add(NewText(p.developer, "LevelIndicator" + i));
+			p.pathLevel.Add(GameHost.NewButton(p.developer, "PathLevel" + i, delegate() { c.ChangePathLevel(path); }));
+			p.levelIndicators.Add(GameHost.NewText(p.developer, "LevelIndicator" + i));
 		}
 		SceneFields.Set(c, "_developerElements", p.developer);
 		SceneFields.Set(c, "_debugToggle", p.debug);
@@ -232,30 +232,30 @@ public class MapScene
 
 	MapLocationController NewPlace(GameObject parent, Module m, bool isCamp)
 	{
-		GameObject go = Child(parent, m.ToString());
+		GameObject go = GameHost.Child(parent, m.ToString());
 		go.AddComponent<PolygonCollider2D>();
 		MapLocationController place = go.AddComponent<MapLocationController>();
 		SceneFields.Set(place, "_correspondingModule", m);
-		SceneFields.Set(place, "_inactiveImage", Child(go, "Inactive"));
-		SceneFields.Set(place, "_activeImage", Child(go, "Active"));
-		SceneFields.Set(place, "_activeGlowImage", Child(go, "ActiveGlow"));
-		SceneFields.Set(place, "_downGlow", Child(go, "DownGlow"));
+		SceneFields.Set(place, "_inactiveImage", GameHost.Child(go, "Inactive"));
+		SceneFields.Set(place, "_activeImage", GameHost.Child(go, "Active"));
+		SceneFields.Set(place, "_activeGlowImage", GameHost.Child(go, "ActiveGlow"));
+		SceneFields.Set(place, "_downGlow", GameHost.Child(go, "DownGlow"));
 		List<GameObject> paths = new List<GameObject>();
 		List<GameObject> altPaths = new List<GameObject>();
 		for (int i = 0; i < 4; i++)
 		{
-			paths.Add(Child(go, "PathL" + i));
+			paths.Add(GameHost.Child(go, "PathL" + i));
 			if (m == Module.ShadeTree)
 			{
-				altPaths.Add(Child(go, "AltPathL" + i));
+				altPaths.Add(GameHost.Child(go, "AltPathL" + i));
 			}
 		}
 		SceneFields.Set(place, "_pathImages", paths);
 		SceneFields.Set(place, "_altPathImages", altPaths);
 		if (isCamp)
 		{
-			SceneFields.Set(place, "_bannerImage", Child(go, "Banner"));
-			GameObject count = Child(go, "Count");
+			SceneFields.Set(place, "_bannerImage", GameHost.Child(go, "Banner"));
+			GameObject count = GameHost.Child(go, "Count");
 			count.AddComponent<Text>();
 			count.AddComponent<MeshRenderer>();
 			SceneFields.Set(place, "_countText", count);
@@ -266,7 +266,7 @@ public class MapScene
 
 	static LegendButton NewLegendButton(GameObject parent, string name, int index)
 	{
-		GameObject go = Child(parent, name);
+		GameObject go = GameHost.Child(parent, name);
 		go.AddComponent<SpriteRenderer>();
 		go.AddComponent<PolygonCollider2D>();
 		LegendButton b = go.AddComponent<LegendButton>();
@@ -274,32 +274,11 @@ public class MapScene
 		return b;
 	}
 
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go;
-	}
-
-	static Text NewText(GameObject parent, string name)
-	{
-		return Child(parent, name).AddComponent<Text>();
-	}
-
-	static Button NewButton(GameObject parent, string name, UnityAction onClick)
-	{
-		GameObject go = Child(parent, name);
-		Button b = go.AddComponent<Button>();
-		NewText(go, "Text");
-		b.onClick.AddListener(onClick);
-		return b;
-	}
-
 	static Toggle NewToggle(GameObject parent, string name, UnityAction<bool> onValueChanged)
 	{
-		GameObject go = Child(parent, name);
+		GameObject go = GameHost.Child(parent, name);
 		Toggle t = go.AddComponent<Toggle>();
-		NewText(go, "Label");
+		GameHost.NewText(go, "Label");
 		if (onValueChanged != null)
 		{
 			t.onValueChanged.AddListener(onValueChanged);

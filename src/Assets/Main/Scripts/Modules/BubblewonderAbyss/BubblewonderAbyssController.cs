@@ -279,7 +279,7 @@ public class BubblewonderAbyssController : ModuleControllerBase
             float distanceBetweenTiles = nextTile.transform.position.y - currentTile.transform.position.y;
             float distanceFromNewTile = distanceBetweenTiles;
 
-            float pointInTransition = distanceFromNewTile / distanceBetweenTiles;
+            float pointInTransition = distanceBetweenTiles == 0 ? 1 : distanceFromNewTile / distanceBetweenTiles;
             layerOffset += pointInTransition;
 
             zb.zc.transform.localPosition = new Vector3(zb.zc.transform.localPosition.x, zb.zc.transform.localPosition.y, layerOffset);
@@ -462,7 +462,7 @@ public class BubblewonderAbyssController : ModuleControllerBase
 
                 // get the tile the bubble needs to hit, or pass through, if it collides with another bubble
                 Vector2 pos = btn.Coordinates;
-                if(dir == BubblewonderAbyssDirection.Down)
+                if(dir == BubblewonderAbyssDirection.Up)
                 {
                     pos -= new Vector2(0, 2);
                 }
@@ -471,6 +471,7 @@ public class BubblewonderAbyssController : ModuleControllerBase
                     pos += new Vector2(2, 0);
                 }
                 zb.coord = pos;
+                zb.direction = dir;
 
                 PuzzleTile tile =_grid.GetTile(zb.coord);
                 BubblewonderAbyssTile trigger = tile.GetComponent<BubblewonderAbyssTile>();
@@ -748,6 +749,10 @@ public class BubblewonderAbyssController : ModuleControllerBase
                 this._key = key;
                 foundKey = true;
             }
+            else
+            {
+                break;
+            }
         }
         
         if(!foundKey)
@@ -965,6 +970,7 @@ public class BubblewonderAbyssController : ModuleControllerBase
         if(!foundHelper)
         {
             Debug.LogError("Uh Oh! Helper unable to be found.");
+            _grid.LoadGrid(level);
             return;
         }
         
@@ -1545,7 +1551,7 @@ public class BubblewonderAbyssController : ModuleControllerBase
         // GET R 
         ZoombiniAttributePool minusQ = new ZoombiniAttributePool(_zoombiniAttributePool);
         List<Zoombini> qGroup = minusQ.GetZoombinisWithTrait(_hero);
-        minusQ.RemoveZoombini(qGroup);
+        minusQ = minusQ.RemoveZoombini(qGroup);
 
         AttributeInfo releaserRAI = minusQ.GetRandomTrait();
         List<Zoombini> rCandiates = minusQ.GetZoombinisWithTrait(releaserRAI);
