@@ -5,8 +5,6 @@ using Xunit;
 
 public class AllergicCliffsTests : IDisposable
 {
-	// the dragged zoombini hangs this far below the pointer
-	const float Lift = 225f;
 	static readonly Vector3 UpperBridge = new Vector3(0f, 150f, 0f);
 	static readonly Vector3 LowerBridge = new Vector3(0f, -100f, 0f);
 
@@ -94,19 +92,6 @@ public class AllergicCliffsTests : IDisposable
 		return ids;
 	}
 
-	List<ZoombiniController> Waiting(DestinationGroup group)
-	{
-		List<ZoombiniController> list = new List<ZoombiniController>();
-		foreach (MultipartBodyController m in group.Occupants)
-		{
-			if (m != null)
-			{
-				list.Add((ZoombiniController)m);
-			}
-		}
-		return list;
-	}
-
 	// The bridge drop target whose face lets the zoombini pass (or, with passes false, throws it back).
 	DropTargetController BridgeFor(ZoombiniController zc, bool passes)
 	{
@@ -116,7 +101,7 @@ public class AllergicCliffsTests : IDisposable
 
 	static void DropOn(ZoombiniController zc, DropTargetController target)
 	{
-		ZoombiniParts.DragTo(zc, target.transform.position + new Vector3(0f, Lift, 0f));
+		ZoombiniParts.DropAt(zc, target.transform.position);
 	}
 
 	// What reached the Data Arcade with the given code, oldest first.
@@ -135,8 +120,7 @@ public class AllergicCliffsTests : IDisposable
 
 	static List<Zoombini> Party(int count)
 	{
-		UnityEngine.Random.InitState(10);
-		return Zoombini.GenerateRandomSet(count);
+		return ZoombiniParts.RandomSet(count, 10);
 	}
 
 	[Fact]
@@ -152,7 +136,7 @@ public class AllergicCliffsTests : IDisposable
 		Assert.Equal(GameBoot.Scene(Module.AllergicCliffs), Application.loadedLevelName);
 		Assert.False(Hud.Button("Arrow").interactable);
 
-		List<ZoombiniController> party = Waiting(_intro);
+		List<ZoombiniController> party = ZoombiniParts.In(_intro);
 		Assert.Equal(3, party.Count);
 		List<string> heard = new List<string>();
 		for (int i = 0; i < party.Count; i++)
@@ -176,7 +160,7 @@ public class AllergicCliffsTests : IDisposable
 	{
 		Arrive(Party(4));
 		Assert.False(Hud.Button("Arrow").interactable);
-		ZoombiniController zc = Waiting(_intro)[0];
+		ZoombiniController zc = ZoombiniParts.In(_intro)[0];
 		for (int peg = 1; peg <= 6; peg++)
 		{
 			DropTargetController target = BridgeFor(zc, false);
@@ -206,13 +190,13 @@ public class AllergicCliffsTests : IDisposable
 
 		Assert.False(_upperTarget.DropEnabled);
 		Assert.False(_lowerTarget.DropEnabled);
-		Assert.False(Waiting(_intro)[0].Draggable);
+		Assert.False(ZoombiniParts.In(_intro)[0].Draggable);
 		Vector3 home = zc.transform.position;
 		DropOn(zc, BridgeFor(zc, true));
 		GameHost.RunSeconds(2f);
 		Assert.Equal(home, zc.transform.position);
-		Assert.Empty(Waiting(_upperExit));
-		Assert.Empty(Waiting(_lowerExit));
+		Assert.Empty(ZoombiniParts.In(_upperExit));
+		Assert.Empty(ZoombiniParts.In(_lowerExit));
 
 		Assert.True(Hud.PressArrow());
 		GameHost.RunSeconds(3f);
@@ -252,7 +236,7 @@ public class AllergicCliffsTests : IDisposable
 		Assert.Equal(criteria.Count, traits.Count);
 		Assert.Equal(level == 1 ? 1 : criteria.Count, attributes.Count);
 
-		List<ZoombiniController> party = Waiting(_intro);
+		List<ZoombiniController> party = ZoombiniParts.In(_intro);
 		Assert.Equal(16, party.Count);
 		foreach (ZoombiniController zc in party)
 		{
@@ -270,7 +254,7 @@ public class AllergicCliffsTests : IDisposable
 	public void LeavingHandsOnWhoDidNotCrossAndTheDropsReachTheDataArcade()
 	{
 		List<int> ids = Arrive(Party(4));
-		List<ZoombiniController> party = Waiting(_intro);
+		List<ZoombiniController> party = ZoombiniParts.In(_intro);
 		ZoombiniController crosser = party[0];
 		ZoombiniController rejected = party[1];
 		DropOn(crosser, BridgeFor(crosser, true));

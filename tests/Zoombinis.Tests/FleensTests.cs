@@ -99,16 +99,6 @@ public class FleensTests : IDisposable
 		return _hiveLabels.RunUntil(done, seconds);
 	}
 
-	// After the scene is left (the hive is gone): frames until the module is loaded.
-	static bool RunUntilLoaded(Module m, float seconds)
-	{
-		for (float t = 0f; t < seconds && Application.loadedLevelName != GameBoot.Scene(m); t += GameHost.FRAME_TIME)
-		{
-			GameHost.RunFrames(1);
-		}
-		return Application.loadedLevelName == GameBoot.Scene(m);
-	}
-
 	Dictionary<Zoombini, FleenController> Match()
 	{
 		return SceneFields.Get<Dictionary<Zoombini, FleenController>>(_fc, "_zmbFleenMatch");
@@ -364,7 +354,7 @@ public class FleensTests : IDisposable
 		Assert.Equal("LoseFleens", Narration.Playing());
 
 		Assert.True(Hud.PressArrow());
-		Assert.True(RunUntilLoaded(Module.MapInterstitial, 20f));
+		Assert.True(GameBoot.RunUntil(() => Application.loadedLevelName == GameBoot.Scene(Module.MapInterstitial), 20f));
 		UserData user = DataManager.Instance.CurrentUserData;
 		Assert.DoesNotContain(lostId, user.currentParty.IDs);
 		Assert.Equal(4, user.currentParty.CountParty());
@@ -382,6 +372,6 @@ public class FleensTests : IDisposable
 		Assert.True(RunUntil(BeesReleased, 30f));
 
 		Assert.True(Hud.PressArrow());
-		Assert.True(RunUntilLoaded(Module.Map, 20f));
+		Assert.True(GameBoot.RunUntil(() => Application.loadedLevelName == GameBoot.Scene(Module.Map), 20f));
 	}
 }

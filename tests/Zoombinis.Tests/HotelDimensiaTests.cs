@@ -6,8 +6,6 @@ using Xunit;
 
 public class HotelDimensiaTests : IDisposable
 {
-	// the dragged zoombini hangs this far below the pointer
-	const float Lift = 225f;
 	static readonly int[] DayLengths = { 6, 8, 8, 10 };
 
 	readonly GameBoot _boot = new GameBoot();
@@ -108,9 +106,7 @@ public class HotelDimensiaTests : IDisposable
 	// a new user's party on path 2 at the hotel (its second puzzle) at the given level
 	List<int> Arrive(List<Zoombini> party, int level)
 	{
-		GameBoot.BootWithNewUser("Ann");
-		List<int> ids = JourneyParty.Set(party, 2, 1, level);
-		GameBoot.LoadModule(Module.HotelDimensia, 0.2f);
+		List<int> ids = JourneyParty.Arrive(party, Module.HotelDimensia, 2, 1, level, 0.2f);
 		_sounds = new OneShotSounds();
 		return ids;
 	}
@@ -118,27 +114,6 @@ public class HotelDimensiaTests : IDisposable
 	List<string> HotelSounds()
 	{
 		return _sounds.Heard.FindAll(s => s.StartsWith("audio/HotelDimensia/"));
-	}
-
-	static List<ZoombiniController> In(DestinationGroup group)
-	{
-		List<ZoombiniController> list = new List<ZoombiniController>();
-		foreach (MultipartBodyController m in group.Occupants)
-		{
-			if (m != null)
-			{
-				list.Add((ZoombiniController)m);
-			}
-		}
-		return list;
-	}
-
-	static void Click()
-	{
-		Input.SetMouseButton(0, true);
-		GameHost.RunFrames(1);
-		Input.SetMouseButton(0, false);
-		GameHost.RunFrames(1);
 	}
 
 	List<List<TreeSpotController>> Spots()
@@ -153,14 +128,14 @@ public class HotelDimensiaTests : IDisposable
 
 	ZoombiniController Waiting(int h, int v = -1, int t = -1)
 	{
-		return In(_main).Find(zc => zc.Data.GetTraitValue(_grid.horizontalAttribute) == h
+		return ZoombiniParts.In(_main).Find(zc => zc.Data.GetTraitValue(_grid.horizontalAttribute) == h
 			&& (v == -1 || zc.Data.GetTraitValue(_grid.verticalAttribute) == v)
 			&& (t == -1 || zc.Data.GetTraitValue(_grid.hallwayAttribute) == t));
 	}
 
 	static void DropOn(ZoombiniController zc, DoorController door)
 	{
-		ZoombiniParts.DragTo(zc, door.transform.position + new Vector3(0f, Lift, 0f));
+		ZoombiniParts.DropAt(zc, door.transform.position);
 	}
 
 	static bool Inside(ZoombiniController zc, DoorController door)
@@ -212,15 +187,15 @@ public class HotelDimensiaTests : IDisposable
 		Arrive(Binary(), 0);
 		ClipLabels labels = new ClipLabels(_squirrelIntro, _squirrelGame);
 		Assert.Equal("open1p1", Label(_squirrelIntro));
-		Assert.Equal(16, In(_intro).Count);
-		Assert.All(In(_intro), zc => Assert.False(zc.Draggable));
+		Assert.Equal(16, ZoombiniParts.In(_intro).Count);
+		Assert.All(ZoombiniParts.In(_intro), zc => Assert.False(zc.Draggable));
 		Assert.True(labels.RunUntil(() => Label(_squirrelGame) == "open1p2", 2f));
 		Assert.False(_squirrelIntro.gameObject.activeSelf);
-		Assert.Empty(In(_intro));
-		Assert.Equal(16, In(_main).Count);
-		Assert.All(In(_main), zc => Assert.False(zc.Draggable));
-		Assert.True(labels.RunUntil(() => In(_main)[0].Draggable, 2f));
-		Assert.All(In(_main), zc => Assert.True(zc.Draggable));
+		Assert.Empty(ZoombiniParts.In(_intro));
+		Assert.Equal(16, ZoombiniParts.In(_main).Count);
+		Assert.All(ZoombiniParts.In(_main), zc => Assert.False(zc.Draggable));
+		Assert.True(labels.RunUntil(() => ZoombiniParts.In(_main)[0].Draggable, 2f));
+		Assert.All(ZoombiniParts.In(_main), zc => Assert.True(zc.Draggable));
 		Assert.Empty(labels.Of(_squirrelIntro));
 		Assert.Equal(new List<string> { "open1p2" }, labels.Of(_squirrelGame));
 		Assert.Equal("HotelDL4", MusicController.Instance.GetAudioSource().clip.name);
@@ -255,10 +230,10 @@ public class HotelDimensiaTests : IDisposable
 		Assert.Equal("time_" + DayLengths[level], Label(_clock));
 		Assert.Equal("open" + (level + 1) + "p1", Label(_squirrelIntro));
 
-		Click();
-		Assert.Empty(In(_intro));
-		Assert.Equal(16, In(_main).Count);
-		Assert.All(In(_main), zc => Assert.True(zc.Draggable));
+		UiClicks.ClickAnywhere();
+		Assert.Empty(ZoombiniParts.In(_intro));
+		Assert.Equal(16, ZoombiniParts.In(_main).Count);
+		Assert.All(ZoombiniParts.In(_main), zc => Assert.True(zc.Draggable));
 		for (int r = 0; r < rows; r++)
 		{
 			for (int c = 0; c < 5; c++)
@@ -293,11 +268,11 @@ public class HotelDimensiaTests : IDisposable
 			party.Add(ZoombiniParts.Make(k, k, k, k, -1));
 		}
 		Arrive(party, 0);
-		Click();
+		UiClicks.ClickAnywhere();
 		ClipLabels labels = new ClipLabels(_squirrelGame);
 		for (int c = 0; c < 5; c++)
 		{
-			ZoombiniController zc = In(_main)[0];
+			ZoombiniController zc = ZoombiniParts.In(_main)[0];
 			DoorController door = Door(0, c);
 			Assert.False(door.doorIsOpen);
 			DropOn(zc, door);
@@ -305,7 +280,7 @@ public class HotelDimensiaTests : IDisposable
 			Assert.True(labels.RunUntil(() => Inside(zc, door), 4f));
 			Assert.True(door.doorIsOpen);
 			Assert.Single(SceneFields.Get<List<GameObject>>(door, "_interiors"), go => go.activeSelf);
-			Assert.Equal(c < 4, labels.RunUntil(() => In(_main).Count > 0 && In(_main)[0].Draggable, 2f));
+			Assert.Equal(c < 4, labels.RunUntil(() => ZoombiniParts.In(_main).Count > 0 && ZoombiniParts.In(_main)[0].Draggable, 2f));
 		}
 		Assert.True(labels.RunUntil(() => labels.Of(_squirrelGame).Count > 0, 1f));
 		Assert.Matches("^success[123]$", labels.Of(_squirrelGame)[0]);
@@ -321,7 +296,7 @@ public class HotelDimensiaTests : IDisposable
 	public void AZoombiniThatDoesNotFitFallsUnderTheDoorAndCostsAnHourUntilTheDayEndsInFailure()
 	{
 		Arrive(Binary(), 0);
-		Click();
+		UiClicks.ClickAnywhere();
 		DoorController first = Door(0, 0);
 		Enters(Waiting(0), first);
 		_sounds.Heard.Clear();
@@ -355,7 +330,7 @@ public class HotelDimensiaTests : IDisposable
 		{
 			Assert.EndsWith("_reject_end", Label(Door(0, c).doorAnimation));
 		}
-		Assert.All(In(_main), zc => Assert.False(zc.Draggable));
+		Assert.All(ZoombiniParts.In(_main), zc => Assert.False(zc.Draggable));
 		Assert.True(first.InspectionEnabled);
 		Assert.True(Hud.Button("Arrow").interactable);
 	}
@@ -364,7 +339,7 @@ public class HotelDimensiaTests : IDisposable
 	public void ClickingAnOpenDoorShowsTheZoombinisInsideOneByOne()
 	{
 		Arrive(Binary(), 0);
-		Click();
+		UiClicks.ClickAnywhere();
 		DoorController door = Door(0, 0);
 		ZoombiniController a = Waiting(0);
 		Enters(a, door);
@@ -384,8 +359,8 @@ public class HotelDimensiaTests : IDisposable
 
 		Assert.True(UiClicks.Tap(door.gameObject));
 		Assert.True(Shown(a));
-		ZoombiniController waiting = In(_main)[0];
-		ZoombiniParts.DragTo(waiting, _staging.transform.position + new Vector3(0f, Lift, 0f));
+		ZoombiniController waiting = ZoombiniParts.In(_main)[0];
+		ZoombiniParts.DropAt(waiting, _staging.transform.position);
 		Assert.False(Shown(a));
 		Assert.True(_main.Contains(waiting));
 
@@ -398,7 +373,7 @@ public class HotelDimensiaTests : IDisposable
 	public void LeavingHandsPuzzleDoneTheZoombinisStillOutside()
 	{
 		List<int> ids = Arrive(Binary(), 0);
-		Click();
+		UiClicks.ClickAnywhere();
 		ZoombiniController inside = Waiting(0);
 		Enters(inside, Door(0, 0));
 		FallsUnder(Waiting(1), Door(0, 0));
@@ -420,7 +395,7 @@ public class HotelDimensiaTests : IDisposable
 	public void TheFirstInAColumnAndRowFixesItsTraitsAndNoOtherColumnOrRowMayHoldThem()
 	{
 		Arrive(Binary(), 1);
-		Click();
+		UiClicks.ClickAnywhere();
 		Enters(Waiting(0, 0), Door(0, 0));
 		Enters(Waiting(0, 1), Door(1, 0));
 		Enters(Waiting(1, 0), Door(0, 1));
@@ -438,7 +413,7 @@ public class HotelDimensiaTests : IDisposable
 	public void WithHallwaysNoOtherHallwayMayHoldTheHallwayTraitOfTheFirstInIt()
 	{
 		Arrive(Binary(), 3);
-		Click();
+		UiClicks.ClickAnywhere();
 		Enters(Waiting(0, 0, 0), Door(0, 0, 0));
 		ZoombiniController zc = Waiting(1, 1, 0);
 		FallsUnder(zc, Door(1, 1, 1));
@@ -450,7 +425,7 @@ public class HotelDimensiaTests : IDisposable
 	public void BarredRoomsShowTheirBarsAndTakeNoZoombini()
 	{
 		Arrive(Binary(), 2);
-		Click();
+		UiClicks.ClickAnywhere();
 		List<DoorController> barred = new List<DoorController>();
 		foreach (List<TreeSpotController> row in Spots())
 		{
@@ -468,7 +443,7 @@ public class HotelDimensiaTests : IDisposable
 		}
 		Assert.InRange(barred.Count, 1, 8);
 
-		ZoombiniController zc = In(_main)[0];
+		ZoombiniController zc = ZoombiniParts.In(_main)[0];
 		Vector3 home = zc.transform.position;
 		DropOn(zc, barred[0]);
 		GameHost.RunSeconds(2f);

@@ -5,8 +5,6 @@ using Xunit;
 
 public class LionsLairTests : IDisposable
 {
-	// the dragged zoombini hangs this far below the pointer
-	const float Lift = 225f;
 	const int Tiles = 16;
 	static readonly ZoombiniAttributes[] Attributes = { ZoombiniAttributes.HAIR, ZoombiniAttributes.EYES, ZoombiniAttributes.NOSE, ZoombiniAttributes.FEET };
 
@@ -95,30 +93,18 @@ public class LionsLairTests : IDisposable
 
 	static List<Zoombini> Party(int count, int seed = 7)
 	{
-		UnityEngine.Random.InitState(seed);
-		return Zoombini.GenerateRandomSet(count);
+		return ZoombiniParts.RandomSet(count, seed);
 	}
 
 	// A new user's party on path 3 at the lair (its first puzzle) at the given level, waiting at the wall.
 	static List<int> Arrive(List<Zoombini> party, int level, float seconds = 4f)
 	{
-		GameBoot.BootWithNewUser("Ann");
-		List<int> ids = JourneyParty.Set(party, 3, 0, level);
-		GameBoot.LoadModule(Module.LionsLair, seconds);
-		return ids;
+		return JourneyParty.Arrive(party, Module.LionsLair, 3, 0, level, seconds);
 	}
 
 	List<ZoombiniController> Row()
 	{
-		List<ZoombiniController> list = new List<ZoombiniController>();
-		foreach (MultipartBodyController m in _intro.Occupants)
-		{
-			if (m != null)
-			{
-				list.Add((ZoombiniController)m);
-			}
-		}
-		return list;
+		return ZoombiniParts.In(_intro);
 	}
 
 	TileMarker Tile(int index)
@@ -149,14 +135,9 @@ public class LionsLairTests : IDisposable
 		return Fitting(zc).Find(i => !_tiles.SlotIsOccupied(i));
 	}
 
-	static void DropAt(ZoombiniController zc, Vector3 at)
-	{
-		ZoombiniParts.DragTo(zc, at + new Vector3(0f, Lift, 0f));
-	}
-
 	void DropOnTile(ZoombiniController zc, int index)
 	{
-		DropAt(zc, Tile(index).transform.position);
+		ZoombiniParts.DropAt(zc, Tile(index).transform.position);
 	}
 
 	static ZoombiniAnimations Pose(ZoombiniController zc)
@@ -175,19 +156,6 @@ public class LionsLairTests : IDisposable
 	static Orient Facing(ZoombiniController zc)
 	{
 		return SceneFields.Get<Orient>(zc, "_currentOrientation");
-	}
-
-	static bool RunUntil(Func<bool> done, float seconds)
-	{
-		for (int i = 0; i < Mathf.CeilToInt(seconds / GameHost.FRAME_TIME); i++)
-		{
-			if (done())
-			{
-				return true;
-			}
-			GameHost.RunFrames(1);
-		}
-		return done();
 	}
 
 	static bool Celebrating()
@@ -270,9 +238,9 @@ public class LionsLairTests : IDisposable
 			// a first visit shows the noses, then blinks them one by one from the right
 			Assert.Equal(ZoombiniAttributes.NOSE, topAttribute);
 			List<SpriteRenderer> spots = SceneFields.Get<List<SpriteRenderer>>(_top, "_spots");
-			Assert.True(RunUntil(() => spots[4].color.a < 0.5f, 4f));
+			Assert.True(GameBoot.RunUntil(() => spots[4].color.a < 0.5f, 4f));
 			Assert.Equal(1f, spots[0].color.a);
-			Assert.True(RunUntil(() => spots[0].color.a < 0.5f, 6f));
+			Assert.True(GameBoot.RunUntil(() => spots[0].color.a < 0.5f, 6f));
 		}
 		if (level == 2)
 		{
@@ -386,7 +354,7 @@ public class LionsLairTests : IDisposable
 		ZoombiniController next = Row().Find(zc => Fitting(zc).Contains(2));
 		DropOnTile(next, 2);
 		Assert.Equal(ZoombiniAnimations.JUMP, Pose(next));
-		Assert.True(RunUntil(() => Pose(next) == ZoombiniAnimations.FRONT34, 1f));
+		Assert.True(GameBoot.RunUntil(() => Pose(next) == ZoombiniAnimations.FRONT34, 1f));
 		AssertOnTile(next, 2);
 		Assert.Empty(labels.Of(_gate));
 		Assert.Empty(labels.Of(_tileClip));
@@ -455,7 +423,7 @@ public class LionsLairTests : IDisposable
 		ZoombiniController zc = Row()[1];
 		int slot = _intro.GetIndexOfController(zc);
 		Vector3 home = _intro.GetSlotPosition(slot);
-		DropAt(zc, _abyss.transform.position);
+		ZoombiniParts.DropAt(zc, _abyss.transform.position);
 		Assert.False(Row().Exists(z => z.Draggable));
 		Assert.True(Shows(zc, ZoombiniAnimations.FLY));
 		float lowest = zc.transform.position.y;
@@ -478,7 +446,7 @@ public class LionsLairTests : IDisposable
 		Arrive(Party(3), 0);
 		ZoombiniController zc = Row()[0];
 		Vector3 home = zc.transform.position;
-		DropAt(zc, new Vector3(-600f, 600f, 0f));
+		ZoombiniParts.DropAt(zc, new Vector3(-600f, 600f, 0f));
 		GameHost.RunSeconds(2f);
 		Assert.True(_intro.Contains(zc));
 		Assert.True(Vector2.Distance(home, zc.transform.position) < 1f);
@@ -579,7 +547,7 @@ public class LionsLairTests : IDisposable
 			}
 		}
 		Assert.Equal(GameBoot.Scene(Module.LionsLair), Application.loadedLevelName);
-		Assert.True(RunUntil(Left, 4f));
+		Assert.True(GameBoot.RunUntil(Left, 4f));
 		Assert.Equal(GameBoot.Scene(Module.MapInterstitial), Application.loadedLevelName);
 
 		UserData user = DataManager.Instance.CurrentUserData;
@@ -609,7 +577,7 @@ public class LionsLairTests : IDisposable
 		GameHost.RunFrames(2);
 		Assert.Equal(0, _exit.CountFilledSlots());
 		Assert.True(Hud.PressArrow());
-		Assert.True(RunUntil(Left, 0.5f));
+		Assert.True(GameBoot.RunUntil(Left, 0.5f));
 		Assert.Equal(new List<int> { zc.Data.id }, new List<int>(DataManager.Instance.CurrentUserData.currentParty.IDs));
 	}
 }

@@ -5,8 +5,6 @@ using Xunit;
 
 public class MirrorMachineTests : IDisposable
 {
-	// the dragged zoombini hangs this far below the pointer
-	const float Lift = 225f;
 	static readonly Vector3 LeftPlatform = new Vector3(-250f, 0f, 0f);
 	static readonly Vector3 RightPlatform = new Vector3(250f, 0f, 0f);
 
@@ -175,8 +173,7 @@ public class MirrorMachineTests : IDisposable
 
 	static List<Zoombini> Party(int count, int seed = 20)
 	{
-		UnityEngine.Random.InitState(seed);
-		return Zoombini.GenerateRandomSet(count);
+		return ZoombiniParts.RandomSet(count, seed);
 	}
 
 	// Runs frames until done() holds (false after the seconds); the rotating platform's clip sends its four rotate events while it plays, as the art does.
@@ -197,19 +194,6 @@ public class MirrorMachineTests : IDisposable
 			wasPlaying = _platform != null && _platform.isPlaying;
 		}
 		return done();
-	}
-
-	static List<T> Occupants<T>(DestinationGroup group) where T : MultipartBodyController
-	{
-		List<T> list = new List<T>();
-		foreach (MultipartBodyController m in group.Occupants)
-		{
-			if (m != null)
-			{
-				list.Add((T)m);
-			}
-		}
-		return list;
 	}
 
 	static Zoombini Shown(MirrorSpriteController sprites)
@@ -243,11 +227,6 @@ public class MirrorMachineTests : IDisposable
 		return z;
 	}
 
-	void DropZoombini(ZoombiniController zc, Vector3 at)
-	{
-		ZoombiniParts.DragTo(zc, at + new Vector3(0f, Lift, 0f));
-	}
-
 	void PullSwitch()
 	{
 		Assert.True(_switch.IsEnabled);
@@ -262,14 +241,14 @@ public class MirrorMachineTests : IDisposable
 	// Level 0: drop the zoombini on the left platform and the shard on the right; the face beam copies the zoombini's image.
 	void Load(ZoombiniController zc, MirrorShard shard)
 	{
-		DropZoombini(zc, LeftPlatform);
+		ZoombiniParts.DropAt(zc, LeftPlatform);
 		MirrorParts.DragTo(shard, RightPlatform);
 		Assert.True(RunUntil(delegate() { return MirrorLevel.LeftReflectionShard.Data.id == zc.Data.id; }, 2f));
 	}
 
 	MirrorShard ShardLike(Zoombini z, bool same)
 	{
-		foreach (MirrorShard s in Occupants<MirrorShard>(_shardsA))
+		foreach (MirrorShard s in DropTargets.Occupants<MirrorShard>(_shardsA))
 		{
 			if (Same(s.Data, z) == same)
 			{
@@ -284,12 +263,12 @@ public class MirrorMachineTests : IDisposable
 	{
 		Arrive(Party(4), 0);
 		Assert.True(_level0.gameObject.activeInHierarchy);
-		Assert.Equal(8, Occupants<MirrorShard>(_shardsA).Count);
+		Assert.Equal(8, DropTargets.Occupants<MirrorShard>(_shardsA).Count);
 		Assert.False(_switch.IsEnabled);
 
 		ZoombiniController match = null;
 		MirrorShard shard = null;
-		foreach (ZoombiniController zc in Occupants<ZoombiniController>(_introA))
+		foreach (ZoombiniController zc in DropTargets.Occupants<ZoombiniController>(_introA))
 		{
 			if (match == null && (shard = ShardLike(zc.Data, true)) != null)
 			{
@@ -310,8 +289,8 @@ public class MirrorMachineTests : IDisposable
 		Assert.True(Hud.Button("Arrow").interactable);
 
 		PullSwitch();
-		Assert.True(RunUntil(delegate() { return _switch.IsEnabled == false && Occupants<ZoombiniController>(_introA).Count == 3 && shard == null; }, 3f));
-		ZoombiniController wrong = Occupants<ZoombiniController>(_introA)[0];
+		Assert.True(RunUntil(delegate() { return _switch.IsEnabled == false && DropTargets.Occupants<ZoombiniController>(_introA).Count == 3 && shard == null; }, 3f));
+		ZoombiniController wrong = DropTargets.Occupants<ZoombiniController>(_introA)[0];
 		MirrorShard other = ShardLike(wrong.Data, false);
 		Load(wrong, other);
 		PullSwitch();
@@ -328,7 +307,7 @@ public class MirrorMachineTests : IDisposable
 	// Level 0, one round: a zoombini whose image a shard shows (or, with matching false, any shard that differs), through the switch, until reset is offered.
 	ZoombiniController PlayRound0(bool matching)
 	{
-		foreach (ZoombiniController zc in Occupants<ZoombiniController>(_introA))
+		foreach (ZoombiniController zc in DropTargets.Occupants<ZoombiniController>(_introA))
 		{
 			MirrorShard shard = ShardLike(zc.Data, matching);
 			if (shard != null)
@@ -369,12 +348,12 @@ public class MirrorMachineTests : IDisposable
 	public void Level0TheRearrangeTargetPutsAZoombiniBackInTheLine()
 	{
 		Arrive(Party(4), 0);
-		ZoombiniController zc = Occupants<ZoombiniController>(_introA)[1];
+		ZoombiniController zc = DropTargets.Occupants<ZoombiniController>(_introA)[1];
 		int slot = _introA.GetIndexOfController(zc);
-		DropZoombini(zc, _rearrange.transform.position + new Vector3(100f, 0f, 0f));
+		ZoombiniParts.DropAt(zc, _rearrange.transform.position + new Vector3(100f, 0f, 0f));
 		Assert.Equal(slot, _introA.GetIndexOfController(zc));
 		Assert.Equal(_rearrange.transform.position.y, zc.transform.position.y);
-		Assert.Empty(Occupants<ZoombiniController>(SceneFields.Get<DestinationGroup>(_level0, "_leftDroppedGroup")));
+		Assert.Empty(DropTargets.Occupants<ZoombiniController>(SceneFields.Get<DestinationGroup>(_level0, "_leftDroppedGroup")));
 		Assert.True(zc.Draggable);
 		Assert.False(_switch.IsEnabled);
 	}
@@ -389,9 +368,9 @@ public class MirrorMachineTests : IDisposable
 		ZoombiniController zc = null;
 		MirrorShard shard = null;
 		Zoombini left = null, right = null;
-		foreach (ZoombiniController z in Occupants<ZoombiniController>(_introA))
+		foreach (ZoombiniController z in DropTargets.Occupants<ZoombiniController>(_introA))
 		{
-			foreach (MirrorShard s in Occupants<MirrorShard>(_shardsA))
+			foreach (MirrorShard s in DropTargets.Occupants<MirrorShard>(_shardsA))
 			{
 				Zoombini l = z.Data;
 				foreach (MirrorShard f in leftFilters) l = Through(l, f);
@@ -423,7 +402,7 @@ public class MirrorMachineTests : IDisposable
 	// One shard into the left collection and one into the right; returns the images the game should build from them.
 	Zoombini[] Filter(Zoombini leftStart, Zoombini rightStart)
 	{
-		List<MirrorShard> shards = Occupants<MirrorShard>(_shardsB);
+		List<MirrorShard> shards = DropTargets.Occupants<MirrorShard>(_shardsB);
 		MirrorParts.DragTo(shards[0], FreeTarget(_leftB).transform.position);
 		MirrorParts.DragTo(shards[1], FreeTarget(_rightB).transform.position);
 		Assert.Equal(new List<MirrorShard> { shards[0] }, _leftB.Shards);
@@ -438,7 +417,7 @@ public class MirrorMachineTests : IDisposable
 		List<ZoombiniController> zmbs = SceneFields.Get<List<ZoombiniController>>(_level2, "_zoombiniControllers");
 		Assert.Equal(zmbs[0].Data.id, MirrorLevel.LeftReflectionShard.Data.id);
 		Assert.Equal("position2", _cartPool[0].Clip.currentLabel.Replace("_end", ""));
-		Assert.Equal(6, Occupants<MirrorShard>(_shardsB).Count);
+		Assert.Equal(6, DropTargets.Occupants<MirrorShard>(_shardsB).Count);
 		Assert.False(_switch.IsEnabled);
 
 		Zoombini[] expected = Filter(zmbs[0].Data, MirrorLevel.RightReflectionShard.Data);
@@ -450,7 +429,7 @@ public class MirrorMachineTests : IDisposable
 		Assert.Equal(_cartPool[0], MirrorMachineController.CartsSent[0]);
 
 		PullSwitch();
-		Assert.True(RunUntil(delegate() { return MirrorLevel.LeftReflectionShard.Data.id == zmbs[1].Data.id && Occupants<MirrorShard>(_shardsB).Count == 6; }, 5f));
+		Assert.True(RunUntil(delegate() { return MirrorLevel.LeftReflectionShard.Data.id == zmbs[1].Data.id && DropTargets.Occupants<MirrorShard>(_shardsB).Count == 6; }, 5f));
 		Assert.Empty(_leftB.Shards);
 		Assert.Empty(_errors);
 	}
@@ -494,13 +473,13 @@ public class MirrorMachineTests : IDisposable
 		Arrive(Party(size, 20 + size), level);
 		for (int round = 0; round < size && MirrorMachineController.PuzzleZoombinis.Count > 0; round++)
 		{
-			MirrorParts.DragTo(Occupants<MirrorShard>(_shardsB)[0], FreeTarget(_leftB).transform.position);
+			MirrorParts.DragTo(DropTargets.Occupants<MirrorShard>(_shardsB)[0], FreeTarget(_leftB).transform.position);
 			PullSwitch();
 			Assert.True(RunUntil(delegate() { return ResetOffered() || MirrorMachineController.IsPuzzleFinished && !MirrorMachineController.IsPuzzleBusy; }, 10f));
 			if (ResetOffered())
 			{
 				PullSwitch();
-				Assert.True(RunUntil(delegate() { return Occupants<MirrorShard>(_shardsB).Count == 6 && !_switch.IsEnabled; }, 5f));
+				Assert.True(RunUntil(delegate() { return DropTargets.Occupants<MirrorShard>(_shardsB).Count == 6 && !_switch.IsEnabled; }, 5f));
 			}
 		}
 		Assert.Equal(size, MirrorMachineController.CartsSent.Count);

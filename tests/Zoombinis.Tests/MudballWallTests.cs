@@ -169,18 +169,9 @@ public class MudballWallTests : IDisposable
 		GameBoot.LoadModule(Module.MudballWall, 1f);
 	}
 
-	static void RunUntil(Func<bool> done, float seconds)
-	{
-		for (int i = 0; i < seconds / GameHost.FRAME_TIME && !done(); i++)
-		{
-			GameHost.RunFrames(1);
-		}
-		Assert.True(done());
-	}
-
 	static void WaitForMachine()
 	{
-		RunUntil(delegate() { return Machine.arrowButton.interactable && SceneFields.Get<int>(Mwc, "_zoombinisMoving") == 0 && Mwc._catapultGroup.CountFilledSlots() == Math.Min(3, PartySize() - Mwc._wallGroup.Occupants.Count); }, 15f);
+		Assert.True(GameBoot.RunUntil(delegate() { return Machine.arrowButton.interactable && SceneFields.Get<int>(Mwc, "_zoombinisMoving") == 0 && Mwc._catapultGroup.CountFilledSlots() == Math.Min(3, PartySize() - Mwc._wallGroup.Occupants.Count); }, 15f));
 	}
 
 	static int PartySize()
@@ -274,7 +265,7 @@ public class MudballWallTests : IDisposable
 	{
 		StartJourney(5, 0, 11);
 		WaitForMachine();
-		RunUntil(delegate() { return Tiles().Exists(delegate(MudballWallTile t) { return t._value == 2; }); }, 5f);
+		Assert.True(GameBoot.RunUntil(delegate() { return Tiles().Exists(delegate(MudballWallTile t) { return t._value == 2; }); }, 5f));
 		Assert.Equal(7, Mwc._mudballWallConfigData._data[4]._attempts);
 		Assert.Equal(6, Machine.GetMudLevel());
 		Assert.Equal("formed_ball", Mwc._mudballClipController._baseController.Clip.currentLabel);
@@ -294,7 +285,7 @@ public class MudballWallTests : IDisposable
 	{
 		StartJourney(5, 0, 12);
 		WaitForMachine();
-		RunUntil(delegate() { return Tiles().Exists(delegate(MudballWallTile t) { return t._value == 2; }); }, 5f);
+		Assert.True(GameBoot.RunUntil(delegate() { return Tiles().Exists(delegate(MudballWallTile t) { return t._value == 2; }); }, 5f));
 		MudballWallTile two = Find(delegate(MudballWallTile t) { return t._value == 2; });
 
 		Assert.Equal(2, Shoot(two));
@@ -316,7 +307,7 @@ public class MudballWallTests : IDisposable
 	{
 		List<int> ids = StartJourney(3, 0, 13);
 		WaitForMachine();
-		RunUntil(delegate() { return Tiles().Exists(delegate(MudballWallTile t) { return t._value == 3; }); }, 5f);
+		Assert.True(GameBoot.RunUntil(delegate() { return Tiles().Exists(delegate(MudballWallTile t) { return t._value == 3; }); }, 5f));
 		List<MudballWallTile> empty = Tiles().FindAll(delegate(MudballWallTile t) { return t._value == 0; });
 		for (int i = 0; i < 5; i++)
 		{
@@ -366,7 +357,7 @@ public class MudballWallTests : IDisposable
 		List<int> ids = StartJourney(3, 0, 14);
 		WaitForMachine();
 		Assert.False(Hud.Button("Arrow").interactable);
-		RunUntil(delegate() { return Tiles().Exists(delegate(MudballWallTile t) { return t._value == 3; }); }, 5f);
+		Assert.True(GameBoot.RunUntil(delegate() { return Tiles().Exists(delegate(MudballWallTile t) { return t._value == 3; }); }, 5f));
 		List<MudballWallTile> empty = Tiles().FindAll(delegate(MudballWallTile t) { return t._value == 0; });
 		for (int i = 0; i < 5; i++)
 		{
@@ -390,7 +381,7 @@ public class MudballWallTests : IDisposable
 	{
 		StartJourney(4, 0, 15);
 		WaitForMachine();
-		RunUntil(delegate() { return Tiles().Exists(delegate(MudballWallTile t) { return t._value == 3; }); }, 5f);
+		Assert.True(GameBoot.RunUntil(delegate() { return Tiles().Exists(delegate(MudballWallTile t) { return t._value == 3; }); }, 5f));
 		Assert.Equal(3, Shoot(Find(delegate(MudballWallTile t) { return t._value == 3; })));
 		WaitForMachine();
 		Assert.Equal(1, Shoot(Find(delegate(MudballWallTile t) { return t._value == 2; })));

@@ -152,24 +152,6 @@ public class PizzaPassTests : IDisposable
 		GameBoot.LoadModule(Module.PizzaPass);
 	}
 
-	static bool RunUntil(Func<bool> done, float seconds)
-	{
-		int frames = Mathf.CeilToInt(seconds / GameHost.FRAME_TIME);
-		for (int i = 0; i < frames && !done(); i++)
-		{
-			GameHost.RunFrames(1);
-		}
-		return done();
-	}
-
-	static void ClickToSkip()
-	{
-		Input.SetMouseButton(0, true);
-		GameHost.RunFrames(1);
-		Input.SetMouseButton(0, false);
-		GameHost.RunFrames(1);
-	}
-
 	bool Ready
 	{
 		get { return _submit.interactable; }
@@ -213,7 +195,7 @@ public class PizzaPassTests : IDisposable
 	{
 		Order(entree);
 		Func<bool> settled = () => Ready || ArrowEnabled;
-		return watch == null ? RunUntil(settled, 60f) : watch.RunUntil(settled, 60f);
+		return watch == null ? GameBoot.RunUntil(settled, 60f) : watch.RunUntil(settled, 60f);
 	}
 
 	static int Tries
@@ -277,8 +259,8 @@ public class PizzaPassTests : IDisposable
 	public void AClickSkipsTheIntroAndEachLevelOffersItsToppingsForItsTrolls(int level, int pizzaCount, int sundaeCount, int trollCount)
 	{
 		Practice(level);
-		ClickToSkip();
-		Assert.True(RunUntil(() => Ready, 4f));
+		UiClicks.ClickAnywhere();
+		Assert.True(GameBoot.RunUntil(() => Ready, 4f));
 		Assert.Equal(16, _intro.CountFilledSlots() + _deliveryStart.CountFilledSlots());
 		for (int i = 0; i < _pizza.Length; i++)
 		{
@@ -337,8 +319,8 @@ public class PizzaPassTests : IDisposable
 	public void TheTrollWhoseEntreeMatchesExactlyTakesItToItsRock()
 	{
 		Arrive(3, 1);
-		ClickToSkip();
-		Assert.True(RunUntil(() => Ready, 4f));
+		UiClicks.ClickAnywhere();
+		Assert.True(GameBoot.RunUntil(() => Ready, 4f));
 		ZoombiniController carrier = Current;
 		ClipLabels watch = new ClipLabels(_arno, _willa);
 		Assert.True(Deliver(_willa.PreferedEntree, watch));
@@ -357,8 +339,8 @@ public class PizzaPassTests : IDisposable
 	public void ASubsetAsksForMoreAndARepeatIsNoticedBothGoToTheRock()
 	{
 		Arrive(3);
-		ClickToSkip();
-		Assert.True(RunUntil(() => Ready, 4f));
+		UiClicks.ClickAnywhere();
+		Assert.True(GameBoot.RunUntil(() => Ready, 4f));
 		ClipLabels watch = new ClipLabels(_arno);
 		PizzaPassTrollPizza first = SceneFields.Get<PizzaPassTrollPizza>(_arno, "customEntree");
 		Assert.True(Deliver(Entree(0), watch));
@@ -380,8 +362,8 @@ public class PizzaPassTests : IDisposable
 	public void AnUnwantedToppingIsRejectedAndThrownInThePit()
 	{
 		Arrive(3, 1);
-		ClickToSkip();
-		Assert.True(RunUntil(() => Ready, 4f));
+		UiClicks.ClickAnywhere();
+		Assert.True(GameBoot.RunUntil(() => Ready, 4f));
 		ClipLabels watch = new ClipLabels(_arno, _willa);
 		PizzaPassTrollPizza thrown = SceneFields.Get<PizzaPassTrollPizza>(_willa, "customEntree");
 		PizzaPassEntree both = Entree(_arno.PreferedEntree.pizzaToppingsFlags | _willa.PreferedEntree.pizzaToppingsFlags, _arno.PreferedEntree.sundaeToppingsFlags | _willa.PreferedEntree.sundaeToppingsFlags);
@@ -399,8 +381,8 @@ public class PizzaPassTests : IDisposable
 	public void PunchesSendTheZoombinisAwayUntilThePuzzleFails()
 	{
 		List<int> ids = Arrive(2);
-		ClickToSkip();
-		Assert.True(RunUntil(() => Ready, 4f));
+		UiClicks.ClickAnywhere();
+		Assert.True(GameBoot.RunUntil(() => Ready, 4f));
 		ZoombiniController first = Current;
 		ClipLabels watch = new ClipLabels(_arno);
 		for (int i = 0; i < 6; i++)
@@ -425,7 +407,7 @@ public class PizzaPassTests : IDisposable
 		Assert.Equal("LosePizzaPass", Narration.Playing());
 
 		Assert.True(Hud.PressArrow());
-		Assert.True(RunUntil(() => Application.loadedLevelName == GameBoot.Scene(Module.MapInterstitial), 10f));
+		Assert.True(GameBoot.RunUntil(() => Application.loadedLevelName == GameBoot.Scene(Module.MapInterstitial), 10f));
 		UserData user = DataManager.Instance.CurrentUserData;
 		Assert.Equal(0, user.currentParty.CountParty());
 		Assert.All(ids, id => Assert.Contains(id, user.creatorParty.IDs));
@@ -439,8 +421,8 @@ public class PizzaPassTests : IDisposable
 	public void SatisfyingEveryTrollLetsThePartyLeave()
 	{
 		List<int> ids = Arrive(3);
-		ClickToSkip();
-		Assert.True(RunUntil(() => Ready, 4f));
+		UiClicks.ClickAnywhere();
+		Assert.True(GameBoot.RunUntil(() => Ready, 4f));
 		ClipLabels watch = new ClipLabels(_arno);
 		Assert.True(Deliver(_arno.PreferedEntree, watch));
 		Assert.True(_arno.hasCorrectPizza);
@@ -452,7 +434,7 @@ public class PizzaPassTests : IDisposable
 		Assert.StartsWith("Succeed", narration);
 
 		Assert.True(Hud.PressArrow());
-		Assert.True(RunUntil(() => Application.loadedLevelName == GameBoot.Scene(Module.MapInterstitial), 10f));
+		Assert.True(GameBoot.RunUntil(() => Application.loadedLevelName == GameBoot.Scene(Module.MapInterstitial), 10f));
 		Assert.Equal(ids, new List<int>(DataManager.Instance.CurrentUserData.currentParty.IDs));
 		Dictionary<string, string> exit = LoggedExit();
 		Assert.Equal(ZMBLogExitReason.SUCCESSFULLY_MOVED_ALL.ToString(), exit["reason"]);
@@ -464,8 +446,8 @@ public class PizzaPassTests : IDisposable
 	public void ThePuzzleEndsOnlyWhenEveryActiveTrollIsSatisfied()
 	{
 		Practice(2);
-		ClickToSkip();
-		Assert.True(RunUntil(() => Ready, 4f));
+		UiClicks.ClickAnywhere();
+		Assert.True(GameBoot.RunUntil(() => Ready, 4f));
 		ClipLabels watch = new ClipLabels(_arno, _willa, _shyler);
 		Assert.True(Deliver(_arno.PreferedEntree, watch));
 		Assert.True(Deliver(_shyler.PreferedEntree, watch));
@@ -479,7 +461,7 @@ public class PizzaPassTests : IDisposable
 		Assert.Equal(0, Tries);
 
 		Assert.True(Hud.PressArrow());
-		Assert.True(RunUntil(() => Application.loadedLevelName == GameBoot.Scene(Module.Map), 10f));
+		Assert.True(GameBoot.RunUntil(() => Application.loadedLevelName == GameBoot.Scene(Module.Map), 10f));
 	}
 
 	// A zoombini lost on the way: the puzzle still completes, with the lose narration, and the lost one goes back to camp.
@@ -487,8 +469,8 @@ public class PizzaPassTests : IDisposable
 	public void ALostZoombiniMeansTheLoseNarrationAndGoesBackToCamp()
 	{
 		List<int> ids = Arrive(2);
-		ClickToSkip();
-		Assert.True(RunUntil(() => Ready, 4f));
+		UiClicks.ClickAnywhere();
+		Assert.True(GameBoot.RunUntil(() => Ready, 4f));
 		int lost = Current.Data.id;
 		for (int i = 0; i < 7; i++)
 		{
@@ -497,11 +479,11 @@ public class PizzaPassTests : IDisposable
 		Assert.True(Deliver(_arno.PreferedEntree));
 		Assert.True(ArrowEnabled);
 		string narration = null;
-		Assert.True(RunUntil(() => (narration = Narration.Playing()) != null, 5f));
+		Assert.True(GameBoot.RunUntil(() => (narration = Narration.Playing()) != null, 5f));
 		Assert.Equal("LosePizzaPass", narration);
 
 		Assert.True(Hud.PressArrow());
-		Assert.True(RunUntil(() => Application.loadedLevelName == GameBoot.Scene(Module.MapInterstitial), 10f));
+		Assert.True(GameBoot.RunUntil(() => Application.loadedLevelName == GameBoot.Scene(Module.MapInterstitial), 10f));
 		UserData user = DataManager.Instance.CurrentUserData;
 		Assert.Equal(new List<int> { ids.Find(id => id != lost) }, new List<int>(user.currentParty.IDs));
 		Assert.Contains(lost, user.creatorParty.IDs);

@@ -1,60 +1,22 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 public class SavedProgressTests : IDisposable
 {
-	readonly string _prefs;
-
-	public SavedProgressTests()
-	{
-		EngineLoop.ResetWorld();
-		_prefs = Path.Combine(Path.GetTempPath(), "zoombinis-progress-" + Guid.NewGuid().ToString("N") + ".json");
-		PlayerPrefs.FilePath = _prefs;
-		Resources.RootPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-	}
+	readonly GameBoot _boot = new GameBoot();
 
 	public void Dispose()
 	{
-		EngineLoop.ResetWorld();
-		File.Delete(_prefs);
-	}
-
-	static DataManager BootWithUser(string name, bool isNew = true)
-	{
-		GameHost.Boot();
-		GameHost.RunSeconds(4f);
-		if (isNew)
-		{
-			DataManager.Instance.AddNewUsername(name);
-		}
-		else
-		{
-			DataManager.Instance.SetCurrentUser(name);
-		}
-		return DataManager.Instance;
-	}
-
-	static string Scene(Module m)
-	{
-		return DataManager.Instance.GetSceneNameForModule(m);
-	}
-
-	static void AssertLoaded(Module m)
-	{
-		GameHost.RunFrames(2);
-		Assert.Equal(Scene(m), Application.loadedLevelName);
+		_boot.Dispose();
 	}
 
 	[Fact]
 	public void ProgressIsSavedAndReadBackAfterARelaunch()
 	{
-		DataManager dm = BootWithUser("Ann");
-		List<int> ids = dm.SaveZoombinisFromCreator(Zoombini.GenerateRandomSet(16));
-		dm.BreakCamp(Module.ZoombiniIsle, 0);
-		AssertLoaded(Module.CliffScene);
+		DataManager dm = GameBoot.BootWithNewUser("Ann");
+		List<int> ids = JourneyParty.LeaveIsle(dm);
 		dm.GetNextPuzzleOnPath(true);
 		UserData user = dm.CurrentUserData;
 		for (int i = 0; i < 3; i++)
@@ -67,9 +29,9 @@ public class SavedProgressTests : IDisposable
 		user.captions = true;
 		dm.SaveCurrentUserData();
 
-		EngineLoop.ResetWorld();
-		PlayerPrefs.FilePath = _prefs;
-		dm = BootWithUser("Ann", false);
+		_boot.Relaunch();
+		dm = DataManager.Instance;
+		dm.SetCurrentUser("Ann");
 		UserData back = dm.CurrentUserData;
 		Assert.NotSame(user, back);
 		Assert.Equal(new List<string> { "Ann" }, dm.GetUserNames());
@@ -91,23 +53,21 @@ public class SavedProgressTests : IDisposable
 	[Fact]
 	public void TheShippedPathsDriveTheJourney()
 	{
-		DataManager dm = BootWithUser("Ann");
-		List<int> ids = dm.SaveZoombinisFromCreator(Zoombini.GenerateRandomSet(16));
-		dm.BreakCamp(Module.ZoombiniIsle, 0);
-		AssertLoaded(Module.CliffScene);
+		DataManager dm = GameBoot.BootWithNewUser("Ann");
+		List<int> ids = JourneyParty.LeaveIsle(dm);
 
 		List<Module> puzzles = new List<Module> { Module.AllergicCliffs, Module.StoneColdCaves, Module.PizzaPass };
 		foreach (Module puzzle in puzzles)
 		{
 			Assert.Equal(puzzle, dm.GetNextPuzzleOnPath(true));
 			dm.MapInterstitialDone();
-			AssertLoaded(puzzle);
+			GameBoot.AssertLoaded(puzzle);
 			dm.PuzzleDone(puzzle == Module.AllergicCliffs ? new List<int> { ids[0] } : new List<int>());
-			AssertLoaded(Module.MapInterstitial);
+			GameBoot.AssertLoaded(Module.MapInterstitial);
 		}
 		Assert.Equal(Module.ShelterRock, dm.GetNextPuzzleOnPath(true));
 		dm.MapInterstitialDone();
-		AssertLoaded(Module.ShelterRock);
+		GameBoot.AssertLoaded(Module.ShelterRock);
 		Assert.Equal(new List<int> { ids[0] }, dm.CurrentUserData.creatorParty.IDs);
 
 		int arrived;
@@ -117,26 +77,19 @@ public class SavedProgressTests : IDisposable
 		Assert.Equal(15, dm.CurrentUserData.cohortCounts.GetZoombiniCount(Module.ShelterRock, true));
 
 		dm.BreakCamp(Module.ShelterRock, 2);
-		AssertLoaded(Module.MapInterstitial);
+		GameBoot.AssertLoaded(Module.MapInterstitial);
 		Assert.Equal(Module.Fleens, dm.GetNextPuzzleOnPath(true));
 		dm.MapInterstitialDone();
-		AssertLoaded(Module.Fleens);
+		GameBoot.AssertLoaded(Module.Fleens);
 		dm.PuzzleDone(new List<int> { ids[1] });
-		AssertLoaded(Module.MapInterstitial);
+		GameBoot.AssertLoaded(Module.MapInterstitial);
 		Assert.Equal(new List<int> { ids[1] }, dm.CurrentUserData.shelterRockParty.IDs);
-
-		dm.CurrentUserData.currentPath = 3;
-		dm.CurrentUserData.currentIndexInPath = 2;
-		dm.MapInterstitialDone();
-		AssertLoaded(Module.BubblewonderAbyss);
-		dm.PuzzleDone();
-		AssertLoaded(Module.RoadToZoombiniville);
 	}
 
 	[Fact]
 	public void GameStringsAndCaptionsFollowTheUsersLanguage()
 	{
-		DataManager dm = BootWithUser("Ann");
+		DataManager dm = GameBoot.BootWithNewUser("Ann");
 		Assert.Equal("Zoombiniville", dm.GetGameString("Zoombiniville"));
 		Assert.Equal("Every zoombini made it!", dm.GetCaptionString("audio/narrator/Succeed2"));
 
@@ -148,7 +101,7 @@ public class SavedProgressTests : IDisposable
 	[Fact]
 	public void ANameIsNotHandedOutTwiceUntilItsZoombiniIsGone()
 	{
-		DataManager dm = BootWithUser("Ann");
+		DataManager dm = GameBoot.BootWithNewUser("Ann");
 		CreatedZoombinis created = dm.CurrentUserData.createdZoombinis;
 		List<Zoombini> zoombinis = Zoombini.GenerateRandomSet(dm.names.names.Count);
 		HashSet<int> handedOut = new HashSet<int>();

@@ -59,12 +59,6 @@ public class ShellTests : IDisposable
 		return null;
 	}
 
-	static void AssertLoaded(Module m)
-	{
-		GameHost.RunFrames(2);
-		Assert.Equal(GameBoot.Scene(m), Application.loadedLevelName);
-	}
-
 	static UserData Saved(string user)
 	{
 		return new UserData(JSONNode.LoadFromBase64(PlayerPrefs.GetString("user_" + user)));
@@ -115,9 +109,7 @@ public class ShellTests : IDisposable
 
 	static List<int> StartJourney(DataManager dm)
 	{
-		List<int> ids = dm.SaveZoombinisFromCreator(Zoombini.GenerateRandomSet(16));
-		dm.BreakCamp(Module.ZoombiniIsle, 0);
-		AssertLoaded(Module.CliffScene);
+		List<int> ids = JourneyParty.LeaveIsle(dm);
 		dm.GetNextPuzzleOnPath(true);
 		return ids;
 	}
@@ -133,7 +125,7 @@ public class ShellTests : IDisposable
 
 		TypeName("Cleo");
 		Assert.True(UiClicks.Click(SceneFields.Get<Button>(NewGame, "_startButton")));
-		AssertLoaded(Module.ZoombiniIsle);
+		GameBoot.AssertLoaded(Module.ZoombiniIsle);
 		Assert.Equal("Cleo", Dm.CurrentUserName);
 		Assert.Equal(new List<string> { "Ann", "Cleo" }, Dm.GetUserNames());
 		Assert.Equal(0, Dm.CurrentUserData.createdZoombinis.CountZoombinis());
@@ -179,7 +171,7 @@ public class ShellTests : IDisposable
 		Assert.Equal(3, Chooser.GetComponentsInChildren<NameToggle>().Length);
 		Assert.True(UiClicks.Click(UserToggle("Bob").GetComponent<Toggle>()));
 		Assert.True(UiClicks.Click(ChooserButton("_startButton")));
-		AssertLoaded(Module.AllergicCliffs);
+		GameBoot.AssertLoaded(Module.AllergicCliffs);
 		Assert.Equal("Bob", dm.CurrentUserName);
 		Assert.Equal(16, dm.CurrentUserData.currentParty.CountParty());
 		Assert.True(SoundManager.instance.SfxMuted);
@@ -220,15 +212,12 @@ public class ShellTests : IDisposable
 		DataManager dm = GameBoot.BootWithNewUser("Ann");
 		List<int> ids = StartJourney(dm);
 		dm.MapInterstitialDone();
-		AssertLoaded(Module.AllergicCliffs);
+		GameBoot.AssertLoaded(Module.AllergicCliffs);
 		dm.PuzzleDone(new List<int> { ids[3] });
-		AssertLoaded(Module.MapInterstitial);
+		GameBoot.AssertLoaded(Module.MapInterstitial);
 		GameHost.RunFrames(2);
 
-		EngineLoop.ResetWorld();
-		PlayerPrefs.FilePath = _boot.prefsPath;
-		GameHost.Boot();
-		GameHost.RunSeconds(4f);
+		_boot.Relaunch();
 		Assert.Null(Dm.CurrentUserData);
 		HUDController.Instance.ShowUserManagement(UserManagementMode.LOAD_REQUIRED);
 		UiClicks.Click(UserToggle("Ann").GetComponent<Toggle>());
@@ -295,11 +284,11 @@ public class ShellTests : IDisposable
 		Assert.False(scene.pathLabels[1].label.gameObject.activeSelf);
 
 		Assert.True(UiClicks.Tap(scene.places[Module.ShelterRock].gameObject));
-		AssertLoaded(Module.ShelterRock);
+		GameBoot.AssertLoaded(Module.ShelterRock);
 		GameBoot.LoadModule(Module.Map);
 		UiClicks.Tap(MapScene.Last.practiceButton.gameObject);
 		Assert.True(UiClicks.Tap(MapScene.Last.places[Module.Toads].gameObject));
-		AssertLoaded(Module.Toads);
+		GameBoot.AssertLoaded(Module.Toads);
 	}
 
 	[Fact]
@@ -362,11 +351,11 @@ public class ShellTests : IDisposable
 		MapScene scene = BootToMap("Ann");
 		OpenChangeUser(scene);
 		Assert.True(UiClicks.Click(ViewIntroButton(Chooser)));
-		AssertLoaded(Module.Intro);
+		GameBoot.AssertLoaded(Module.Intro);
 		Assert.Equal(Module.Map, Dm.moduleAfterIntro);
 		Assert.True(IntroScene.Last.clickToSkip.activeSelf);
 		Assert.True(UiClicks.Click(IntroScene.Last.skipButton));
-		AssertLoaded(Module.Map);
+		GameBoot.AssertLoaded(Module.Map);
 	}
 
 	[Fact]
@@ -500,10 +489,10 @@ public class ShellTests : IDisposable
 		GameHost.RunSeconds(4f);
 		Assert.Equal(GameBoot.Scene(Module.ZoombiniIsle), Application.loadedLevelName);
 		MainController.Instance.PlayIntro();
-		AssertLoaded(Module.Intro);
+		GameBoot.AssertLoaded(Module.Intro);
 		Assert.True(IntroScene.Last.clickToSkip.activeSelf);
 		Assert.True(UiClicks.Click(IntroScene.Last.skipButton));
-		AssertLoaded(Module.ZoombiniIsle);
+		GameBoot.AssertLoaded(Module.ZoombiniIsle);
 	}
 
 	[Fact]
@@ -513,10 +502,10 @@ public class ShellTests : IDisposable
 		DataManager dm = GameBoot.BootWithNewUser("Ann");
 		StartJourney(dm);
 		dm.MapInterstitialDone();
-		AssertLoaded(Module.AllergicCliffs);
+		GameBoot.AssertLoaded(Module.AllergicCliffs);
 		dm.SetSFX(false);
 		dm.PuzzleDone();
-		AssertLoaded(Module.MapInterstitial);
+		GameBoot.AssertLoaded(Module.MapInterstitial);
 		Assert.Equal(1, Saved("Ann").currentIndexInPath);
 
 		InterstitialSet set = MapInterstitialScene.Last.controller.GetComponentInChildren<InterstitialSet>();
@@ -533,13 +522,13 @@ public class ShellTests : IDisposable
 		Transform walker = spots.GetControllerAtIndex(0).transform;
 		Assert.True(walker.position.x > -600f && walker.position.x < 0f);
 		GameHost.RunSeconds(7f);
-		AssertLoaded(Module.StoneColdCaves);
+		GameBoot.AssertLoaded(Module.StoneColdCaves);
 
 		dm.SetSFX(true);
 		dm.PuzzleDone();
-		AssertLoaded(Module.MapInterstitial);
+		GameBoot.AssertLoaded(Module.MapInterstitial);
 		GameHost.RunSeconds(1f);
-		AssertLoaded(Module.PizzaPass);
+		GameBoot.AssertLoaded(Module.PizzaPass);
 	}
 
 	[Fact]
@@ -551,19 +540,19 @@ public class ShellTests : IDisposable
 		dm.SetSFX(false);
 		dm.CurrentUserData.currentIndexInPath = 2;
 		dm.MapInterstitialDone();
-		AssertLoaded(Module.PizzaPass);
+		GameBoot.AssertLoaded(Module.PizzaPass);
 		dm.PuzzleDone();
-		AssertLoaded(Module.MapInterstitial);
+		GameBoot.AssertLoaded(Module.MapInterstitial);
 		GameHost.RunSeconds(0.5f);
 		Assert.True(UiClicks.Click(MapInterstitialScene.Last.screen));
-		AssertLoaded(Module.ShelterRock);
+		GameBoot.AssertLoaded(Module.ShelterRock);
 
 		dm.CurrentUserData.currentPath = 3;
 		dm.CurrentUserData.currentIndexInPath = 2;
 		dm.MapInterstitialDone();
-		AssertLoaded(Module.BubblewonderAbyss);
+		GameBoot.AssertLoaded(Module.BubblewonderAbyss);
 		dm.PuzzleDone();
-		AssertLoaded(Module.RoadToZoombiniville);
+		GameBoot.AssertLoaded(Module.RoadToZoombiniville);
 	}
 
 	[Fact]

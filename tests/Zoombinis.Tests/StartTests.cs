@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
@@ -45,48 +44,21 @@ public class ProbeSceneObject : MonoBehaviour
 
 public class StartTests : IDisposable
 {
-	readonly string _prefs;
-	readonly ModuleLookup _lookup;
-
-	public StartTests()
-	{
-		EngineLoop.ResetWorld();
-		_prefs = Path.Combine(Path.GetTempPath(), "zoombinis-start-" + Guid.NewGuid().ToString("N") + ".json");
-		PlayerPrefs.FilePath = _prefs;
-		Resources.RootPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-		_lookup = Resources.Load<ModuleLookup>("Main/ModuleLookup");
-	}
+	readonly GameBoot _boot = new GameBoot();
 
 	public void Dispose()
 	{
-		EngineLoop.ResetWorld();
-		File.Delete(_prefs);
-	}
-
-	string Scene(Module m)
-	{
-		return _lookup.GetSceneNameForModule(m);
-	}
-
-	void MarkIntroPlayed()
-	{
-		UserNames names = new UserNames();
-		names.havePlayedIntro = true;
-		PlayerPrefs.SetFloat("saveVersion", 0.4938f);
-		PlayerPrefs.SetString("usernames", names.ToJSON().SaveToBase64());
+		_boot.Dispose();
 	}
 
 	ProbeModule BootIntoModuleWithUser(Module m)
 	{
-		Application.RegisterScene(Scene(m), delegate()
+		GameBoot.RegisterModule(m, delegate()
 		{
 			GameObject go = new GameObject("Probe");
 			go.AddComponent<ProbeModule>().other = new GameObject("Other").AddComponent<ProbeSceneObject>();
 		});
-		MarkIntroPlayed();
-		GameHost.Boot();
-		GameHost.RunSeconds(4f);
-		DataManager.Instance.AddNewUsername("Ann");
+		GameBoot.BootWithNewUser("Ann");
 		MainController.Instance.LoadModule(m);
 		GameHost.RunFrames(3);
 		return (ProbeModule)MainController.Instance.ActiveModule;
@@ -103,26 +75,10 @@ public class StartTests : IDisposable
 		return Field<GameObject>(group, name).GetComponent<Button>();
 	}
 
-	static void ClickDialogButton(DialogBoxController dialog, int index)
-	{
-		Field<List<Button>>(dialog, "_buttons")[index].onClick.Invoke();
-	}
-
 	[Fact]
 	public void FirstLaunchGoesFromSplashToMainSceneToIntroAndOnToTheIsle()
 	{
-		Application.RegisterScene(Scene(Module.Intro), delegate()
-		{
-			GameObject go = new GameObject("Intro");
-			IntroController intro = go.AddComponent<IntroController>();
-			GameObject video = new GameObject("Video");
-			video.transform.SetParent(go.transform, false);
-			video.SetActive(false);
-			GameObject skip = new GameObject("ClickToSkip");
-			skip.transform.SetParent(go.transform, false);
-			SceneFields.Set(intro, "_videoObject", video);
-			SceneFields.Set(intro, "_clickToSkip", skip);
-		});
+		IntroScene.Register();
 		GameHost.Boot();
 		GameHost.RunSeconds(3f);
 		Assert.Equal(GameHost.SPLASH_SCENE, Application.loadedLevelName);
@@ -130,31 +86,31 @@ public class StartTests : IDisposable
 
 		GameHost.RunSeconds(1f);
 		Assert.NotNull(MainController.Instance);
-		Assert.Equal(Scene(Module.Intro), Application.loadedLevelName);
+		Assert.Equal(GameBoot.Scene(Module.Intro), Application.loadedLevelName);
 		Assert.IsType<IntroController>(MainController.Instance.ActiveModule);
 		Assert.False(DataManager.Instance.HavePlayedIntro());
 
 		GameHost.RunSeconds(6f);
 		Assert.True(DataManager.Instance.HavePlayedIntro());
-		Assert.Equal(Scene(Module.ZoombiniIsle), Application.loadedLevelName);
+		Assert.Equal(GameBoot.Scene(Module.ZoombiniIsle), Application.loadedLevelName);
 		Assert.NotNull(HUDController.Instance);
 	}
 
 	[Fact]
 	public void LaunchAfterTheIntroWasPlayedGoesToTheIsle()
 	{
-		MarkIntroPlayed();
+		GameBoot.MarkIntroPlayed();
 		GameHost.Boot();
 		GameHost.RunSeconds(4f);
-		Assert.Equal(Scene(Module.ZoombiniIsle), Application.loadedLevelName);
+		Assert.Equal(GameBoot.Scene(Module.ZoombiniIsle), Application.loadedLevelName);
 	}
 
 	[Fact]
 	public void LoadModuleLoadsTheSceneKeepsTheShellCountsTheVisitAndSaves()
 	{
 		GameObject[] isleObject = new GameObject[1];
-		Application.RegisterScene(Scene(Module.ZoombiniIsle), delegate() { isleObject[0] = new GameObject("IsleObject"); });
-		MarkIntroPlayed();
+		GameBoot.RegisterModule(Module.ZoombiniIsle, delegate() { isleObject[0] = new GameObject("IsleObject"); });
+		GameBoot.MarkIntroPlayed();
 		GameHost.Boot();
 		GameHost.RunSeconds(4f);
 		Assert.NotNull(isleObject[0]);
@@ -164,13 +120,13 @@ public class StartTests : IDisposable
 		Assert.True(MainController.Instance.ModuleIsLoading);
 		GameHost.RunFrames(2);
 		Assert.False(MainController.Instance.ModuleIsLoading);
-		Assert.Equal(Scene(Module.Map), Application.loadedLevelName);
+		Assert.Equal(GameBoot.Scene(Module.Map), Application.loadedLevelName);
 		Assert.True(isleObject[0] == null);
 		Assert.NotNull(DataManager.Instance);
 		Assert.NotNull(HUDController.Instance);
 		Assert.Equal(1, DataManager.Instance.CurrentUserData.visitedModules.CountVisitsJourneyMode(Module.Map));
 
-		PlayerPrefs.FilePath = _prefs;
+		PlayerPrefs.FilePath = _boot.prefsPath;
 		UserData saved = new UserData(JSONNode.LoadFromBase64(PlayerPrefs.GetString("user_Ann")));
 		Assert.Equal(1, saved.visitedModules.CountTotalVisits(Module.Map));
 	}
@@ -201,7 +157,7 @@ public class StartTests : IDisposable
 		Assert.Equal(hint, Field<Text>(help, "_messageText").text);
 		Assert.Equal(0f, Time.timeScale);
 
-		ClickDialogButton(help, 0);
+		UiClicks.ClickDialogButton(help, 0);
 		Assert.False(HUDController.Instance.IsHelpVisible());
 		Assert.Equal(1f, Time.timeScale);
 	}
@@ -221,21 +177,21 @@ public class StartTests : IDisposable
 
 		HudButton("_mapButton").onClick.Invoke();
 		Assert.True(dialog.gameObject.activeSelf);
-		ClickDialogButton(dialog, 1);
+		UiClicks.ClickDialogButton(dialog, 1);
 		GameHost.RunFrames(2);
 		Assert.False(dialog.gameObject.activeSelf);
-		Assert.Equal(Scene(Module.AllergicCliffs), Application.loadedLevelName);
+		Assert.Equal(GameBoot.Scene(Module.AllergicCliffs), Application.loadedLevelName);
 		Assert.Equal(3, user.currentParty.CountParty());
 
 		HudButton("_mapButton").onClick.Invoke();
-		ClickDialogButton(dialog, 0);
+		UiClicks.ClickDialogButton(dialog, 0);
 		Assert.True(probe.quitLogged);
 		GameHost.RunFrames(2);
-		Assert.Equal(Scene(Module.Map), Application.loadedLevelName);
+		Assert.Equal(GameBoot.Scene(Module.Map), Application.loadedLevelName);
 		Assert.Equal(0, user.currentParty.CountParty());
 		Assert.Equal(new List<int>() { 4, 5, 6 }, user.creatorParty.IDs);
 
-		PlayerPrefs.FilePath = _prefs;
+		PlayerPrefs.FilePath = _boot.prefsPath;
 		UserData saved = new UserData(JSONNode.LoadFromBase64(PlayerPrefs.GetString("user_Ann")));
 		Assert.Equal(0, saved.currentParty.CountParty());
 		Assert.Equal(3, saved.creatorParty.CountParty());

@@ -5,8 +5,6 @@ using Xunit;
 
 public class StoneColdCavesTests : IDisposable
 {
-	// the dragged zoombini hangs this far below the pointer
-	const float Lift = 225f;
 	// a reject point scatters the zoombini up to 41 units each way
 	const float Scatter = 60f;
 
@@ -131,48 +129,18 @@ public class StoneColdCavesTests : IDisposable
 
 	static List<Zoombini> Party(int count)
 	{
-		UnityEngine.Random.InitState(11);
-		return Zoombini.GenerateRandomSet(count);
+		return ZoombiniParts.RandomSet(count, 11);
 	}
 
 	// A new user's party on path 0 at the caves (its second puzzle) at the given level.
 	static List<int> Arrive(List<Zoombini> party, int level, float seconds = 3f)
 	{
-		GameBoot.BootWithNewUser("Ann");
-		List<int> ids = JourneyParty.Set(party, 0, 1, level);
-		GameBoot.LoadModule(Module.StoneColdCaves, seconds);
-		return ids;
-	}
-
-	static List<ZoombiniController> Waiting(DestinationGroup group)
-	{
-		List<ZoombiniController> list = new List<ZoombiniController>();
-		foreach (MultipartBodyController m in group.Occupants)
-		{
-			if (m != null)
-			{
-				list.Add((ZoombiniController)m);
-			}
-		}
-		return list;
+		return JourneyParty.Arrive(party, Module.StoneColdCaves, 0, 1, level, seconds);
 	}
 
 	static void DropOn(ZoombiniController zc, Lane lane)
 	{
-		ZoombiniParts.DragTo(zc, lane.drop.transform.position + new Vector3(0f, Lift, 0f));
-	}
-
-	static bool RunUntil(Func<bool> done, float seconds)
-	{
-		for (int i = 0; i < Mathf.CeilToInt(seconds / GameHost.FRAME_TIME); i++)
-		{
-			if (done())
-			{
-				return true;
-			}
-			GameHost.RunFrames(1);
-		}
-		return done();
+		ZoombiniParts.DropAt(zc, lane.drop.transform.position);
 	}
 
 	static bool Left()
@@ -208,7 +176,7 @@ public class StoneColdCavesTests : IDisposable
 	public void AfterTheIntrosAZoombiniOnAPathWhoseTrollsBothAcceptItEntersThatCaveAndAllPassedBringsTheSuccessNarration()
 	{
 		Arrive(Party(3), 0, 0.2f);
-		List<ZoombiniController> party = Waiting(_intro);
+		List<ZoombiniController> party = ZoombiniParts.In(_intro);
 		Assert.Equal(3, party.Count);
 		Assert.All(party, zc => Assert.False(zc.Draggable));
 		CaveTrollController[] trolls = { _upper, _lower, _left, _right };
@@ -241,22 +209,22 @@ public class StoneColdCavesTests : IDisposable
 		List<int> ids = Arrive(Party(4), 0);
 		CaveTrollController refuser = _upper.GateKeeper.RejectAll ? _upper : _lower;
 		Lane lane = _lanes.Find(l => l.first == refuser);
-		ZoombiniController zc = Waiting(_intro)[0];
+		ZoombiniController zc = ZoombiniParts.In(_intro)[0];
 
 		DropOn(zc, lane);
-		Assert.True(RunUntil(() => Label(refuser) == "stomp", 2f));
-		Assert.True(RunUntil(() => _paths.Clip.currentLabel == lane.drop._firstRejectPath, 2f));
+		Assert.True(GameBoot.RunUntil(() => Label(refuser) == "stomp", 2f));
+		Assert.True(GameBoot.RunUntil(() => _paths.Clip.currentLabel == lane.drop._firstRejectPath, 2f));
 		float top = zc.transform.position.y;
-		Assert.True(RunUntil(() => _paths.Clip.currentLabel == lane.drop._firstRejectPath + "_end", 2f));
+		Assert.True(GameBoot.RunUntil(() => _paths.Clip.currentLabel == lane.drop._firstRejectPath + "_end", 2f));
 		Assert.True(zc.transform.position.y < top - 100f);
-		Assert.True(RunUntil(() => zc.Draggable, 4f));
+		Assert.True(GameBoot.RunUntil(() => zc.Draggable, 4f));
 		AssertAtRejectPoint(zc, lane);
 		Assert.StartsWith("reject", Label(refuser));
 
 		for (int refusal = 2; refusal < 16; refusal++)
 		{
 			DropOn(zc, lane);
-			Assert.True(RunUntil(() => zc.Draggable, 5f));
+			Assert.True(GameBoot.RunUntil(() => zc.Draggable, 5f));
 			AssertAtRejectPoint(zc, lane);
 			Assert.Equal(refusal >= 12, (_caveIn.Clip.currentLabel ?? "").StartsWith("small_rocks"));
 			Assert.False(Hud.Button("Arrow").interactable);
@@ -267,16 +235,16 @@ public class StoneColdCavesTests : IDisposable
 		Assert.True(Hud.Button("Arrow").interactable);
 
 		Assert.All(_lanes, l => Assert.False(l.drop.DropEnabled));
-		Assert.All(Waiting(_intro), z => Assert.False(z.Draggable));
-		ZoombiniController other = Waiting(_intro)[1];
+		Assert.All(ZoombiniParts.In(_intro), z => Assert.False(z.Draggable));
+		ZoombiniController other = ZoombiniParts.In(_intro)[1];
 		Vector3 home = other.transform.position;
 		DropOn(other, LaneFor(other, true));
 		GameHost.RunSeconds(3f);
 		Assert.Equal(home, other.transform.position);
-		Assert.All(_lanes, l => Assert.Empty(Waiting(l.cave)));
+		Assert.All(_lanes, l => Assert.Empty(ZoombiniParts.In(l.cave)));
 
 		Assert.True(Hud.PressArrow());
-		Assert.True(RunUntil(Left, 3f));
+		Assert.True(GameBoot.RunUntil(Left, 3f));
 		Assert.Equal(GameBoot.Scene(Module.MapInterstitial), Application.loadedLevelName);
 		Assert.Equal(0, DataManager.Instance.CurrentUserData.currentParty.CountParty());
 		List<int> camp = new List<int>(DataManager.Instance.CurrentUserData.creatorParty.IDs);
@@ -309,7 +277,7 @@ public class StoneColdCavesTests : IDisposable
 		all.AddRange(heightTraits);
 		HashSet<int> attributes = new HashSet<int>();
 		HashSet<string> traits = new HashSet<string>();
-		List<ZoombiniController> party = Waiting(_intro);
+		List<ZoombiniController> party = ZoombiniParts.In(_intro);
 		foreach (ZoombiniAttribute a in all)
 		{
 			attributes.Add(a.AttributeID);
@@ -351,8 +319,8 @@ public class StoneColdCavesTests : IDisposable
 		ZoombiniController refused = party[1];
 		Lane wrong = _lanes.Find(l => l.first == chosen[refused].first && l != chosen[refused]);
 		DropOn(refused, wrong);
-		Assert.True(RunUntil(() => Label(wrong.second) == "stomp", 3f));
-		Assert.True(RunUntil(() => refused.Draggable, 5f));
+		Assert.True(GameBoot.RunUntil(() => Label(wrong.second) == "stomp", 3f));
+		Assert.True(GameBoot.RunUntil(() => refused.Draggable, 5f));
 		AssertAtRejectPoint(refused, wrong);
 	}
 
@@ -360,7 +328,7 @@ public class StoneColdCavesTests : IDisposable
 	public void LeavingPlaysATrollsOutroAndHandsOnEachZoombiniLeftBehindOnce()
 	{
 		List<int> ids = Arrive(Party(4), 0);
-		List<ZoombiniController> party = Waiting(_intro);
+		List<ZoombiniController> party = ZoombiniParts.In(_intro);
 		ZoombiniController passed = party[0];
 		ZoombiniController walking = party[1];
 		ZoombiniController queued = party[2];
@@ -379,7 +347,7 @@ public class StoneColdCavesTests : IDisposable
 		Assert.Equal(GameBoot.Scene(Module.StoneColdCaves), Application.loadedLevelName);
 		Assert.Single(Array.FindAll(new[] { _upper, _lower, _left, _right }, t => Label(t).StartsWith("end")));
 		Assert.Contains(_lanes, l => l.exit.Contains(passed));
-		Assert.True(RunUntil(Left, 2f));
+		Assert.True(GameBoot.RunUntil(Left, 2f));
 		Assert.Equal(GameBoot.Scene(Module.MapInterstitial), Application.loadedLevelName);
 
 		UserData user = DataManager.Instance.CurrentUserData;

@@ -168,16 +168,7 @@ public class ToadsTests : IDisposable
 			JourneyParty.Set(Zoombini.GenerateRandomSet(partySize), 1, 1, level);
 		}
 		GameBoot.LoadModule(Module.Toads);
-		Assert.True(RunUntil(() => ToadsController.IsLevelStarted && _toads.TrueForAll(t => t.Draggable), 10f));
-	}
-
-	static bool RunUntil(Func<bool> done, float seconds)
-	{
-		for (float t = 0f; t < seconds && !done(); t += GameHost.FRAME_TIME)
-		{
-			GameHost.RunFrames(1);
-		}
-		return done();
+		Assert.True(GameBoot.RunUntil(() => ToadsController.IsLevelStarted && _toads.TrueForAll(t => t.Draggable), 10f));
 	}
 
 	// The player's drag of a toad onto a point: the hand holds the toad above the point by the art's drag offset.
@@ -276,7 +267,7 @@ public class ToadsTests : IDisposable
 		Assert.Equal(1, _intro.CountFilledSlots());
 
 		Drag(toad, _entries[entry].transform.position);
-		Assert.True(RunUntil(() => _exit.CountFilledSlots() == 1 && toad.Draggable, 30f));
+		Assert.True(GameBoot.RunUntil(() => _exit.CountFilledSlots() == 1 && toad.Draggable, 30f));
 		Assert.True(ToadsTileMovementController.CanOccupyTile(toad.TileType, 0, entry));
 		Drag(toad, _entries[entry].transform.position);
 		Assert.Equal(home, toad.transform.position);
@@ -292,13 +283,13 @@ public class ToadsTests : IDisposable
 		Vector3 home = toad.transform.position;
 
 		Drag(toad, _entries[entry].transform.position);
-		Assert.True(RunUntil(() => _exit.CountFilledSlots() == 1 && toad.Draggable && !Navigating(toad), 30f));
+		Assert.True(GameBoot.RunUntil(() => _exit.CountFilledSlots() == 1 && toad.Draggable && !Navigating(toad), 30f));
 		Assert.Equal(home, toad.transform.position);
 		Assert.Equal(1, toad.TimesUsed);
 		Assert.True(toad.gameObject.activeSelf);
 
 		Drag(toad, _entries[entry].transform.position);
-		Assert.True(RunUntil(() => !toad.gameObject.activeSelf, 30f));
+		Assert.True(GameBoot.RunUntil(() => !toad.gameObject.activeSelf, 30f));
 		Assert.Equal(WaterPoint, toad.transform.position);
 		Assert.Equal(2, toad.TimesUsed);
 		Assert.Equal(2, _exit.CountFilledSlots());
@@ -379,7 +370,7 @@ public class ToadsTests : IDisposable
 		Assert.Equal(level == 2 ? 2 : 3, markers);
 
 		CrabController crab = null;
-		Assert.True(RunUntil(() => (crab = _crabs.Find(c => Navigating(c) && c._isNavigatingGrid)) != null, 30f));
+		Assert.True(GameBoot.RunUntil(() => (crab = _crabs.Find(c => Navigating(c) && c._isNavigatingGrid)) != null, 30f));
 		Assert.Equal(0, crab._currentTile.y);
 		Assert.Equal(1, crabGrid._crabStartLocations[crab._currentTile.x]);
 		int first = crab._crabGridType == ToadsTileMovementEntity.CrabGridType.LILY ? 0 : crab._crabGridType == ToadsTileMovementEntity.CrabGridType.FLOWER ? 4 : 7;
@@ -388,7 +379,7 @@ public class ToadsTests : IDisposable
 
 		List<MathfEx.IntVector2> walked = new List<MathfEx.IntVector2>();
 		List<CrabController> available = SceneFields.Get<List<CrabController>>(_tc, "_availableCrabs");
-		Assert.True(RunUntil(delegate()
+		Assert.True(GameBoot.RunUntil(delegate()
 		{
 			if (crab._isNavigatingGrid)
 			{
@@ -418,13 +409,13 @@ public class ToadsTests : IDisposable
 		ToadController toad = ToadWithAPath(out entry);
 		Assert.False(Hud.PressArrow());
 		Drag(toad, _entries[entry].transform.position);
-		Assert.True(RunUntil(() => _exit.CountFilledSlots() == 1, 20f));
+		Assert.True(GameBoot.RunUntil(() => _exit.CountFilledSlots() == 1, 20f));
 		int crossed = ((ZoombiniController)_exit.GetControllersForAll()[0]).Data.id;
 		onShore.Remove(crossed);
 
 		GameHost.RunFrames(1);
 		Assert.True(Hud.PressArrow());
-		Assert.True(RunUntil(() => Application.loadedLevelName == GameBoot.Scene(Module.MapInterstitial), 20f));
+		Assert.True(GameBoot.RunUntil(() => Application.loadedLevelName == GameBoot.Scene(Module.MapInterstitial), 20f));
 		UserData user = DataManager.Instance.CurrentUserData;
 		Assert.Equal(1, user.currentParty.CountParty());
 		Assert.Contains(crossed, user.currentParty.IDs);

@@ -8,8 +8,6 @@ using Xunit;
 
 public class ZoombiniIsleTests : IDisposable
 {
-	// the dragged zoombini hangs this far below the pointer
-	static readonly Vector3 Lift = new Vector3(0f, 225f, 0f);
 	// the dice spawn a zoombini every 1.55 s; the last one then walks to its slot
 	const float FillTime = 16 * 1.55f + 3f;
 	static readonly Vector3 CaveDoor = new Vector3(-700f, 100f, 0f);
@@ -379,11 +377,11 @@ public class ZoombiniIsleTests : IDisposable
 		ZoombiniController second = Member(s, 1);
 
 		Vector3 home = second.transform.position;
-		ZoombiniParts.DragTo(second, new Vector3(0f, 200f, 0f) + Lift);
+		ZoombiniParts.DropAt(second, new Vector3(0f, 200f, 0f));
 		Assert.Equal(home, second.transform.position);
 		Assert.Equal(2, s.party.CountFilledSlots());
 
-		ZoombiniParts.DragTo(first, CaveDoor + Lift);
+		ZoombiniParts.DropAt(first, CaveDoor);
 		GameHost.RunSeconds(2f);
 		Assert.True(first == null);
 		Assert.Equal(1, s.party.CountFilledSlots());
@@ -471,7 +469,7 @@ public class ZoombiniIsleTests : IDisposable
 			Assert.Equal(s.party.GetSlotPosition(i), Member(s, i).transform.position);
 		}
 
-		ZoombiniParts.DragTo(Member(s, 1), CaveDoor + Lift);
+		ZoombiniParts.DropAt(Member(s, 1), CaveDoor);
 		Assert.Equal(2, s.party.CountFilledSlots());
 		Assert.Null(dm.CurrentUserData.createdZoombinis.GetZoombiniByID(ids[1]));
 		Assert.Equal(new List<int> { ids[0], ids[2] }, dm.CurrentUserData.creatorParty.IDs);

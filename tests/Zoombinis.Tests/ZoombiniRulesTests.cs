@@ -1,36 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
 public class ZoombiniRulesTests : IDisposable
 {
-	readonly string _prefs;
-
-	public ZoombiniRulesTests()
-	{
-		EngineLoop.ResetWorld();
-		_prefs = Path.Combine(Path.GetTempPath(), "zoombinis-rules-" + Guid.NewGuid().ToString("N") + ".json");
-		PlayerPrefs.FilePath = _prefs;
-		Resources.RootPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-	}
+	readonly GameBoot _boot = new GameBoot();
 
 	public void Dispose()
 	{
-		EngineLoop.ResetWorld();
-		File.Delete(_prefs);
-	}
-
-	static Zoombini Make(int hair, int eyes, int nose, int feet)
-	{
-		Zoombini z = new Zoombini();
-		z.hair = hair;
-		z.eyes = eyes;
-		z.nose = nose;
-		z.feet = feet;
-		return z;
+		_boot.Dispose();
 	}
 
 	[Fact]
@@ -76,7 +56,7 @@ public class ZoombiniRulesTests : IDisposable
 		}
 		List<Zoombini> last = Zoombini.GenerateRandomSet(3, all);
 		Assert.Single(last);
-		Assert.True(Zoombini.CheckAppearanceEquality(Make(0, 0, 0, 0), last[0]));
+		Assert.True(Zoombini.CheckAppearanceEquality(ZoombiniParts.Make(0, 0, 0, 0, -1), last[0]));
 
 		List<Zoombini> practice = Zoombini.GenerateRandomSetFreeplay(16);
 		for (int i = 0; i < practice.Count; i++)
@@ -97,7 +77,7 @@ public class ZoombiniRulesTests : IDisposable
 		}
 		Assert.Equal(625, codes.Count);
 
-		Zoombini saved = Make(1, 2, 3, 4);
+		Zoombini saved = ZoombiniParts.Make(1, 2, 3, 4, -1);
 		saved.id = 12;
 		saved.name_id = 40;
 		JSONArray array = new JSONArray();
@@ -162,51 +142,26 @@ public class ZoombiniRulesTests : IDisposable
 		public GameObject slot;
 	}
 
-	static GameObject At(string name, Vector3 position)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.position = position;
-		return go;
-	}
-
 	static DragScene BootIntoDragScene()
 	{
 		DragScene scene = new DragScene();
-		string isle = Resources.Load<ModuleLookup>("Main/ModuleLookup").GetSceneNameForModule(Module.ZoombiniIsle);
-		Application.RegisterScene(isle, delegate()
+		GameBoot.RegisterModule(Module.ZoombiniIsle, delegate()
 		{
-			GameObject drop = At("DropZone", new Vector3(300f, 0f, 0f));
-			drop.layer = LayerMask.NameToLayer("DropTarget");
-			drop.AddComponent<BoxCollider2D>().size = new Vector2(100f, 100f);
-			scene.target = drop.AddComponent<DropTargetController>();
-
-			iTweenPath path = At("Path", Vector3.zero).AddComponent<iTweenPath>();
-			path.pathName = "IntoGroup";
-			path.nodes = new List<Vector3> { new Vector3(300f, 0f, 0f), new Vector3(400f, -100f, 0f) };
-
-			scene.slot = At("Slot0", new Vector3(500f, -100f, 0f));
-			DestinationGroup.Slot slot = new DestinationGroup.Slot();
-			slot.marker = scene.slot;
-			slot.pathName = "IntoGroup";
-			scene.group = At("Group", Vector3.zero).AddComponent<DestinationGroup>();
-			SceneFields.Set(scene.group, "_slots", new List<DestinationGroup.Slot> { slot });
+			scene.target = DropTargets.Add<DropTargetController>("DropZone", new Vector3(300f, 0f, 0f), new Vector2(100f, 100f));
+			DropTargets.Path("IntoGroup", new Vector3(300f, 0f, 0f), new Vector3(400f, -100f, 0f));
+			scene.group = DropTargets.Group("Group", "IntoGroup", new Vector3(500f, -100f, 0f));
+			scene.slot = scene.group.SlotAtIndex(0).marker;
 		});
-		UserNames names = new UserNames();
-		names.havePlayedIntro = true;
-		PlayerPrefs.SetFloat("saveVersion", 0.4938f);
-		PlayerPrefs.SetString("usernames", names.ToJSON().SaveToBase64());
+		GameBoot.MarkIntroPlayed();
 		GameHost.Boot();
 		GameHost.RunSeconds(4f);
-		Assert.Equal(isle, Application.loadedLevelName);
+		Assert.Equal(GameBoot.Scene(Module.ZoombiniIsle), Application.loadedLevelName);
 		return scene;
 	}
 
 	static ZoombiniController SpawnZoombini(Vector3 position)
 	{
-		GameObject prefab = Resources.Load("Main/ZoombiniController") as GameObject;
-		ZoombiniController zc = GameObject.Instantiate(prefab).GetComponent<ZoombiniController>();
-		zc.transform.position = position;
-		zc.InitWithData(Make(1, 2, 3, 4));
+		ZoombiniController zc = ZoombiniParts.Spawn(ZoombiniParts.Make(1, 2, 3, 4, -1), position);
 		GameHost.RunFrames(1);
 		return zc;
 	}

@@ -396,6 +396,7 @@ public class StoneRiseController : ModuleControllerBase {
 				map = new ZoombiniSimilarityMap(_zoombinis);
 				map.PrioritizeZoombinisAsLeastConnected(empty);
 				empty.Clear();
+				solvable.Clear();
 			}
 
 			while (map.MoreSimilaritiesExist()) {
@@ -503,6 +504,7 @@ public class StoneRiseController : ModuleControllerBase {
 				map.PrioritizeZoombinisAsMostConnected(excess);
 				excess.Clear();
 				solvablePairs.Clear();
+				solvableTrios.Clear();
 			}
 
 			while (map.MoreSimilaritiesExist()) {

@@ -46,4 +46,17 @@ public static class DropTargets
 		}
 		return points;
 	}
+
+	public static List<T> Occupants<T>(DestinationGroup group) where T : MultipartBodyController
+	{
+		List<T> list = new List<T>();
+		foreach (MultipartBodyController m in group.Occupants)
+		{
+			if (m != null)
+			{
+				list.Add((T)m);
+			}
+		}
+		return list;
+	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using Xunit;
 
 // Boots the game as the host does, with PlayerPrefs in a temporary file; a test class makes one in its constructor and disposes it.
 public class GameBoot : IDisposable
@@ -10,6 +11,7 @@ public class GameBoot : IDisposable
 	public GameBoot()
 	{
 		EngineLoop.ResetWorld();
+		UnityEngine.Random.InitState(1);
 		prefsPath = Path.Combine(Path.GetTempPath(), "zoombinis-test-" + Guid.NewGuid().ToString("N") + ".json");
 		PlayerPrefs.FilePath = prefsPath;
 		Resources.RootPath = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -19,6 +21,15 @@ public class GameBoot : IDisposable
 	{
 		EngineLoop.ResetWorld();
 		File.Delete(prefsPath);
+	}
+
+	// The game quit and launched again on the same saved PlayerPrefs.
+	public void Relaunch()
+	{
+		EngineLoop.ResetWorld();
+		PlayerPrefs.FilePath = prefsPath;
+		GameHost.Boot();
+		GameHost.RunSeconds(4f);
 	}
 
 	public static string Scene(Module m)
@@ -55,6 +66,24 @@ public class GameBoot : IDisposable
 	{
 		MainController.Instance.LoadModule(m);
 		GameHost.RunSeconds(seconds);
+	}
+
+	// Runs frames until done() holds; false if it still does not after the seconds.
+	public static bool RunUntil(Func<bool> done, float seconds)
+	{
+		int frames = Mathf.CeilToInt(seconds / GameHost.FRAME_TIME);
+		for (int i = 0; i < frames && !done(); i++)
+		{
+			GameHost.RunFrames(1);
+		}
+		return done();
+	}
+
+	// Two frames on, the module's scene is the loaded one.
+	public static void AssertLoaded(Module m)
+	{
+		GameHost.RunFrames(2);
+		Assert.Equal(Scene(m), Application.loadedLevelName);
 	}
 
 	public static GameObject At(string name, Vector3 position, Transform parent = null)

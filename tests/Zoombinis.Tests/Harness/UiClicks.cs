@@ -43,6 +43,15 @@ public static class UiClicks
 		return true;
 	}
 
+	// A press and release of the mouse anywhere (as to skip an intro).
+	public static void ClickAnywhere()
+	{
+		Input.SetMouseButton(0, true);
+		GameHost.RunFrames(1);
+		Input.SetMouseButton(0, false);
+		GameHost.RunFrames(1);
+	}
+
 	// The dialog box's button with this index, clicked (the HUD's dialogs answer through their buttons).
 	public static bool ClickDialogButton(DialogBoxController dialog, int index)
 	{

@@ -4,6 +4,9 @@ using UnityEngine;
 // Zoombinis as the game makes them (the shipped ZoombiniController prefab), and the player's drag of one.
 public static class ZoombiniParts
 {
+	// the dragged zoombini hangs this far below the pointer
+	public const float Lift = 225f;
+
 	public static ZoombiniController Spawn(Zoombini data, Vector3 position)
 	{
 		GameObject prefab = Resources.Load("Main/ZoombiniController") as GameObject;
@@ -11,6 +14,12 @@ public static class ZoombiniParts
 		zc.transform.position = position;
 		zc.InitWithData(data);
 		return zc;
+	}
+
+	public static List<Zoombini> RandomSet(int count, int seed)
+	{
+		UnityEngine.Random.InitState(seed);
+		return Zoombini.GenerateRandomSet(count);
 	}
 
 	public static Zoombini Make(int hair, int eyes, int nose, int feet, int id = 0)
@@ -37,5 +46,16 @@ public static class ZoombiniParts
 		Input.SetMouseButton(0, false);
 		zc.SendMessage("OnMouseUp");
 		GameHost.RunFrames(1);
+	}
+
+	// The player's drop of the zoombini onto a point: the pointer is held Lift above it.
+	public static void DropAt(ZoombiniController zc, Vector3 at)
+	{
+		DragTo(zc, at + new Vector3(0f, Lift, 0f));
+	}
+
+	public static List<ZoombiniController> In(DestinationGroup group)
+	{
+		return DropTargets.Occupants<ZoombiniController>(group);
 	}
 }
