@@ -18,7 +18,7 @@ public static class Program
 		GameHost.Boot();
 		Stopwatch clock = Stopwatch.StartNew();
 		double last = 0;
-		for (int n = 0; (frames < 0 || n < frames) && !Application.quitRequested; n++)
+		for (int n = 0; frames < 0 || n < frames; n++)
 		{
 			double now = clock.Elapsed.TotalSeconds;
 			EngineLoop.RunFrame((float)Math.Max(now - last, 1.0 / 1000));

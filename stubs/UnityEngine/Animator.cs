@@ -1,22 +1,12 @@
-// Stand-in for Unity's UnityEngine.Animator and legacy Animation (no engine here): no state machine runs; Animator keeps its parameters, and Animation plays for a fixed short time.
+// Stand-in for Unity's UnityEngine.Animator and legacy Animation (no engine here): no state machine runs; Animator keeps its bools and triggers, and Animation plays for a fixed short time.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public class Animator : Behaviour
 	{
-		[SerializeField] RuntimeAnimatorController m_Controller;
 		readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
-		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
 		readonly HashSet<string> m_Triggers = new HashSet<string>();
-
-		public RuntimeAnimatorController runtimeAnimatorController
-		{
-			get { return m_Controller; }
-			set { m_Controller = value; }
-		}
-
-		public string lastPlayedState { get; private set; }
 
 		public void SetBool(string name, bool value) { m_Bools[name] = value; }
 
@@ -26,21 +16,13 @@ namespace UnityEngine
 			return m_Bools.TryGetValue(name, out v) && v;
 		}
 
-		public void SetFloat(string name, float value) { m_Floats[name] = value; }
-
-		public float GetFloat(string name)
-		{
-			float v;
-			return m_Floats.TryGetValue(name, out v) ? v : 0f;
-		}
+		public void SetFloat(string name, float value) { }
 
 		public void SetTrigger(string name) { m_Triggers.Add(name); }
 
 		public void ResetTrigger(string name) { m_Triggers.Remove(name); }
 
 		public bool IsTriggerSet(string name) { return m_Triggers.Contains(name); }
-
-		public void Play(string stateName) { lastPlayedState = stateName; }
 	}
 
 	public class Animation : Behaviour

@@ -7,7 +7,6 @@ namespace UnityEngine
 	public enum LogType
 	{
 		Error = 0,
-		Assert = 1,
 		Warning = 2,
 		Log = 3,
 		Exception = 4
@@ -27,8 +26,6 @@ namespace UnityEngine
 
 		public static string persistentDataPath { get { return Path.GetDirectoryName(PlayerPrefs.FilePath); } }
 
-		public static bool quitRequested { get; internal set; }
-
 		public static void LoadLevel(string name)
 		{
 			EngineLoop.RequestLevel(name);
@@ -37,12 +34,6 @@ namespace UnityEngine
 		public static void RegisterScene(string sceneName, Action builder)
 		{
 			EngineLoop.RegisterScene(sceneName, builder);
-		}
-
-		public static void Quit()
-		{
-			PlayerPrefs.Save();
-			quitRequested = true;
 		}
 
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)

@@ -1,23 +1,10 @@
 // Stand-in for Unity's asset types (no engine here): ScriptableObject, TextAsset and blank Sprite/Texture/Texture2D/Material/Mesh/AudioClip/RuntimeAnimatorController that keep what is set on them.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject
-		{
-			return (T)CreateInstance(typeof(T));
-		}
-
-		public static ScriptableObject CreateInstance(Type type)
-		{
-			ScriptableObject so = CreateRaw(type);
-			Enable(so);
-			return so;
-		}
-
 		internal static ScriptableObject CreateRaw(Type type)
 		{
 			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
@@ -74,32 +61,17 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		public Rect rect { get; internal set; } = new Rect(0f, 0f, 100f, 100f);
+		public Rect rect { get; } = new Rect(0f, 0f, 100f, 100f);
 		public Texture2D texture { get; internal set; }
 	}
 
 	public class Material : Object
 	{
-		readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
-		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-
 		public int renderQueue { get; set; } = 3000;
 
-		public Color color
-		{
-			get { return GetColor("_Color"); }
-			set { SetColor("_Color", value); }
-		}
+		public void SetColor(string name, Color value) { }
 
-		public void SetColor(string name, Color value) { m_Colors[name] = value; }
-
-		public Color GetColor(string name)
-		{
-			Color c;
-			return m_Colors.TryGetValue(name, out c) ? c : Color.white;
-		}
-
-		public void SetFloat(string name, float value) { m_Floats[name] = value; }
+		public void SetFloat(string name, float value) { }
 	}
 
 	public class Mesh : Object
@@ -109,7 +81,7 @@ namespace UnityEngine
 
 	public class AudioClip : Object
 	{
-		public float length { get; internal set; } = 0.5f;
+		public float length { get; } = 0.5f;
 	}
 
 	public class RuntimeAnimatorController : Object

@@ -52,11 +52,6 @@ namespace UnityEngine
 			m_Looping = false;
 		}
 
-		public void Pause()
-		{
-			Stop();
-		}
-
 		public void PlayOneShot(AudioClip clip)
 		{
 			if (clip != null && Time.time + clip.length > m_OneShotEnd)

@@ -59,7 +59,7 @@ namespace UnityEngine
 			Input.EndFrame();
 		}
 
-		public static void RunFrames(int count, float deltaTime = 1f / 30f)
+		public static void RunFrames(int count, float deltaTime)
 		{
 			for (int i = 0; i < count; i++)
 				RunFrame(deltaTime);
@@ -79,7 +79,6 @@ namespace UnityEngine
 			s_DeferActivation = 0;
 			s_FixedAccumulator = 0f;
 			Application.loadedLevelName = "";
-			Application.quitRequested = false;
 			Time.Reset();
 			JsonAssetLoader.ClearCache();
 		}

@@ -187,11 +187,6 @@ namespace UnityEngine
 			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
 		}
 
-		public void SendMessage(string methodName, object value)
-		{
-			SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		}
-
 		public void SendMessage(string methodName, SendMessageOptions options)
 		{
 			SendMessage(methodName, null, options);

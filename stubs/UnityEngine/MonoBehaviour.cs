@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.MonoBehaviour (no engine here): the engine calls its messages by name (EngineLoop) and runs its coroutines.
-using System;
 using System.Collections;
 using System.Reflection;
 

@@ -61,8 +61,6 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj) { EngineLoop.QueueDestroy(obj); }
 
-		public static void DestroyImmediate(Object obj) { EngineLoop.DestroyNow(obj); }
-
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject;

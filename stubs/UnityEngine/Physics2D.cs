@@ -6,18 +6,13 @@ namespace UnityEngine
 	public struct RaycastHit2D
 	{
 		public Collider2D collider;
-		public Vector2 point;
 		public float distance;
-
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
 
 		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
 	}
 
 	public static class Physics2D
 	{
-		public const int DefaultRaycastLayers = -5;
-
 		static List<Collider2D> Query(int layerMask)
 		{
 			Collider2D.s_enabled.RemoveAll(c => c == null);
@@ -28,7 +23,7 @@ namespace UnityEngine
 			return list;
 		}
 
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
 		{
 			RaycastHit2D hit = new RaycastHit2D();
 			Vector2 dir = direction.normalized;
@@ -39,17 +34,8 @@ namespace UnityEngine
 					continue;
 				hit.collider = c;
 				hit.distance = t;
-				hit.point = origin + dir * t;
 			}
 			return hit;
-		}
-
-		public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-		{
-			foreach (Collider2D c in Query(layerMask))
-				if (c.OverlapPoint(point))
-					return c;
-			return null;
 		}
 
 		static bool Overlap(Bounds a, Bounds b)

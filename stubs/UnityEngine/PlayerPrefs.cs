@@ -10,7 +10,6 @@ namespace UnityEngine
 	{
 		class Store
 		{
-			public Dictionary<string, int> ints = new Dictionary<string, int>();
 			public Dictionary<string, float> floats = new Dictionary<string, float>();
 			public Dictionary<string, string> strings = new Dictionary<string, string>();
 		}
@@ -49,15 +48,8 @@ namespace UnityEngine
 
 		static void Remove(string key)
 		{
-			Data.ints.Remove(key);
 			Data.floats.Remove(key);
 			Data.strings.Remove(key);
-		}
-
-		public static void SetInt(string key, int value)
-		{
-			Remove(key);
-			Data.ints[key] = value;
 		}
 
 		public static void SetFloat(string key, float value)
@@ -72,27 +64,21 @@ namespace UnityEngine
 			Data.strings[key] = value ?? "";
 		}
 
-		public static int GetInt(string key, int defaultValue = 0)
-		{
-			int v;
-			return Data.ints.TryGetValue(key, out v) ? v : defaultValue;
-		}
-
-		public static float GetFloat(string key, float defaultValue = 0f)
+		public static float GetFloat(string key, float defaultValue)
 		{
 			float v;
 			return Data.floats.TryGetValue(key, out v) ? v : defaultValue;
 		}
 
-		public static string GetString(string key, string defaultValue = "")
+		public static string GetString(string key)
 		{
 			string v;
-			return Data.strings.TryGetValue(key, out v) ? v : defaultValue;
+			return Data.strings.TryGetValue(key, out v) ? v : "";
 		}
 
 		public static bool HasKey(string key)
 		{
-			return Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key);
+			return Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key);
 		}
 
 		public static void DeleteKey(string key) { Remove(key); }

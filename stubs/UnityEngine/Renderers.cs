@@ -29,7 +29,6 @@ namespace UnityEngine
 		public Material material
 		{
 			get { return materials[0]; }
-			set { m_Materials = new Material[] { value }; }
 		}
 
 		public Material[] materials
@@ -40,7 +39,6 @@ namespace UnityEngine
 					m_Materials = new Material[] { new Material { name = name } };
 				return m_Materials;
 			}
-			set { m_Materials = value; }
 		}
 	}
 
@@ -78,7 +76,6 @@ namespace UnityEngine
 					m_Mesh = new Mesh { name = name, vertices = new Vector3[] { new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f), new Vector3(0.5f, 0.5f, 0f) } };
 				return m_Mesh;
 			}
-			set { m_Mesh = value; }
 		}
 	}
 

@@ -29,11 +29,6 @@ namespace UnityEngine
 			return JsonAssetLoader.Load(path, typeof(T)) as T;
 		}
 
-		public static Object Load(string path, Type systemTypeInstance)
-		{
-			return JsonAssetLoader.Load(path, systemTypeInstance);
-		}
-
 		public static T[] LoadAll<T>(string path) where T : Object
 		{
 			List<T> list = new List<T>();

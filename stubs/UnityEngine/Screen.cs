@@ -1,10 +1,8 @@
-// Stand-in for Unity's UnityEngine.Screen and SleepTimeout (no engine here): a fixed-size screen that keeps the sleep setting it is given.
+// Stand-in for Unity's UnityEngine.Screen and SleepTimeout (no engine here): keeps the sleep setting it is given.
 namespace UnityEngine
 {
 	public static class Screen
 	{
-		public static int width { get { return 1024; } }
-		public static int height { get { return 768; } }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 	}
 

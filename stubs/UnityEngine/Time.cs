@@ -8,7 +8,7 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float realtimeSinceStartup { get; internal set; }
 		public static int frameCount { get; internal set; }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float fixedDeltaTime { get; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 
 		internal static void Reset()

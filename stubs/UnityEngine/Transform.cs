@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.Transform and RectTransform (no engine here): parenting, child order and local/world position, rotation and scale composed through the parents.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -62,12 +61,6 @@ namespace UnityEngine
 			set { m_LocalPosition = value; }
 		}
 
-		public Quaternion localRotation
-		{
-			get { return m_LocalRotation; }
-			set { m_LocalRotation = value; }
-		}
-
 		public Vector3 localScale
 		{
 			get { return m_LocalScale; }
@@ -88,7 +81,6 @@ namespace UnityEngine
 
 		public Vector3 eulerAngles
 		{
-			get { return rotation.eulerAngles; }
 			set { rotation = Quaternion.Euler(value); }
 		}
 
@@ -142,15 +134,6 @@ namespace UnityEngine
 			return 0;
 		}
 
-		public void SetSiblingIndex(int index)
-		{
-			if ((object)m_Parent == null)
-				return;
-			List<Transform> list = m_Parent.m_Children;
-			RemoveRef(list, this);
-			list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
-		}
-
 		public IEnumerator GetEnumerator()
 		{
 			return m_Children.ToArray().GetEnumerator();
@@ -160,11 +143,5 @@ namespace UnityEngine
 	public class RectTransform : Transform
 	{
 		public Vector2 sizeDelta { get; set; }
-
-		public Vector2 anchoredPosition
-		{
-			get { return new Vector2(m_LocalPosition.x, m_LocalPosition.y); }
-			set { m_LocalPosition = new Vector3(value.x, value.y, m_LocalPosition.z); }
-		}
 	}
 }

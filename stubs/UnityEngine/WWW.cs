@@ -37,7 +37,6 @@ namespace UnityEngine
 
 		public WWW(string url, WWWForm form)
 		{
-			this.url = url;
 			HttpRequestMessage request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, url);
 			if (form != null)
 				request.Content = new FormUrlEncodedContent(form.fields);
@@ -68,8 +67,6 @@ namespace UnityEngine
 				m_Error = e.Message;
 			}
 		}
-
-		public string url { get; private set; }
 
 		public bool isDone { get { return m_Task.IsCompleted; } }
 

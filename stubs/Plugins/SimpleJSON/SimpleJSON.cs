@@ -17,7 +17,7 @@ namespace SimpleJSON
 
 		public virtual JSONNode this[string aKey] { get { return null; } set { } }
 
-		public virtual string Value { get { return ""; } set { } }
+		public virtual string Value { get { return ""; } }
 
 		public virtual void Add(JSONNode aItem)
 		{
@@ -248,7 +248,7 @@ namespace SimpleJSON
 			data = aData;
 		}
 
-		public override string Value { get { return data; } set { data = value; } }
+		public override string Value { get { return data; } }
 
 		public override string ToString()
 		{
@@ -258,9 +258,9 @@ namespace SimpleJSON
 
 	internal class JSONLazyCreator : JSONNode
 	{
-		public override JSONNode this[int aIndex] { get { return new JSONLazyCreator(); } set { } }
+		public override JSONNode this[int aIndex] { get { return new JSONLazyCreator(); } }
 
-		public override JSONNode this[string aKey] { get { return new JSONLazyCreator(); } set { } }
+		public override JSONNode this[string aKey] { get { return new JSONLazyCreator(); } }
 
 		public override string ToString()
 		{

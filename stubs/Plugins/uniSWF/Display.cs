@@ -159,11 +159,6 @@ namespace pumpkin.display
 			enterFrame(frameNumber);
 		}
 
-		public void gotoAndPlay(string label)
-		{
-			gotoAndPlay(getFrameLabel(label));
-		}
-
 		public void gotoAndStop(int frameNumber)
 		{
 			playing = false;

@@ -1,6 +1,4 @@
 // Stand-in for Unity's UnityEngine.UI.Graphic, Text and Image (no engine here): nothing is drawn; they keep colour, text and sprite.
-using System;
-
 namespace UnityEngine.UI
 {
 	public abstract class Graphic : MonoBehaviour

@@ -19,10 +19,6 @@ namespace UnityEngine.UI
 	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
 	{
 	}
-
-	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-	{
-	}
 }
 
 namespace UnityEngine

@@ -28,7 +28,6 @@ namespace UnityEngine.UI
 		public ButtonClickedEvent onClick
 		{
 			get { return m_OnClick; }
-			set { m_OnClick = value; }
 		}
 	}
 
@@ -48,7 +47,6 @@ namespace UnityEngine.UI
 
 		public ToggleGroup group
 		{
-			get { return m_Group; }
 			set
 			{
 				if (m_Group != null)
@@ -126,13 +124,6 @@ namespace UnityEngine.UI
 				if (t != null && t.isOn)
 					return true;
 			return false;
-		}
-
-		public IEnumerable<Toggle> ActiveToggles()
-		{
-			foreach (Toggle t in m_Toggles)
-				if (t != null && t.isOn)
-					yield return t;
 		}
 	}
 

@@ -24,10 +24,6 @@ public class Zoombini
 	public int nose = -1;
 	public int feet = -1;
 
-	public Zoombini()
-	{
-	}
-
 	public int GetTraitValue(ZoombiniAttributes attribute)
 	{
 		switch (attribute)
