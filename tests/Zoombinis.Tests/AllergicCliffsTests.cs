@@ -296,4 +296,18 @@ public class AllergicCliffsTests : IDisposable
 		Assert.Equal("1", exit["exitCount"]);
 		Assert.Equal("3", exit["leftBehindCount"]);
 	}
+
+	// Quitting the journey to the map with one of four across logs the three left behind.
+	[Fact]
+	public void QuittingToTheMapLogsWhoWasLeftBehind()
+	{
+		Arrive(Party(4));
+		ZoombiniController crosser = ZoombiniParts.In(_intro)[0];
+		DropOn(crosser, BridgeFor(crosser, true));
+		GameHost.RunSeconds(3f);
+		Assert.True(UiClicks.Click(Hud.Button("Map")));
+		Assert.True(UiClicks.ClickDialogButton(SceneFields.Get<DialogBoxController>(MainController.Instance, "_abandonDialog"), 0));
+		DataArcadeLogs.RunUntil(() => Logged(ZMBLogEventType.LOCATION_QUIT).Count > 0);
+		Assert.Equal("3", Assert.Single(Logged(ZMBLogEventType.LOCATION_QUIT))["numLeftBehind"]);
+	}
 }

@@ -54,7 +54,7 @@ public class DataArcadeLogs : IDisposable
 		DAUILogin login = SceneFields.Get<DAUILogin>(HUDController.Instance, "_dataArcadeLogin");
 		SceneFields.Get<InputField>(login, "_usernameField").text = user;
 		SceneFields.Get<InputField>(login, "_passwordField").text = password;
-		login.OnLoginClick();
+		SceneFields.Get<Button>(login, "_loginButton").onClick.Invoke();
 		return login;
 	}
 

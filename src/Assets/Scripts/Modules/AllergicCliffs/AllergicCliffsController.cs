@@ -800,14 +800,14 @@ public class AllergicCliffsController : ModuleControllerBase
 	{
 		base.LogLocationQuit();
 		
-		int leftBehindCount = _introDestinationGroup.Occupants.Count + _upperBridgeFailureDestinationGroup.Occupants.Count + _lowerBridgeFailureDestinationGroup.Occupants.Count;
+		int leftBehindCount = _introDestinationGroup.CountFilledSlots() + _upperBridgeFailureDestinationGroup.CountFilledSlots() + _lowerBridgeFailureDestinationGroup.CountFilledSlots();
 		
 		if( DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.PRACTICE ||
 		    (!_bridgeCollapsed && leftBehindCount > 0) )
 		{
 			ZMBLogData zmbLogData = new ZMBLogData(ZMBLogEventType.LOCATION_QUIT);
 			
-			zmbLogData.eventData["numLeftBehind"] = _zoombiniCount.ToString();
+			zmbLogData.eventData["numLeftBehind"] = leftBehindCount.ToString();
 			zmbLogData.eventData["numEjected"] = "0";
 			
 			MainController.Instance.DataArcadeLog(zmbLogData);
