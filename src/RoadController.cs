@@ -74,6 +74,8 @@ public class RoadController : ModuleControllerBase
 
     private void EndInterstitial()
     {
+        int arrivalCount;
+        _dm.GetZoombinisForNonPuzzle(Module.Zoombiniville, true, out arrivalCount);
         _dm.MapInterstitialDone();
     }
     

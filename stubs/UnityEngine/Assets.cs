@@ -1,4 +1,4 @@
-// Stand-in for Unity's asset types (no engine here): ScriptableObject, TextAsset and blank Sprite/Texture/Texture2D/Material/Mesh/AudioClip/RuntimeAnimatorController that keep what is set on them.
+// Stand-in for Unity's asset types (no engine here): ScriptableObject, TextAsset and blank Sprite/Texture/Texture2D/MovieTexture/Material/Mesh/AudioClip/RuntimeAnimatorController that keep what is set on them (a movie plays for a short fixed time).
 using System;
 
 namespace UnityEngine
@@ -59,6 +59,20 @@ namespace UnityEngine
 		}
 	}
 
+	public class MovieTexture : Texture
+	{
+		float m_EndTime = -1f;
+
+		public float duration { get; } = 5f;
+
+		public bool isPlaying { get { return Time.time < m_EndTime; } }
+
+		public void Play()
+		{
+			m_EndTime = Time.time + duration;
+		}
+	}
+
 	public class Sprite : Object
 	{
 		public Rect rect { get; } = new Rect(0f, 0f, 100f, 100f);
@@ -68,6 +82,8 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		public int renderQueue { get; set; } = 3000;
+
+		public Texture mainTexture { get; set; }
 
 		public void SetColor(string name, Color value) { }
 

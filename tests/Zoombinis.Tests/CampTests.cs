@@ -672,8 +672,13 @@ public class CampTests : IDisposable
 
 		GameHost.RunSeconds(5.5f);
 		Assert.Equal(GameBoot.Scene(Module.Zoombiniville), Application.loadedLevelName);
-		Assert.Equal(ids, User.currentParty.IDs);
-		Assert.Equal(3, Saved().currentIndexInPath);
+		UserData saved = Saved();
+		Assert.Equal(3, saved.currentIndexInPath);
+		Assert.Equal(0, saved.currentParty.CountParty());
+		Assert.Equal(16, saved.zoombinivilleState.CountOccupants());
+		Assert.Equal(1, saved.zoombinivilleState.BuildingAwardCount);
+		Assert.True(saved.pathLevels.GetPathCompleted(3));
+		Assert.Equal(1, saved.cohortCounts.GetCohortCount(Module.Zoombiniville, true));
 		NoExceptions();
 	}
 

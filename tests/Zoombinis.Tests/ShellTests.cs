@@ -345,17 +345,22 @@ public class ShellTests : IDisposable
 	}
 
 	[Fact]
-	public void WatchingTheIntroAgainFromTheOptionsReturnsToTheMap()
+	public void WatchingTheIntroAgainFromTheOptionsPlaysItInThePlayersLanguageBackToTheMap()
 	{
 		IntroScene.Register();
 		MapScene scene = BootToMap("Ann");
-		OpenChangeUser(scene);
+		UiClicks.Tap(scene.optionsButton.gameObject);
+		scene.options.ClickLanguage(scene.options.spanish);
+		Assert.True(UiClicks.Click(scene.options.user));
 		Assert.True(UiClicks.Click(ViewIntroButton(Chooser)));
 		GameBoot.AssertLoaded(Module.Intro);
+		Assert.False(Chooser.gameObject.activeInHierarchy);
 		Assert.Equal(Module.Map, Dm.moduleAfterIntro);
 		Assert.True(IntroScene.Last.clickToSkip.activeSelf);
-		Assert.True(UiClicks.Click(IntroScene.Last.skipButton));
+		Assert.Equal("IntroVideo_es", IntroScene.Last.video.GetComponent<Renderer>().material.mainTexture.name);
+		GameHost.RunSeconds(6f);
 		GameBoot.AssertLoaded(Module.Map);
+		Assert.False(Chooser.gameObject.activeInHierarchy);
 	}
 
 	[Fact]
@@ -477,6 +482,7 @@ public class ShellTests : IDisposable
 		Assert.Equal(GameBoot.Scene(Module.Intro), Application.loadedLevelName);
 		Assert.False(IntroScene.Last.clickToSkip.activeSelf);
 		Assert.True(IntroScene.Last.video.activeSelf);
+		Assert.Equal("IntroVideo_en", IntroScene.Last.video.GetComponent<Renderer>().material.mainTexture.name);
 		GameHost.RunSeconds(6f);
 		Assert.Equal(GameBoot.Scene(Module.ZoombiniIsle), Application.loadedLevelName);
 		Assert.True(Dm.HavePlayedIntro());
@@ -581,15 +587,6 @@ public class ShellTests : IDisposable
 		Assert.Equal(16, saved.shelterRockParty.CountParty());
 		Assert.Equal(0, saved.currentParty.CountParty());
 		Assert.Equal(1, saved.cohortCounts.GetCohortCount(Module.ShelterRock, true));
-
-		dm.CurrentUserData.currentParty.AddToParty(saved.shelterRockParty.IDs[0]);
-		dm.CurrentUserData.currentPath = 3;
-		dm.GetZoombinisForNonPuzzle(Module.Zoombiniville, true, out arrived);
-		saved = Saved("Ann");
-		Assert.Equal(1, arrived);
-		Assert.Equal(1, saved.zoombinivilleState.BuildingAwardCount);
-		Assert.Equal(1, saved.zoombinivilleState.CountOccupants());
-		Assert.True(saved.pathLevels.GetPathCompleted(3));
 	}
 
 	[Fact]

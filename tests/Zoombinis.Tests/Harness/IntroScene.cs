@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// The Intro scene as its scene file holds it: IntroController with the video object and the click-to-skip button.
+// The Intro scene as its scene file holds it: IntroController with the video object (a quad showing the movie), the two movies and the click-to-skip button.
 public class IntroScene
 {
 	public static IntroScene Last;
@@ -21,6 +21,7 @@ public class IntroScene
 		GameObject root = new GameObject("Intro");
 		intro = root.AddComponent<IntroController>();
 		video = new GameObject("Video");
+		video.AddComponent<MeshRenderer>();
 		video.transform.SetParent(root.transform, false);
 		video.SetActive(false);
 		clickToSkip = new GameObject("ClickToSkip");
@@ -29,7 +30,7 @@ public class IntroScene
 		skipButton.onClick.AddListener(intro.OnPlayClick);
 		SceneFields.Set(intro, "_videoObject", video);
 		SceneFields.Set(intro, "_clickToSkip", clickToSkip);
-		SceneFields.Set(intro, "_englishCaptionsVideo", Resources.Load<Texture>("Intro/IntroVideo_en"));
-		SceneFields.Set(intro, "_spanishCaptionsVideo", Resources.Load<Texture>("Intro/IntroVideo_es"));
+		SceneFields.Set(intro, "_englishCaptionsVideo", Resources.Load<MovieTexture>("Intro/IntroVideo_en"));
+		SceneFields.Set(intro, "_spanishCaptionsVideo", Resources.Load<MovieTexture>("Intro/IntroVideo_es"));
 	}
 }

@@ -191,6 +191,7 @@ public class CreatorController : ModuleControllerBase
 
 	private void OnViewIntro()
 	{
+		HUDController.Instance.HideUserManagement();
 		_dm.moduleAfterIntro = Module.ZoombiniIsle;
 		MainController.Instance.PlayIntro();
 	}

@@ -9,7 +9,6 @@ public class IntroController : ModuleControllerBase
 	[SerializeField] private GameObject _clickToSkip;
 	[SerializeField] private Texture _englishCaptionsVideo;
 	[SerializeField] private Texture _spanishCaptionsVideo;
-	private const float VIDEO_LENGTH = 5f;
 	
 	
 	private void Start()
@@ -54,12 +53,18 @@ public class IntroController : ModuleControllerBase
 	private void StartVideo()
 	{
 		_videoObject.SetActive(true);
-		StartCoroutine(PlayVideo());
+		MovieTexture video = (MovieTexture)((_dm.CurrentUserData != null && _dm.CurrentUserData.language == Language.SPANISH) ? _spanishCaptionsVideo : _englishCaptionsVideo);
+		_videoObject.GetComponent<Renderer>().material.mainTexture = video;
+		video.Play();
+		StartCoroutine(PlayVideo(video));
 	}
 
-	private IEnumerator PlayVideo()
+	private IEnumerator PlayVideo(MovieTexture video)
 	{
-		yield return new WaitForSeconds(VIDEO_LENGTH);
+		while (video.isPlaying)
+		{
+			yield return null;
+		}
 		OnAnimationDone();
 	}
 }

@@ -191,6 +191,8 @@ public class OptionsController : MonoBehaviour
 
 	private void OnViewIntro()
 	{
+		HUDController.Instance.HideUserManagement();
+		CleanUpUserManagement();
 		_dm.moduleAfterIntro = Module.Map;
 		MainController.Instance.PlayIntro();
 	}
