@@ -165,7 +165,9 @@ public static class GameHost
 		SetPanelButtons(newGame, newObject, newGame.OnCancel, newGame.OnStart, null);
 		NewButton(newObject, "ViewIntro", newGame.OnViewIntroButton);
 		GameObject input = Child(newObject, "InputField");
-		SceneFields.Set(newGame, "_inputField", input.AddComponent<InputField>());
+		InputField field = input.AddComponent<InputField>();
+		field.onValueChanged.AddListener(newGame.OnValueChange);
+		SceneFields.Set(newGame, "_inputField", field);
 		SceneFields.Set(newGame, "_placeholderTextField", NewText(input, "Placeholder"));
 
 		UserManagementController controller = users.AddComponent<UserManagementController>();

@@ -15,10 +15,16 @@ public static class Program
 				frames = int.Parse(args[i + 1]);
 			}
 		}
+		bool stopped = false;
+		Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e)
+		{
+			e.Cancel = true;
+			stopped = true;
+		};
 		GameHost.Boot();
 		Stopwatch clock = Stopwatch.StartNew();
 		double last = 0;
-		for (int n = 0; frames < 0 || n < frames; n++)
+		for (int n = 0; !stopped && (frames < 0 || n < frames); n++)
 		{
 			double now = clock.Elapsed.TotalSeconds;
 			EngineLoop.RunFrame((float)Math.Max(now - last, 1.0 / 1000));

@@ -1,4 +1,4 @@
-// Stand-in for Unity's immediate-mode GUI (no engine here): nothing is drawn; Button/Toggle/TextArea answer clicks, toggles and text a test queued for the next OnGUI pass.
+// Stand-in for Unity's immediate-mode GUI (no engine here): nothing is drawn; Button/Toggle/TextArea answer clicks, toggles and text a test queued for the next OnGUI pass (a click or toggle names which of the frame's controls with its label it is for: 0 is the first).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -37,22 +37,24 @@ namespace UnityEngine
 
 	public static class GUILayout
 	{
-		static readonly List<string> s_queuedClicks = new List<string>();
-		static readonly Dictionary<string, bool> s_queuedToggles = new Dictionary<string, bool>();
+		static readonly List<(string, int)> s_queuedClicks = new List<(string, int)>();
+		static readonly Dictionary<(string, int), bool> s_queuedToggles = new Dictionary<(string, int), bool>();
 		static readonly Queue<string> s_queuedTexts = new Queue<string>();
-		static readonly List<string> s_clicks = new List<string>();
-		static readonly Dictionary<string, bool> s_toggles = new Dictionary<string, bool>();
+		static readonly List<(string, int)> s_clicks = new List<(string, int)>();
+		static readonly Dictionary<(string, int), bool> s_toggles = new Dictionary<(string, int), bool>();
 		static readonly Queue<string> s_texts = new Queue<string>();
+		static readonly Dictionary<string, int> s_buttonsDrawn = new Dictionary<string, int>();
+		static readonly Dictionary<string, int> s_togglesDrawn = new Dictionary<string, int>();
 
-		public static void QueueClick(string label) { s_queuedClicks.Add(label); }
-		public static void QueueToggle(string label, bool value) { s_queuedToggles[label] = value; }
+		public static void QueueClick(string label, int index = 0) { s_queuedClicks.Add((label, index)); }
+		public static void QueueToggle(string label, bool value, int index = 0) { s_queuedToggles[(label, index)] = value; }
 		public static void QueueText(string text) { s_queuedTexts.Enqueue(text); }
 
 		internal static void BeginFrame()
 		{
 			s_clicks.AddRange(s_queuedClicks);
 			s_queuedClicks.Clear();
-			foreach (KeyValuePair<string, bool> kv in s_queuedToggles)
+			foreach (KeyValuePair<(string, int), bool> kv in s_queuedToggles)
 				s_toggles[kv.Key] = kv.Value;
 			s_queuedToggles.Clear();
 			while (s_queuedTexts.Count > 0)
@@ -64,6 +66,16 @@ namespace UnityEngine
 			s_clicks.Clear();
 			s_toggles.Clear();
 			s_texts.Clear();
+			s_buttonsDrawn.Clear();
+			s_togglesDrawn.Clear();
+		}
+
+		static (string, int) Drawn(Dictionary<string, int> drawn, string label)
+		{
+			int count;
+			drawn.TryGetValue(label, out count);
+			drawn[label] = count + 1;
+			return (label, count);
 		}
 
 		public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
@@ -80,7 +92,8 @@ namespace UnityEngine
 
 		public static bool Button(string text, params GUILayoutOption[] options)
 		{
-			return GUI.enabled && s_clicks.Remove(text);
+			(string, int) control = Drawn(s_buttonsDrawn, text);
+			return GUI.enabled && s_clicks.Remove(control);
 		}
 
 		public static bool Button(GUIContent content, params GUILayoutOption[] options)
@@ -91,10 +104,11 @@ namespace UnityEngine
 
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options)
 		{
+			(string, int) control = Drawn(s_togglesDrawn, text);
 			bool queued;
-			if (!GUI.enabled || !s_toggles.TryGetValue(text, out queued))
+			if (!GUI.enabled || !s_toggles.TryGetValue(control, out queued))
 				return value;
-			s_toggles.Remove(text);
+			s_toggles.Remove(control);
 			return queued;
 		}
 

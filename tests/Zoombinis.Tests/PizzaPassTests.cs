@@ -508,5 +508,10 @@ public class PizzaPassTests : IDisposable
 		Assert.Contains("Given: Pizza: CHEESE", result);
 		Assert.Contains("Is Exactly Correct: False", result);
 		Assert.Contains("Is Wrong: True", result);
+
+		GUILayout.QueueToggle("hasCheese", true, 1);
+		GUILayout.QueueClick("Test");
+		GameHost.RunFrames(1);
+		Assert.Contains("Is Exactly Correct: True", SceneFields.Get<string>(screen, "resultText"));
 	}
 }

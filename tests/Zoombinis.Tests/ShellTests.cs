@@ -100,11 +100,9 @@ public class ShellTests : IDisposable
 		return null;
 	}
 
-	// Types into the new game panel's field; the field hands each change to the panel, as its Inspector wiring does.
 	static void TypeName(string text)
 	{
 		SceneFields.Get<InputField>(NewGame, "_inputField").text = text;
-		NewGame.OnValueChange(text);
 	}
 
 	static List<int> StartJourney(DataManager dm)

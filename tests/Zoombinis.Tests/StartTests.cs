@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
@@ -94,6 +96,23 @@ public class StartTests : IDisposable
 		Assert.True(DataManager.Instance.HavePlayedIntro());
 		Assert.Equal(GameBoot.Scene(Module.ZoombiniIsle), Application.loadedLevelName);
 		Assert.NotNull(HUDController.Instance);
+	}
+
+	// The host stopped with Ctrl+C (SIGINT, not ignored in the child) ends its loop and writes the save, as Unity does on quit.
+	[Fact]
+	public void CtrlCStopsTheHostAndKeepsTheSave()
+	{
+		ProcessStartInfo start = new ProcessStartInfo("env", "--default-signal=INT dotnet \"" + Path.Combine(AppContext.BaseDirectory, "Zoombinis.Host.dll") + "\"");
+		start.RedirectStandardOutput = true;
+		start.Environment["ZOOMBINIS_PLAYERPREFS"] = _boot.prefsPath;
+		using (Process host = Process.Start(start))
+		{
+			Assert.Contains("Deleting save data", host.StandardOutput.ReadLine());
+			Process.Start("kill", "-INT " + host.Id).WaitForExit();
+			Assert.True(host.WaitForExit(20000));
+			Assert.Equal(0, host.ExitCode);
+		}
+		Assert.Contains("saveVersion", File.ReadAllText(_boot.prefsPath));
 	}
 
 	[Fact]

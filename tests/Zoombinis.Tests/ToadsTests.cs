@@ -482,9 +482,9 @@ public class ToadsTests : IDisposable
 		return view;
 	}
 
-	static void Gui(string label)
+	static void Gui(string label, int index = 0)
 	{
-		GUILayout.QueueClick(label);
+		GUILayout.QueueClick(label, index);
 		GameHost.RunFrames(1);
 	}
 
@@ -572,6 +572,10 @@ public class ToadsTests : IDisposable
 			Assert.Equal(shipped.gridCollection._lilyGridCollection[1]._tiles, data.gridCollection._lilyGridCollection[1]._tiles);
 			Assert.Equal(shipped.gridCollection._flowerGridCollection[0]._tiles, data.gridCollection._flowerGridCollection[0]._tiles);
 			Assert.Equal(shipped.gridCollection._colorGridCollection[0]._crabStartLocations, data.gridCollection._colorGridCollection[0]._crabStartLocations);
+
+			Gui("Load Grid");
+			Gui("Grid: 1", 1);
+			Assert.Same(data.gridCollection._flowerGridCollection[0], SceneFields.Get<ToadsTileGrid>(editor, "_currentGrid"));
 		}
 		finally
 		{

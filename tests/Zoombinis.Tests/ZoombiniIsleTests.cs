@@ -138,7 +138,6 @@ public class ZoombiniIsleTests : IDisposable
 	{
 		NewGamePanel panel = Field<NewGamePanel>(Field<UserManagementController>(HUDController.Instance, "_userManagement"), "_newGamePanel");
 		Field<InputField>(panel, "_inputField").text = name;
-		panel.OnValueChange(name);
 		Assert.True(UiClicks.Click(Field<Button>(panel, "_startButton")));
 		GameHost.RunFrames(2);
 	}

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI selectables (no engine here): Button, Toggle, ToggleGroup and InputField keep their state and fire their events when code or a test changes them.
+// Stand-in for Unity's UnityEngine.UI selectables (no engine here): Button, Toggle, ToggleGroup and InputField keep their state and fire their events when code or a test changes them (an InputField's onValueChanged when its text changes).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -129,12 +129,30 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
+		[Serializable]
+		public class OnChangeEvent : UnityEvent<string>
+		{
+		}
+
 		[SerializeField] string m_Text = "";
+		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+
+		public OnChangeEvent onValueChanged
+		{
+			get { return m_OnValueChanged; }
+		}
 
 		public string text
 		{
 			get { return m_Text; }
-			set { m_Text = value ?? ""; }
+			set
+			{
+				string text = value ?? "";
+				if (m_Text == text)
+					return;
+				m_Text = text;
+				m_OnValueChanged.Invoke(text);
+			}
 		}
 	}
 }
