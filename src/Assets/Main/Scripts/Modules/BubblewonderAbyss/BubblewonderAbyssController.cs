@@ -65,6 +65,7 @@ public class BubblewonderAbyssController : ModuleControllerBase
     // state 
     bool _zoombinisLeaving = false;
     bool _finished = false;
+    Coroutine _exitRoutine;
 
     #region key addition for custom solutions
     AttributeInfo _key;
@@ -421,11 +422,11 @@ public class BubblewonderAbyssController : ModuleControllerBase
             _offscreenExitGroup.AllZoombiniMoveIntoPositionSingleFile(1, -1);
 
             // start exit module program
-            StartCoroutine(Exit());
+            _exitRoutine = StartCoroutine(Exit());
         }
         else
         {
-            StopCoroutine(Exit());
+            StopCoroutine(_exitRoutine);
             ExitPuzzle();
         }
     }
