@@ -344,6 +344,8 @@ public class ZoombiniIsleTests : IDisposable
 		AssertLook(Member(s, 0).Data, look);
 
 		Assert.True(UiClicks.Click(s.randomAll));
+		GameHost.RunFrames(1);
+		Assert.True(UiClicks.Click(s.randomAll));
 		GameHost.RunSeconds(0.2f);
 		Assert.False(s.randomAll.interactable);
 		GameHost.RunSeconds(FillTime);

@@ -462,7 +462,7 @@ public class CreatorController : ModuleControllerBase
 	{
 		List<Zoombini> filledSlots = _destinationGroup.GetDataForAll();
 		int numToGenerate =  MAX_GROUP_SIZE - filledSlots.Count;
-		if ( numToGenerate > 0 )
+		if ( numToGenerate > 0 && ( _pendingRandomZoombinis == null || _pendingRandomZoombinis.Count == 0 ) )
 		{
 			_pendingRandomZoombinis = Zoombini.GenerateRandomSet( numToGenerate, filledSlots );
 			MainController.Instance.PlayUI_SFX( "SNRDICE" );
@@ -487,6 +487,12 @@ public class CreatorController : ModuleControllerBase
 			Zoombini newZoombini = _pendingRandomZoombinis[ _pendingRandomZoombinis.Count - 1 ];
 			newZoombini.name_id = GetRandomUntakenName();
 			ZoombiniController zc = CreateZoombini( newZoombini );
+			if ( zc == null )
+			{
+				_pendingRandomZoombinis.Clear();
+				UpdateUIElements();
+				break;
+			}
 			yield return new WaitForSeconds( 0.1f );
 			_pendingRandomZoombinis.RemoveAt( _pendingRandomZoombinis.Count - 1 );
 			AddCreationToGrid( zc, true );
