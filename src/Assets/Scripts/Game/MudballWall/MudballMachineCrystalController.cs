@@ -51,7 +51,7 @@ public class MudballMachineCrystalController : SortedEntityAnimationController
 		while(Clip.currentFrame <= _level)
 		{
 			int currentLevel = Clip.currentFrame;
-			SetMudLevel(currentLevel + 1);
+			SetMudLevel(currentLevel);
 			yield return new WaitForSeconds( _timeBetweenTicks );
 		}
 
