@@ -842,7 +842,11 @@ public class StoneColdCavesController : ModuleControllerBase
 		_instance._zoombiniMoving = null;
 		zc.zoombiniTweenComplete += () =>
 		{
-			zc.Draggable = true;
+			zc.ClearOnTweenCompleteEvent();
+			if (!Instance._caveCollapsed)
+			{
+				zc.Draggable = true;
+			}
 			zc.SetOrientation(Orient.RIGHT);
 		};
 		_instance._introGroup.OneZoombiniMoveIntoPosition(zc);
@@ -882,6 +886,7 @@ public class StoneColdCavesController : ModuleControllerBase
 
 		zc.zoombiniTweenComplete += () =>
 		{
+			zc.ClearOnTweenCompleteEvent();
 			if (!Instance._caveCollapsed)
 			{
 				zc.Draggable = true;
