@@ -72,6 +72,9 @@ public class AllergicCliffsController : ModuleControllerBase
 	bool								_bridgeCollapsed;
 	bool								_zoombinisLeaving;
 	bool								_successPlayed;
+	bool								_puzzleExited;
+	
+	IEnumerator							_exitRoutine;
 	
 	ZMBLogLocation 						_dataArcadePickupLocation;
 	
@@ -379,11 +382,15 @@ public class AllergicCliffsController : ModuleControllerBase
 			
 			_zoombinisLeaving = true;
 			
-			StartCoroutine( Exit() );
+			_exitRoutine = Exit();
+			StartCoroutine( _exitRoutine );
 		}
 		else
 		{
-			StopCoroutine( Exit() );
+			if( _exitRoutine != null )
+			{
+				StopCoroutine( _exitRoutine );
+			}
 			
 			ExitPuzzle();
 		}
@@ -746,6 +753,12 @@ public class AllergicCliffsController : ModuleControllerBase
 
 	void ExitPuzzle()
 	{
+		if( _puzzleExited )
+		{
+			return;
+		}
+		_puzzleExited = true;
+		
 		List<int> zoombinisMoved = new List<int>();
 
 		foreach( ZoombiniController zc in _introDestinationGroup.Occupants )
