@@ -194,7 +194,7 @@ public class CustomFleenAnimationSync : CustomAnimationSync
 			return;
 		}
 
-		if(_fleenToControl.gameObject.transform.position.x - lastPosition.x < 0){
+		if(_fleenToControl.gameObject.transform.localPosition.x - lastPosition.x < 0){
 			_fleenToControl.SetOrientation(Orient.LEFT);
 		}else{
 			_fleenToControl.SetOrientation(Orient.RIGHT);
