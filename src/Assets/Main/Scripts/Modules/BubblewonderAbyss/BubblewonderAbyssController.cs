@@ -994,6 +994,10 @@ public class BubblewonderAbyssController : ModuleControllerBase
             while(!foundVulnerable && originalPool.TraitTotal != 0)
             {
                 _vulnerable = originalPool.GetRandomTrait(_switcherZoombini);
+                if(_vulnerable.attributeValue == -1)
+                {
+                    break;
+                }
                 foreach(Zoombini helper in helpers)
                 {
                     int helperTraitValue = helper.GetTraitValue((ZoombiniAttributes)_vulnerable.attributeValue);

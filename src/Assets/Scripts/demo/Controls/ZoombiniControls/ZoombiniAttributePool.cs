@@ -236,6 +236,10 @@ public class ZoombiniAttributePool
 
         List<AttributeInfo> list = new List<AttributeInfo>(filteredPool._attributePool.Keys);
         int count = list.Count;
+        if (count == 0)
+        {
+            return new AttributeInfo(-1, -1);
+        }
         int idx = UnityEngine.Random.Range(0, count);
         return list[idx];
     }
