@@ -43,6 +43,7 @@ public class StoneRiseController : ModuleControllerBase {
 	private bool _finished;
 
 	private Coroutine _exitCoroutine;
+	private bool _puzzleExited;
 
 	//============= levels three and four =====================
 	private readonly int[] LEVEL_THREE_ROOTS = new int[] { 2, 6, 10 };		// rows three root nodes can appear on
@@ -332,6 +333,10 @@ public class StoneRiseController : ModuleControllerBase {
 	}
 
 	private void ExitPuzzle() {
+		if (_puzzleExited) {
+			return;
+		}
+		_puzzleExited = true;
 		List<int> zoombiniIDs = new List<int>();
 		foreach (ZoombiniController zc in _zoombinis) {
 			zoombiniIDs.Add(zc.Data.id);
@@ -1377,6 +1382,9 @@ public class StoneRiseController : ModuleControllerBase {
 			ZoombiniSimilarityMap minimapA = new ZoombiniSimilarityMap(map);
 
 			List<ZoombiniController> keys = new List<ZoombiniController>(leafEntrances.Keys);
+			if (keys.Count == 0) {
+				break;
+			}
 			int entranceIndex = UnityEngine.Random.Range(0, keys.Count);
 			ZoombiniController zc = keys[entranceIndex];		// can be the same zoombini twice
 
