@@ -334,7 +334,7 @@ public class DestinationGroup : MonoBehaviour
 
     public Vector3[] GetPathToNextAvailableSpot()
     {
-        if (nextAvailable == -1)
+        if (nextAvailable == -1 || nextAvailable >= _slots.Count)
         {
             return null;
         }
