@@ -32,6 +32,7 @@ public class DACrypto {
         }
         input = temp + input;
         byte[] plainText = Encoding.UTF8.GetBytes(input);
+	    myRijndael.GenerateIV();
 	    ICryptoTransform transform = myRijndael.CreateEncryptor();
 	    byte[] cipherText = transform.TransformFinalBlock(plainText, 0, plainText.Length);
 	    transform.Dispose();
