@@ -60,6 +60,7 @@ public class DAUILogin : MonoBehaviour {
     // Shows the login panel, resetting login data if necessary.
     public void ShowLogin (string username = "", string password = "") {
         _loadingImage.SetActive(false);
+        _loginPanel.SetActive(true);
         SetUsername(username);
         SetPassword(password);
         SetErrorMessage(string.Empty);
