@@ -306,22 +306,26 @@ public class DASession : MonoBehaviour {
 		
         // make sure the session instance exists
         if (DASession._instance == null) {
+			if (onFailure != null) { onFailure("Session not available."); }
 			return false;
 		}
 		
 		// make sure the session has been initialized
         if (!_isInitialized) {
+            if (onFailure != null) { onFailure("Not initialized."); }
             return false;
         }
         
 		// make sure the log data arcade is enabled (if the game status has been retrieved)
         if (_gameStatusData != null && !_gameStatusData.dataArcadeEnabled) {
+            if (onFailure != null) { onFailure("Data Arcade disabled."); }
             return false;
         }
         
         // check to see whether the user has logged in
         if (checkForLoggedIn) {
             if (!IsLoggedIn || _loggedInAnonymously) {
+                if (onFailure != null) { onFailure("Not logged in."); }
                 return false;
             }
         }
@@ -330,6 +334,7 @@ public class DASession : MonoBehaviour {
         if (checkForLoggingEnabled) {
             if (!IsLoggedIn || _gameStatusData == null || !_gameStatusData.gameLoggingEnabled ||
 					(_loggedInAnonymously && !_gameStatusData.anonymousLoggingEnabled)) {
+				if (onFailure != null) { onFailure("Logging disabled."); }
 				return false;
 			}
         }
@@ -433,8 +438,14 @@ public class DASession : MonoBehaviour {
     // passing it to the currently active API call object.
     private void OnSuccess (WWW response) {
         XmlDocument doc = new XmlDocument();
-        doc.LoadXml(response.text);
-        int status = int.Parse(doc.GetElementsByTagName("http_code")[0].InnerXml);
+        int status;
+        try {
+            doc.LoadXml(response.text);
+            status = int.Parse(doc.GetElementsByTagName("http_code")[0].InnerXml);
+        } catch (Exception e) {
+            OnError(e.Message);
+            return;
+        }
         string s_data = string.Empty;
         XmlNode dataNode = doc.GetElementsByTagName("Data")[0];
         if (dataNode != null) {

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -67,5 +69,33 @@ public class DataArcadeTests : IDisposable
 		DataArcadeLogs.RunUntil(() => !errorPanel.activeSelf);
 		Assert.Single(_logs.Events);
 		Assert.Equal(1f, Time.timeScale);
+	}
+
+	// A page that is not the server's XML (a maintenance page in its place) is an error like any other, so later logs still go out.
+	[Fact]
+	public void AReplyThatIsNotTheServersXmlShowsTheErrorPanelAndRetryDeliversIt()
+	{
+		GameBoot.BootWithNewUser("Ann");
+		_logs.SignIn();
+		_logs.Server.Stop();
+		HttpListener page = new HttpListener();
+		page.Prefixes.Add(_logs.Server.ApiPath);
+		page.Start();
+		page.BeginGetContext(delegate(IAsyncResult r)
+		{
+			HttpListenerResponse response = page.EndGetContext(r).Response;
+			byte[] body = Encoding.UTF8.GetBytes("Down for maintenance");
+			response.OutputStream.Write(body, 0, body.Length);
+			response.Close();
+		}, null);
+
+		LogPuzzleLevelChoice();
+		GameObject errorPanel = SceneFields.Get<GameObject>(DAUIWidget.Instance, "_errorPanel");
+		DataArcadeLogs.RunUntil(() => errorPanel.activeSelf);
+		page.Close();
+		_logs.Server.Start();
+		errorPanel.GetComponentInChildren<Button>().onClick.Invoke();
+		DataArcadeLogs.RunUntil(() => !errorPanel.activeSelf);
+		Assert.Single(_logs.Events);
 	}
 }
