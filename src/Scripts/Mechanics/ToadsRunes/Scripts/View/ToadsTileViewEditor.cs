@@ -174,6 +174,11 @@ public class ToadsTileViewEditor : MonoBehaviour
         }
     }
 
+    void OnMouseUpAsButton()
+    {
+        OnMouseUpAsClick();
+    }
+
     void OnMouseOver()
     {
         if (OnMouseOverCallback != null)
