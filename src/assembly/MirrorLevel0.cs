@@ -131,7 +131,7 @@ public class MirrorLevel0 : MirrorLevel {
                 zc.PlayAnimation(ZoombiniAnimations.IDLE_BOP);
                 _zmbIntroDestinationGroup.SetAllDraggable(true);
                 
-                for (int i = 0; i < _zmbIntroDestinationGroup.CountFilledSlots(); i++) {
+                for (int i = 0; i < _zmbIntroDestinationGroup.CountAllSlots(); i++) {
                     MultipartBodyController zmb = _zmbIntroDestinationGroup.GetControllerAtIndex(i);
                     if (zmb != null) {
                         int x = (int)(zmb.transform.position.x * 10f);

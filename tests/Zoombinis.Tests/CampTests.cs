@@ -619,6 +619,7 @@ public class CampTests : IDisposable
 		Assert.False(_camp.upperPath.interactable);
 		DropOn(Cubby(1, 0), _camp.groundSpots[7]);
 		Assert.True(UiParts.Click(_camp.upperPath));
+		Assert.Equal(0, _camp.ground.CountFilledSlots());
 		NoExceptions();
 	}
 

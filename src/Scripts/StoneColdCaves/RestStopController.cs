@@ -460,7 +460,7 @@ public class RestStopController : ModuleControllerBase
   
     DestinationGroup exitGroup = _currentExitPath == _lowerPathId ? _lowerExitGroup : _upperExitGroup;
     
-    int numZoombinis = _groundDestinationGroup.CountFilledSlots();
+    int numZoombinis = _groundDestinationGroup.CountAllSlots();
     
     // initial state for exit. An early exit may have leftover state so spot
     // indexes have to be preserved.
