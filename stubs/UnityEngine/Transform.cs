@@ -143,5 +143,7 @@ namespace UnityEngine
 	public class RectTransform : Transform
 	{
 		public Vector2 sizeDelta { get; set; }
+
+		public Rect rect { get { return new Rect(-sizeDelta.x * 0.5f, -sizeDelta.y * 0.5f, sizeDelta.x, sizeDelta.y); } }
 	}
 }

@@ -441,7 +441,7 @@ public class ShellTests : IDisposable
 		Assert.Equal(a.name_es, SceneFields.Get<Text>(cells[0], "_nameField").text);
 		Assert.Equal(a.description_es, SceneFields.Get<Text>(cells[0], "_descriptionField").text);
 		Assert.False(scene.achievementsNone.gameObject.activeSelf);
-		Assert.Equal(240f, scene.achievementsList.GetComponent<RectTransform>().sizeDelta.y);
+		Assert.Equal(400f, scene.achievementsList.GetComponent<RectTransform>().sizeDelta.y);
 	}
 
 	[Fact]

@@ -103,7 +103,7 @@ public class AchievementsPanel : MonoBehaviour
 			SingleAchievementController ctrl = go.GetComponent<SingleAchievementController>();
 			ctrl.DisplayAchievement(ach, _dm.CurrentUserData.language);
 			
-			scrollHeight += spacing;
+			scrollHeight += go.GetComponent<RectTransform>().rect.height + spacing;
 		}
 
 		_noAchievements.gameObject.SetActive(earnedAchievements.Count == 0);
