@@ -536,6 +536,7 @@ public class PizzaPassController : ModuleControllerBase
 			trolls.Remove(_otherTroll);
 
 			//recalc condition, repeat
+			toppingCount = 0;
 			for(int i = 0; i < trolls.Count; i++)
 			{
 				toppingCount += trolls[i].GetTotalToppingCount;
