@@ -52,12 +52,11 @@ public class StoneRiseTraitNode : StoneRiseNode
 				if(parentValue != -1 && parentValue == leftValue)
 				{
 					Activate();
-					_left.TraverseNode();
+					TraverseChildren ();
 					return;
 				}
 			}
 			//No connection
-			_left.TraverseNode();
 		}
 
 		if (_down != null) {
@@ -68,12 +67,11 @@ public class StoneRiseTraitNode : StoneRiseNode
 				if(parentValue != -1 && parentValue == leftValue)
 				{
 					Activate();
-					_down.TraverseNode();
+					TraverseChildren ();
 					return;
 				}
 			}
 			//No connection
-			_down.TraverseNode();
 		}
 		
 		if (_right != null) {
@@ -84,14 +82,14 @@ public class StoneRiseTraitNode : StoneRiseNode
 				if(parentValue != -1 && parentValue == leftValue)
 				{
 					Activate();
-					_right.TraverseNode();
+					TraverseChildren ();
 					return;
 				}
 			}
 			//No connection
-			_right.TraverseNode();
 		}
 		Deactivate ();
+		TraverseChildren ();
 	}
 
 	/// <summary>
