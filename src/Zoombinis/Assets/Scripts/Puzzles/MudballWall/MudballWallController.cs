@@ -42,6 +42,8 @@ public class MudballWallController : ModuleControllerBase
     private int _zoombiniCount;
     private bool _finished;
     private bool _zoombinisLeaving;
+    private Coroutine _exitCoroutine;
+    private bool _exited;
     private MudballWallConfig _currentMudballConfig;
     private MudballWallTile _mudballTile;
     private int _boulderType;
@@ -183,11 +185,11 @@ public class MudballWallController : ModuleControllerBase
             _mudballMachineController.DisableAllButtons();
 
             _zoombinisLeaving = true;
-            StartCoroutine(Exit());
+            _exitCoroutine = StartCoroutine(Exit());
         }
         else
         {
-            StopCoroutine(Exit());
+            StopCoroutine(_exitCoroutine);
             ExitPuzzle();
         }
     }
@@ -207,6 +209,12 @@ public class MudballWallController : ModuleControllerBase
 
     private void ExitPuzzle()
     {
+        if (_exited)
+        {
+            return;
+        }
+        _exited = true;
+
         List<int> zoombinidIds = new List<int>();
         foreach (ZoombiniController zoombiniController in _wallGroup.Occupants)
         {
