@@ -238,12 +238,9 @@ public class ZoombiniSimilarityMap
 		_matchMap = new System.Collections.Generic.Dictionary<ZoombiniController, ZoombiniSimilarityInfo> ();
 		
 		foreach (ZoombiniSimilarityInfo zcsi in toCopy._matches) {
-			_matches.Add(zcsi);
-		}
-		foreach(ZoombiniController zc in toCopy._matchMap.Keys)
-		{
-			ZoombiniSimilarityInfo zcsi = toCopy._matchMap[zc];
-			_matchMap.Add(zc, zcsi);
+			ZoombiniSimilarityInfo copy = new ZoombiniSimilarityInfo(zcsi.Zoombini, zcsi.GetMatches());
+			_matches.Add(copy);
+			_matchMap.Add(copy.Zoombini, copy);
 		}
 	}
 
