@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Shelter Rock and Shade Tree (the camps) and the Road to Zoombiniville (issue 9).
+// Shelter Rock and Shade Tree (the camps) and the Road to Zoombiniville.
 public class CampTests : IDisposable
 {
 	readonly GameBoot _boot = new GameBoot();

@@ -256,7 +256,7 @@ public class FerryboatTests : IDisposable
 		return Vector2.Distance(part.transform.position, point) < 1f;
 	}
 
-	// Job 1: seated beside a neighbour that shares a trait, the zoombini stays; its seat takes no more drops and the arrow is enabled.
+	// Seated beside a neighbour that shares a trait, the zoombini stays; its seat takes no more drops and the arrow is enabled.
 	[Fact]
 	public void AZoombiniSharingATraitWithItsNeighbourStaysSeated()
 	{
@@ -333,7 +333,7 @@ public class FerryboatTests : IDisposable
 		Assert.Equal(7, SeatGroup.CountFilledSlots());
 	}
 
-	// Job 2: one sharing no trait with a seated neighbour is ejected by the captain and comes back to the dock; the reject names the mismatched seats.
+	// One sharing no trait with a seated neighbour is ejected by the captain and comes back to the dock; the reject names the mismatched seats.
 	[Fact]
 	public void AMismatchIsEjectedByTheCaptainAndComesBack()
 	{
@@ -403,7 +403,7 @@ public class FerryboatTests : IDisposable
 		Assert.Equal(3, ways.Count);
 	}
 
-	// Job 3: a seated zoombini taken back to the dock frees its seat; with no one seated the arrow is disabled again.
+	// A seated zoombini taken back to the dock frees its seat; with no one seated the arrow is disabled again.
 	[Fact]
 	public void ASeatedZoombiniTakenBackToTheDockFreesItsSeat()
 	{
@@ -442,7 +442,7 @@ public class FerryboatTests : IDisposable
 		Assert.True(SeatTarget(0).DropEnabled);
 	}
 
-	// Job 4: the arrow: the captain pushes off, the seated ones sail with the boat and those left on the dock go back to camp.
+	// The arrow: the captain pushes off, the seated ones sail with the boat and those left on the dock go back to camp.
 	[Fact]
 	public void TheArrowSailsTheSeatedAndLeavesTheRestOnTheDock()
 	{
@@ -490,7 +490,7 @@ public class FerryboatTests : IDisposable
 		Assert.Equal(new List<int> { ids[0] }, new List<int>(DataManager.Instance.CurrentUserData.currentParty.IDs));
 	}
 
-	// Job 4: left idle too long, the captain calls out; the player's press starts the wait again.
+	// Left idle too long, the captain calls out; the player's press starts the wait again.
 	[Fact]
 	public void WaitingTooLongMakesTheCaptainCallOut()
 	{

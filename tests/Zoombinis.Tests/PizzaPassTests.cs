@@ -231,7 +231,7 @@ public class PizzaPassTests : IDisposable
 		return Assert.Single(_logs.Events, e => e.Code == DataArcadeLogs.Code(ZMBLogEventType.PUZZLE_EXIT)).Data;
 	}
 
-	// Job 1: the intro plays through; Arno jumps down and asks for a pizza; the machine offers the five pizza toppings and no sundae.
+	// The intro plays through; Arno jumps down and asks for a pizza; the machine offers the five pizza toppings and no sundae.
 	[Fact]
 	public void TheIntroPlaysThenArnoAsksForAPizzaFromTheMachine()
 	{
@@ -250,7 +250,7 @@ public class PizzaPassTests : IDisposable
 		Assert.True(HUDController.Instance.gameObject.activeSelf);
 	}
 
-	// Job 1 at every level: a click skips the intro; the machine shows that level's toppings for that level's trolls (practice brings 16 zoombinis).
+	// At every level a click skips the intro; the machine shows that level's toppings for that level's trolls (practice brings 16 zoombinis).
 	[Theory]
 	[InlineData(0, 5, 0, 1)]
 	[InlineData(1, 4, 2, 2)]
@@ -314,7 +314,7 @@ public class PizzaPassTests : IDisposable
 		Assert.True(loads.Wait(TimeSpan.FromSeconds(120)));
 	}
 
-	// Job 2: the troll whose wanted entree matches exactly accepts it and carries it to its rock; the other one rejects it; no try is counted.
+	// The troll whose wanted entree matches exactly accepts it and carries it to its rock; the other one rejects it; no try is counted.
 	[Fact]
 	public void TheTrollWhoseEntreeMatchesExactlyTakesItToItsRock()
 	{
@@ -376,7 +376,7 @@ public class PizzaPassTests : IDisposable
 		Assert.False(_arno.hasCorrectPizza || _willa.hasCorrectPizza);
 	}
 
-	// Job 3: past the tries allowed a punch sends the zoombini away and the next comes up; with all gone the puzzle fails: lose narration, the arrow lets the party leave.
+	// Past the tries allowed a punch sends the zoombini away and the next comes up; with all gone the puzzle fails: lose narration, the arrow lets the party leave.
 	[Fact]
 	public void PunchesSendTheZoombinisAwayUntilThePuzzleFails()
 	{
@@ -416,7 +416,7 @@ public class PizzaPassTests : IDisposable
 		Assert.Equal("2", exit["ejectedCount"]);
 	}
 
-	// Job 4: the one active troll satisfied: it eats, the party moves to the exit, the arrow is enabled and the narrator praises; leaving hands no lost ids on.
+	// The one active troll satisfied: it eats, the party moves to the exit, the arrow is enabled and the narrator praises; leaving hands no lost ids on.
 	[Fact]
 	public void SatisfyingEveryTrollLetsThePartyLeave()
 	{
@@ -492,7 +492,7 @@ public class PizzaPassTests : IDisposable
 		Assert.Equal("1", exit["ejectedCount"]);
 	}
 
-	// Job 5: the logic-test screen builds the given entree from its toggles and shows whether it matches the wanted one.
+	// The logic-test screen builds the given entree from its toggles and shows whether it matches the wanted one.
 	[Fact]
 	public void TheLogicTestScreenShowsWhetherTheEntreeMatches()
 	{
