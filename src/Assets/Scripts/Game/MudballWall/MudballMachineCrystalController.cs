@@ -50,8 +50,8 @@ public class MudballMachineCrystalController : SortedEntityAnimationController
 	{
 		while(Clip.currentFrame <= _level)
 		{
-			int currentLevel = Clip.currentFrame;
-			SetMudLevel(currentLevel);
+			int nextLevel = Clip.currentFrame;
+			SetMudLevel(nextLevel);
 			yield return new WaitForSeconds( _timeBetweenTicks );
 		}
 

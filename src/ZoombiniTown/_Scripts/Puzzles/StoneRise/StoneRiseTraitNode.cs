@@ -60,11 +60,11 @@ public class StoneRiseTraitNode : StoneRiseNode
 		}
 
 		if (_down != null) {
-			StoneRiseConnectionNode leftConnection = _down as StoneRiseConnectionNode;
-			if(leftConnection != null)
+			StoneRiseConnectionNode downConnection = _down as StoneRiseConnectionNode;
+			if(downConnection != null)
 			{
-				int leftValue = leftConnection.GetZoombiniTraitValue(_symbol);
-				if(parentValue != -1 && parentValue == leftValue)
+				int downValue = downConnection.GetZoombiniTraitValue(_symbol);
+				if(parentValue != -1 && parentValue == downValue)
 				{
 					Activate();
 					TraverseChildren ();
@@ -75,11 +75,11 @@ public class StoneRiseTraitNode : StoneRiseNode
 		}
 		
 		if (_right != null) {
-			StoneRiseConnectionNode leftConnection = _right as StoneRiseConnectionNode;
-			if(leftConnection != null)
+			StoneRiseConnectionNode rightConnection = _right as StoneRiseConnectionNode;
+			if(rightConnection != null)
 			{
-				int leftValue = leftConnection.GetZoombiniTraitValue(_symbol);
-				if(parentValue != -1 && parentValue == leftValue)
+				int rightValue = rightConnection.GetZoombiniTraitValue(_symbol);
+				if(parentValue != -1 && parentValue == rightValue)
 				{
 					Activate();
 					TraverseChildren ();
