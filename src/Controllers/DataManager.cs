@@ -628,8 +628,8 @@ public class DataManager : MonoBehaviour
 		string realname = "user_" + _currentUserName;
 
 		if (!isNewUser && PlayerPrefs.HasKey (realname)) {
-			JSONNode parser = JSONNode.LoadFromBase64 (PlayerPrefs.GetString (realname));
-			_currentUserData = new UserData (parser);
+			JSONNode savedData = JSONNode.LoadFromBase64 (PlayerPrefs.GetString (realname));
+			_currentUserData = new UserData (savedData);
 		} else {
 			// new user with random props
 			_currentUserData = new UserData ();
@@ -655,16 +655,14 @@ public class DataManager : MonoBehaviour
 	public string[] GetDataArcadeUsernamePassword ()
 	{
 		if (PlayerPrefs.HasKey ("DA_credentials")) {
-			string[] userpass = PlayerPrefs.GetString ("DA_credentials").Split (new char[]{'|'});
-			return userpass;
+			return PlayerPrefs.GetString ("DA_credentials").Split (new char[]{'|'});
 		}
 		return null;
 	}
 
 	public void PrintCurrentUserData ()
 	{
-		JSONNode parser = _currentUserData.ToJSON ();
-		print (parser.ToString ());
+		print (_currentUserData.ToJSON ().ToString ());
 	}
 
 	// invalidates current data and continues on with a fresh start

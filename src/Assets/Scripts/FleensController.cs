@@ -150,8 +150,7 @@ public class FleensController : ModuleControllerBase {
 	
 	protected override void Update()
 	{
-		bool hideArrow = true;
-		HUDController.Instance.EnableArrow(_currentZoombini == null && _currentFleen == null && _waitingZoombini == null && canProceed == hideArrow);
+		HUDController.Instance.EnableArrow(_currentZoombini == null && _currentFleen == null && _waitingZoombini == null && canProceed);
 		base.Update();
 	}
 	
@@ -246,7 +245,7 @@ public class FleensController : ModuleControllerBase {
 		for( int i = 0; i < max; i++ )
 		{
 			GameObject zmbPrefab = Resources.Load( "Main/ZoombiniController") as GameObject;
-			ZoombiniController zmb = (GameObject.Instantiate( zmbPrefab ) as GameObject).GetComponent("ZoombiniController") as ZoombiniController;
+			ZoombiniController zmb = GameObject.Instantiate( zmbPrefab ).GetComponent("ZoombiniController") as ZoombiniController;
 			zmb.gameObject.transform.parent = base.gameObject.transform;
 			zmb.gameObject.transform.position = _zoombiniSpawnPoint.transform.position;
 			Zoombini zData = _zoombinis[i];
@@ -1041,14 +1040,14 @@ public class FleensController : ModuleControllerBase {
 		List<FleenController> fleens = new List<FleenController>();
 		for( int i = 0; i < _fleens.Count; i++ )
 		{
-			GameObject fleePrefab = GameObject.Instantiate(_fleensPrefab) as GameObject;
-			fleePrefab.transform.parent = base.gameObject.transform;
-			FleenController fc = fleePrefab.GetComponent<FleenController>();
+			GameObject fleenObject = GameObject.Instantiate(_fleensPrefab);
+			fleenObject.transform.parent = base.gameObject.transform;
+			FleenController fc = fleenObject.GetComponent<FleenController>();
 			fleens.Add(fc);
 			_fleens[i].id = i;
 			fc.InitWithData(_fleens[i]);
 			fc.SetOrientation(Orient.LEFT);
-			fleePrefab.name = _fleens[i].encode();
+			fleenObject.name = _fleens[i].encode();
 		}
 		
 		_zmbFleenMatch = new Dictionary<Zoombini, FleenController>();
@@ -1110,10 +1109,10 @@ public class FleensController : ModuleControllerBase {
 		int[] prev = new int[array.Length];
 		Array.Copy(array, prev, array.Length);
 		int randomIndex = 0, temp = 0;
-		bool stillNotUnique = false;
-		while( !stillNotUnique )
+		bool isUnique = false;
+		while( !isUnique )
 		{
-			stillNotUnique = true;
+			isUnique = true;
 			for( int x = 0; x < array.Length; x++ )
 			{
 				// Grab a ranom unique index <= x
@@ -1130,7 +1129,7 @@ public class FleensController : ModuleControllerBase {
 			for( int i = 0; i < array.Length; i++ )
 			{
 				if( array[i] == prev[i] )
-					stillNotUnique = false;
+					isUnique = false;
 			}
 		}
 		return array;

@@ -95,7 +95,7 @@ public class HotelDimensiaController : ModuleControllerBase
             GameObject prefab = Resources.Load( "Main/ZoombiniController" ) as GameObject;
             for ( int i = 0; i < num; i++ )
             {
-                GameObject gameObj = (GameObject)Instantiate( prefab );
+                GameObject gameObj = Instantiate( prefab );
                 ZoombiniController zc = gameObj.GetComponent <ZoombiniController>();
                 zc.gameObject.transform.parent = this.gameObject.transform;
                 Zoombini zmb = _zoombinis[i];
@@ -285,11 +285,11 @@ public class HotelDimensiaController : ModuleControllerBase
         // we just need to make sure all bad answers get filtered out.
         if ( _puzzleLevel == 2 )
         {
-			List<int> oArray = new List<int>{0, 1, 2, 3, 4};
-            oArray.Randomize();
+			List<int> firstTraitOrder = new List<int>{0, 1, 2, 3, 4};
+            firstTraitOrder.Randomize();
 
-			List<int> pArray = new List<int>{0, 1, 2, 3, 4};
-            pArray.Randomize();
+			List<int> secondTraitOrder = new List<int>{0, 1, 2, 3, 4};
+            secondTraitOrder.Randomize();
 
 			List<List<int>> tableTraitCount = new List<List<int>>();
             for ( int i = 0; i < _num_rows; i++ )
@@ -301,8 +301,8 @@ public class HotelDimensiaController : ModuleControllerBase
                 int traitValFirst = zmb.GetTraitValue( firstAttrib );
                 int traitValSecond = zmb.GetTraitValue( secondAttrib );
 
-                int firstIndex = oArray.IndexOf( traitValFirst );
-                int secIndex = pArray.IndexOf( traitValSecond );
+                int firstIndex = firstTraitOrder.IndexOf( traitValFirst );
+                int secIndex = secondTraitOrder.IndexOf( traitValSecond );
 
                 tableTraitCount[ secIndex ][ firstIndex ] += 1;
             }
@@ -335,19 +335,19 @@ public class HotelDimensiaController : ModuleControllerBase
 
             // list out positions
             string strX = firstAttrib.ToString() + " order (left to right): ";
-            for ( int i = 0; i < oArray.Count; i++ )
+            for ( int i = 0; i < firstTraitOrder.Count; i++ )
             {
-                strX += Zoombini.GetTraitName( firstAttrib, oArray[ i ] );
-                if ( i < oArray.Count - 1 )
+                strX += Zoombini.GetTraitName( firstAttrib, firstTraitOrder[ i ] );
+                if ( i < firstTraitOrder.Count - 1 )
                 {
                     strX += ", ";
                 }
             }
             string strY = secondAttrib.ToString() + " order (bottom to top): ";
-            for ( int i = 0; i < pArray.Count; i++ )
+            for ( int i = 0; i < secondTraitOrder.Count; i++ )
             {
-                strY += Zoombini.GetTraitName( secondAttrib, pArray[ i ] );
-                if ( i < pArray.Count - 1 )
+                strY += Zoombini.GetTraitName( secondAttrib, secondTraitOrder[ i ] );
+                if ( i < secondTraitOrder.Count - 1 )
                 {
                     strY += ", ";
                 }

@@ -86,7 +86,7 @@ public class StoneRiseController : ModuleControllerBase {
 			_zoombiniCount = data.Count;
 			for (int i = 0; i < _zoombiniCount; ++i) {
 				GameObject zoombiniObject = Resources.Load("Main/ZoombiniController") as GameObject;
-				ZoombiniController zoombiniController = (GameObject.Instantiate(zoombiniObject) as GameObject).GetComponent<ZoombiniController>();
+				ZoombiniController zoombiniController = GameObject.Instantiate(zoombiniObject).GetComponent<ZoombiniController>();
 				zoombiniController.gameObject.transform.parent = gameObject.transform;
 				zoombiniController.gameObject.transform.position = _zoombiniSpawnPoint.transform.position;
 
@@ -576,8 +576,8 @@ public class StoneRiseController : ModuleControllerBase {
 
 		currentRow /= 2;
 
-		for (int triowendex = 0; triowendex < solvableTrioCount; ++triowendex) {
-			ZoombiniSimilarityTrio trio = solvableTrios[triowendex];
+		for (int trioIndex = 0; trioIndex < solvableTrioCount; ++trioIndex) {
+			ZoombiniSimilarityTrio trio = solvableTrios[trioIndex];
 
 			ZoombiniSimilarityPair pairA = trio._pairA;
 			ZoombiniSimilarityPair pairB = trio._pairB;
@@ -727,8 +727,8 @@ public class StoneRiseController : ModuleControllerBase {
 
 		for (int levelCycleIndex = 0; levelCycleIndex < LEVEL_THREE_ROOTS.Length; ++levelCycleIndex) {
 
-			int level = (remainderIndex + levelCycleIndex) % LEVEL_THREE_ROOTS.Length;
-			int currentRow = LEVEL_THREE_ROOTS[level];
+			int rootIndex = (remainderIndex + levelCycleIndex) % LEVEL_THREE_ROOTS.Length;
+			int currentRow = LEVEL_THREE_ROOTS[rootIndex];
 			if (solvableTrios.Count == 0 && solvablePairs.Count == 0 && excess.Count == 0) {
 				break;
 			}
@@ -1557,10 +1557,10 @@ public class StoneRiseController : ModuleControllerBase {
 	private void PlayZoombiniRejectAnimation(ZoombiniController zc) {
 		CustomZoombiniAnimationSync flyUpInstance = new CustomZoombiniAnimationSync();
 		flyUpInstance.SetSyncedZoombiniController(zc);
-		int triangleFootValue = flyUpInstance.GetSyncedZoombiniFootValue();
-		string triangleAnimationSetName = GetAnimationSetFromFoot(triangleFootValue);
+		int footValue = flyUpInstance.GetSyncedZoombiniFootValue();
+		string animationSetName = GetAnimationSetFromFoot(footValue);
 		flyUpInstance.SetAnimationBeginFrameName("fly_up");
-		flyUpInstance.LoadDataForAnimation(triangleAnimationSetName, "fly_up");
+		flyUpInstance.LoadDataForAnimation(animationSetName, "fly_up");
 
 		Action flyUpCallback = delegate {
 			int index = _introGroup.GetIndexOfController(zc);
@@ -1573,9 +1573,9 @@ public class StoneRiseController : ModuleControllerBase {
 			CustomZoombiniAnimationSync landInstance = new CustomZoombiniAnimationSync();
 			landInstance.SetSyncedZoombiniController(zc);
 			landInstance.SetAnimationBeginFrameName("land");
-			triangleFootValue = flyUpInstance.GetSyncedZoombiniFootValue();
-			triangleAnimationSetName = GetAnimationSetFromFoot(triangleFootValue);
-			landInstance.LoadDataForAnimation(triangleAnimationSetName, "land");
+			footValue = flyUpInstance.GetSyncedZoombiniFootValue();
+			animationSetName = GetAnimationSetFromFoot(footValue);
+			landInstance.LoadDataForAnimation(animationSetName, "land");
 
 			Action landCallback = delegate {
 				zc.PlayAnimation(ZoombiniAnimations.FRONT34, false);

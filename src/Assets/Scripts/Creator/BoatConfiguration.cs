@@ -19,7 +19,6 @@ public class BoatConfiguration : MonoBehaviour
 
 	public void PlayEjectAnimation( int index, bool ejectRight = false )
 	{
-		SeatAnimationController sac = seats[ index ];
-		sac.PlayEjectAnimation( ejectRight );
+		seats[ index ].PlayEjectAnimation( ejectRight );
 	}
 }

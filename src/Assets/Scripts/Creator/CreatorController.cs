@@ -233,8 +233,7 @@ public class CreatorController : ModuleControllerBase
 		bool isUnique = _destinationGroup.IsZoombiniUnique( _currentZoombiniData );
 		eventData["previousInstanceID"] = (isComplete && !isUnique) ? "2" : "1";
 		eventData["location"] = ZMBLogLocation.ZOOMBINI_ISLE.ToString();
-		ZMBLogData zmbLogData = new ZMBLogData( type, eventData );
-		return zmbLogData;
+		return new ZMBLogData( type, eventData );
 	}
 
 	public void OnHairChanged( int newValue )
@@ -373,8 +372,7 @@ public class CreatorController : ModuleControllerBase
 			takenNames.Add( mbc.Data.name_id );
 		}
 
-		int randName = _dm.names.GetRandomIndex(takenNames);
-		return randName;
+		return _dm.names.GetRandomIndex(takenNames);
 	}
 
 	private void UpdateNameDisplay( bool show )

@@ -143,7 +143,7 @@ public class PathLevels : ISaveable
 			{
 				int currentLevel = GetLevelForPath(pathIndex);
 				// If the user is still working their way up toward earning the 3rd badge...
-				if (currentLevel < 3) 
+				if (currentLevel < MAX_LEVEL) 
 				{
 					// Increment path level, reset perfect count and complete count, return string of award value for achievement
 					IncrementLevelForPath(pathIndex);
@@ -153,7 +153,7 @@ public class PathLevels : ISaveable
 					achievementName = string.Format("PATH_{0}_COMPLETE_LEVEL_{1}", pathIndex, currentLevel);
 				}
 				// If the user already has the 3rd badge...
-				else if (currentLevel == 3) 
+				else if (currentLevel == MAX_LEVEL) 
 				{
 					achievementName = string.Format("PATH_{0}_COMPLETE_LEVEL_{1}", pathIndex, currentLevel);
 				}
@@ -181,9 +181,9 @@ public class PathLevels : ISaveable
 	{
 		if (pathIndex < _levels.Count) 
 		{
-			int count = _levels[pathIndex];
-			count = Mathf.Min(count + 1, MAX_LEVEL); // 4 levels per path, numbered 0, 1, 2, and 3
-			_levels[pathIndex] = count;
+			int level = _levels[pathIndex];
+			level = Mathf.Min(level + 1, MAX_LEVEL); // 4 levels per path, numbered 0, 1, 2, and 3
+			_levels[pathIndex] = level;
 		}
 	}
 

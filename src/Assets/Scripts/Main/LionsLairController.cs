@@ -374,7 +374,7 @@ public class LionsLairController : ModuleControllerBase
 
 					// don't want to go back to same spot we dropped, figure out where to pop up
 					// first get list of index options...
-					List<int> cloud = new List<int>();
+					List<int> freeTileIndices = new List<int>();
 					for(int i=0; i<possibleTiles.tiles.Count; i++)
 					{
 						int tileIndex = possibleTiles.tiles[i];
@@ -382,11 +382,11 @@ public class LionsLairController : ModuleControllerBase
 						bool slotIsOccupied = _tileDestinationGroup.SlotIsOccupied(tileIndex);
 						if(!slotIsOccupied)
 						{
-							cloud.Add(tileIndex);
+							freeTileIndices.Add(tileIndex);
 						}
 					}
 					// ...choose random one 
-					_popUpSlotIndex = cloud.GetRandomElement();
+					_popUpSlotIndex = freeTileIndices.GetRandomElement();
 					// locate randomly chosen tile marker and decomission it
 					TileMarker[] markers = _tileDestinationGroup.GetComponentsInChildren<TileMarker>();
 					foreach(TileMarker tm in markers)

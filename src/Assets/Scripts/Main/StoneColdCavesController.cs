@@ -115,8 +115,8 @@ public class StoneColdCavesController : ModuleControllerBase
 			_zoombiniCount = _zoombinis.Count;
 			for (int i = 0; i < _zoombiniCount; i++)
 			{
-				GameObject zc = Resources.Load("Main/ZoombiniController") as GameObject;
-				ZoombiniController zoombiniController = Object.Instantiate(zc).GetComponent<ZoombiniController>();
+				GameObject prefab = Resources.Load("Main/ZoombiniController") as GameObject;
+				ZoombiniController zoombiniController = Object.Instantiate(prefab).GetComponent<ZoombiniController>();
 				zoombiniController.gameObject.transform.parent = gameObject.transform;
 				zoombiniController.gameObject.transform.position = _zoombiniSpawnPoint.transform.position;
 
@@ -327,10 +327,10 @@ public class StoneColdCavesController : ModuleControllerBase
 			_caveInAnimationController.PlayCaveIn();
 			while (_zoombinisWaiting.Count != 0)
 			{
-				CavesDropTargetController temp = _zoombinisWaiting.Dequeue();
-				if (temp != null)
+				CavesDropTargetController cdt = _zoombinisWaiting.Dequeue();
+				if (cdt != null)
 				{
-					ZoombiniController zCont = temp._zoombini;
+					ZoombiniController zCont = cdt._zoombini;
 					_introGroup.OneZoombiniMoveIntoPosition(zCont);
 				}
 			}
@@ -583,8 +583,8 @@ public class StoneColdCavesController : ModuleControllerBase
 			return;
 		}
 		ZoombiniAttributes za = Zoombini.ChooseRandomZoombiniAttribute();
-		int attribute = z.GetTraitValue(za);
-		ZoombiniAttribute firstCriterion = new ZoombiniAttribute((int)za, attribute);
+		int traitValue = z.GetTraitValue(za);
+		ZoombiniAttribute firstCriterion = new ZoombiniAttribute((int)za, traitValue);
 		_leftTrollController.GateKeeper.AddAttribute(firstCriterion);
 		_rightTrollController.GateKeeper.AddAttribute(firstCriterion);
 		_firstCriterion = firstCriterion;
@@ -603,8 +603,8 @@ public class StoneColdCavesController : ModuleControllerBase
 	{
 		Zoombini z = SelectRandomZoombini();
 		ZoombiniAttributes za = Zoombini.ChooseRandomZoombiniAttribute();
-		int attribute = z.GetTraitValue(za);
-		ZoombiniAttribute firstCriterion = new ZoombiniAttribute((int)za, attribute);
+		int traitValue = z.GetTraitValue(za);
+		ZoombiniAttribute firstCriterion = new ZoombiniAttribute((int)za, traitValue);
 		_leftTrollController.GateKeeper.AddAttribute(firstCriterion);
 		_rightTrollController.GateKeeper.AddAttribute(firstCriterion);
 		_firstCriterion = firstCriterion;
@@ -613,8 +613,8 @@ public class StoneColdCavesController : ModuleControllerBase
 		list.Add(za);
 		ZoombiniAttributes za2 = Zoombini.GetRandomZoombiniAttribute(list);
 		Zoombini z2 = SelectRandomZoombini();
-		int attribute2 = z2.GetTraitValue(za2);
-		ZoombiniAttribute secondCriterion = new ZoombiniAttribute((int)za2, attribute2);
+		int traitValue2 = z2.GetTraitValue(za2);
+		ZoombiniAttribute secondCriterion = new ZoombiniAttribute((int)za2, traitValue2);
 		_upperTrollController.GateKeeper.AddAttribute(secondCriterion);
 		_lowerTrollController.GateKeeper.AddAttribute(secondCriterion);
 		_secondCriterion = secondCriterion;
@@ -624,13 +624,13 @@ public class StoneColdCavesController : ModuleControllerBase
 	{
 		Zoombini z = SelectRandomZoombini();
 		ZoombiniAttributes za = Zoombini.ChooseRandomZoombiniAttribute();
-		int attribute = z.GetTraitValue(za);
-		ZoombiniAttribute firstCriterion = new ZoombiniAttribute((int)za, attribute);
+		int traitValue = z.GetTraitValue(za);
+		ZoombiniAttribute firstCriterion = new ZoombiniAttribute((int)za, traitValue);
 		_leftTrollController.GateKeeper.AddAttribute(firstCriterion);
 		_rightTrollController.GateKeeper.AddAttribute(firstCriterion);
 		_firstCriterion = firstCriterion;
 
-		int trait = GetRandomZoombiniTrait(za, attribute);
+		int trait = GetRandomZoombiniTrait(za, traitValue);
 		ZoombiniAttribute secondCriterion = new ZoombiniAttribute((int)za, trait);
 		_leftTrollController.GateKeeper.AddAttribute(secondCriterion);
 		_rightTrollController.GateKeeper.AddAttribute(secondCriterion);
@@ -640,13 +640,13 @@ public class StoneColdCavesController : ModuleControllerBase
 		list.Add(za);
 		ZoombiniAttributes za2 = Zoombini.GetRandomZoombiniAttribute(list);
 		Zoombini z2 = SelectRandomZoombini();
-		int attribute2 = z2.GetTraitValue(za2);
-		ZoombiniAttribute thirdCriterion = new ZoombiniAttribute((int)za2, attribute2);
+		int traitValue2 = z2.GetTraitValue(za2);
+		ZoombiniAttribute thirdCriterion = new ZoombiniAttribute((int)za2, traitValue2);
 		_upperTrollController.GateKeeper.AddAttribute(thirdCriterion);
 		_lowerTrollController.GateKeeper.AddAttribute(thirdCriterion);
 		_thirdCriterion = thirdCriterion;
 
-		int trait2 = GetRandomZoombiniTrait(za2, attribute2);
+		int trait2 = GetRandomZoombiniTrait(za2, traitValue2);
 		ZoombiniAttribute fourthCriterion = new ZoombiniAttribute((int)za2, trait2);
 		_upperTrollController.GateKeeper.AddAttribute(fourthCriterion);
 		_lowerTrollController.GateKeeper.AddAttribute(fourthCriterion);
@@ -659,16 +659,16 @@ public class StoneColdCavesController : ModuleControllerBase
 		Zoombini z = SelectRandomZoombini();
 		ZoombiniAttributes za = Zoombini.ChooseRandomZoombiniAttribute();
 		list.Add(za);
-		int attribute = z.GetTraitValue(za);
-		ZoombiniAttribute firstCriterion = new ZoombiniAttribute((int)za, attribute);
+		int traitValue = z.GetTraitValue(za);
+		ZoombiniAttribute firstCriterion = new ZoombiniAttribute((int)za, traitValue);
 		_leftTrollController.GateKeeper.AddAttribute(firstCriterion);
 		_rightTrollController.GateKeeper.AddAttribute(firstCriterion);
 		_firstCriterion = firstCriterion;
 
 		ZoombiniAttributes za2 = Zoombini.GetRandomZoombiniAttribute(list);
 		z = SelectRandomZoombini();
-		int attribute2 = z.GetTraitValue(za2);
-		ZoombiniAttribute secondCriterion = new ZoombiniAttribute((int)za2, attribute2);
+		int traitValue2 = z.GetTraitValue(za2);
+		ZoombiniAttribute secondCriterion = new ZoombiniAttribute((int)za2, traitValue2);
 		_leftTrollController.GateKeeper.AddAttribute(secondCriterion);
 		_rightTrollController.GateKeeper.AddAttribute(secondCriterion);
 		list.Add(za2);
@@ -676,8 +676,8 @@ public class StoneColdCavesController : ModuleControllerBase
 
 		ZoombiniAttributes za3 = Zoombini.GetRandomZoombiniAttribute(list);
 		z = SelectRandomZoombini();
-		int attribute3 = z.GetTraitValue(za3);
-		ZoombiniAttribute thirdCriterion = new ZoombiniAttribute((int)za3, attribute3);
+		int traitValue3 = z.GetTraitValue(za3);
+		ZoombiniAttribute thirdCriterion = new ZoombiniAttribute((int)za3, traitValue3);
 		_upperTrollController.GateKeeper.AddAttribute(thirdCriterion);
 		_lowerTrollController.GateKeeper.AddAttribute(thirdCriterion);
 		list.Add(za3);
@@ -685,8 +685,8 @@ public class StoneColdCavesController : ModuleControllerBase
 
 		ZoombiniAttributes za4 = Zoombini.GetRandomZoombiniAttribute(list);
 		z = SelectRandomZoombini();
-		int attribute4 = z.GetTraitValue(za4);
-		ZoombiniAttribute fourthCriterion = new ZoombiniAttribute((int)za4, attribute4);
+		int traitValue4 = z.GetTraitValue(za4);
+		ZoombiniAttribute fourthCriterion = new ZoombiniAttribute((int)za4, traitValue4);
 		_upperTrollController.GateKeeper.AddAttribute(fourthCriterion);
 		_lowerTrollController.GateKeeper.AddAttribute(fourthCriterion);
 		list.Add(za4);
@@ -812,16 +812,16 @@ public class StoneColdCavesController : ModuleControllerBase
 
 	private void ExitPuzzle()
 	{
-		List<int> passed = new List<int>();
+		List<int> leftBehind = new List<int>();
 		foreach (ZoombiniController zc in _introGroup.Occupants)
 		{
 			if (zc != null && (zc != _zoombiniMoving || !_zoombiniMovingPasses))
 			{
-				passed.Add(zc.Data.id);
+				leftBehind.Add(zc.Data.id);
 			}
 		}
 
-		DataManager.Instance.PuzzleDone(passed);
+		DataManager.Instance.PuzzleDone(leftBehind);
 	}
 
 	#endregion

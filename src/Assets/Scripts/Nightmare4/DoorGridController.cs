@@ -45,9 +45,9 @@ public class DoorGridController : MonoBehaviour {
 		_treeSpotControllers = new List<List<TreeSpotController>>();
 		
 		for (int r=0; r < numRows; r++){
-			List<TreeSpotController> col = new List<TreeSpotController>();
+			List<TreeSpotController> row = new List<TreeSpotController>();
 			for (int c=0; c < numCols; c++){
-				GameObject go = Instantiate(resource) as GameObject;
+				GameObject go = Instantiate(resource);
 				go.transform.parent = this.transform;
 				
 				Vector3 tempPos = go.transform.position;
@@ -56,9 +56,9 @@ public class DoorGridController : MonoBehaviour {
 				
 				TreeSpotController tsc = go.GetComponent<TreeSpotController>();
 				tsc.SetIndices(r, c);
-				col.Add(tsc);
+				row.Add(tsc);
 			}
-			_treeSpotControllers.Add(col);
+			_treeSpotControllers.Add(row);
 		}
 	}
 	

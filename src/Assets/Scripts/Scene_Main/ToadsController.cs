@@ -254,8 +254,8 @@ public class ToadsController : ModuleControllerBase {
 	/// Setup data and link grid click events
 	/// </summary>
 	private void LinkTileClick () {
-		for (int i = 0; i < 12; i++) {
-			for (int j = 0; j < 12; j++) {
+		for (int i = 0; i < NUM_TILES_PER_GRID_LENGTH; i++) {
+			for (int j = 0; j < NUM_TILES_PER_GRID_LENGTH; j++) {
 				int xRank = i;
 				int yRank = j;
 				_gridView.Rows[j].Tiles[i].OnMouseUpAsClickCallback += () => {
@@ -439,7 +439,7 @@ public class ToadsController : ModuleControllerBase {
 			int rank = 0;
 			while (removeCount > 0) {
 				// Select random rank from 0-11
-				crabStartRank = r.Next(0,12);
+				crabStartRank = r.Next(0,NUM_TILES_PER_GRID_LENGTH);
 				workingArrayMapping = ConvertTwoToOneDimension(crabStartRank, rank);
 				if (_crabGrid._crabStartLocations[workingArrayMapping] == 1) {
 					_crabGrid._crabStartLocations[workingArrayMapping] = 0;
@@ -450,7 +450,7 @@ public class ToadsController : ModuleControllerBase {
 			// Cache all crab start ranks 
 			_crabStartLocations = new List<MathfEx.IntVector2>();
 			crabStartRank = 0;
-			for (; crabStartRank < 12; crabStartRank++) {
+			for (; crabStartRank < NUM_TILES_PER_GRID_LENGTH; crabStartRank++) {
 				workingArrayMapping = ConvertTwoToOneDimension(crabStartRank, rank);
 				if (_crabGrid._crabStartLocations[workingArrayMapping] == 1) {
 					MathfEx.IntVector2 crabStart = new MathfEx.IntVector2(crabStartRank, rank);
@@ -551,11 +551,11 @@ public class ToadsController : ModuleControllerBase {
             case 1:
                 // Swap random tiles on all grids
                 for (int i=0; i< TILE_SWAP_COUNT_LVL_1; i++) {
-                    tilePosX1 = r.Next(0, 12);
-                    tilePosY1 = r.Next(0, 12);
+                    tilePosX1 = r.Next(0, NUM_TILES_PER_GRID_LENGTH);
+                    tilePosY1 = r.Next(0, NUM_TILES_PER_GRID_LENGTH);
 
-                    tilePosX2 = r.Next(0, 12);
-                    tilePosY2 = r.Next(0, 12);
+                    tilePosX2 = r.Next(0, NUM_TILES_PER_GRID_LENGTH);
+                    tilePosY2 = r.Next(0, NUM_TILES_PER_GRID_LENGTH);
 
                     _workingLilyGrid.SwapTiles(tilePosX1, tilePosX2, tilePosY1, tilePosY2);
                     _workingColorGrid.SwapTiles(tilePosX1, tilePosX2, tilePosY1, tilePosY2);
@@ -564,11 +564,11 @@ public class ToadsController : ModuleControllerBase {
                 break;
             case 2:
                 for (int i = 0; i < TILE_SWAP_COUNT_LVL_2; i++) {
-                    tilePosX1 = r.Next(0, 12);
-                    tilePosY1 = r.Next(0, 12);
+                    tilePosX1 = r.Next(0, NUM_TILES_PER_GRID_LENGTH);
+                    tilePosY1 = r.Next(0, NUM_TILES_PER_GRID_LENGTH);
 
-                    tilePosX2 = r.Next(0, 12);
-                    tilePosY2 = r.Next(0, 12);
+                    tilePosX2 = r.Next(0, NUM_TILES_PER_GRID_LENGTH);
+                    tilePosY2 = r.Next(0, NUM_TILES_PER_GRID_LENGTH);
 
                     if (crabGridType == "l") {
                         _workingColorGrid.SwapTiles(tilePosX1, tilePosX2, tilePosY1, tilePosY2);
@@ -588,11 +588,11 @@ public class ToadsController : ModuleControllerBase {
                 break;
             case 3:
                 for (int i = 0; i < TILE_SWAP_COUNT_LVL_3; i++) {
-                    tilePosX1 = r.Next(0, 12);
-                    tilePosY1 = r.Next(0, 12);
+                    tilePosX1 = r.Next(0, NUM_TILES_PER_GRID_LENGTH);
+                    tilePosY1 = r.Next(0, NUM_TILES_PER_GRID_LENGTH);
 
-                    tilePosX2 = r.Next(0, 12);
-                    tilePosY2 = r.Next(0, 12);
+                    tilePosX2 = r.Next(0, NUM_TILES_PER_GRID_LENGTH);
+                    tilePosY2 = r.Next(0, NUM_TILES_PER_GRID_LENGTH);
 
                     if (crabGridType == "l") {
                         _workingColorGrid.SwapTiles(tilePosX1, tilePosX2, tilePosY1, tilePosY2);
@@ -648,8 +648,8 @@ public class ToadsController : ModuleControllerBase {
 	/// <param name="grid"></param>
 	/// <param name="gridType"></param>
 	void PrepareGridForDisplay(ToadsTileGrid grid, int gridType) {
-		for (int j = 0; j < 12; j++) {
-			for (int i = 0; i < 12; i++) {
+		for (int j = 0; j < NUM_TILES_PER_GRID_LENGTH; j++) {
+			for (int i = 0; i < NUM_TILES_PER_GRID_LENGTH; i++) {
 				int gridRank = grid._tiles[ConvertTwoToOneDimension(i, j)];
 				if (gridRank == 0  && gridType == 0) {
 					gridRank = UnityEngine.Random.Range(1, 5);
@@ -845,7 +845,7 @@ public class ToadsController : ModuleControllerBase {
 	/// <param name="y">y position of current feature in the grid</param>
 	/// <returns></returns>
 	public static int ConvertTwoToOneDimension(int x, int y) {
-		return y * 12 + x;
+		return y * NUM_TILES_PER_GRID_LENGTH + x;
 	}
 
 	/// <summary>
@@ -855,8 +855,8 @@ public class ToadsController : ModuleControllerBase {
 	/// <returns></returns>
 	public static Vector2 ConvertOneToTwoDimension(int x) {
 		return new Vector2 {
-			y = x / 12,
-			x = x % 12,
+			y = x / NUM_TILES_PER_GRID_LENGTH,
+			x = x % NUM_TILES_PER_GRID_LENGTH,
 		};
 	}
 

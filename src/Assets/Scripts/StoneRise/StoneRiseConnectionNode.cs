@@ -66,8 +66,7 @@ public class StoneRiseConnectionNode : StoneRiseNode {
     public int GetZoombiniTraitValue(StoneRiseSymbols symbol) {
         ZoombiniAttributes attribute = StoneRiseController.GetZoombiniAttributeFromSymbol(symbol);
         if (_zc != null && attribute != ZoombiniAttributes.NONE) {
-            int value = _zc.Data.GetTraitValue(attribute);
-            return value;
+            return _zc.Data.GetTraitValue(attribute);
         } else {
             return -1;
         }        

@@ -342,8 +342,7 @@ public class DestinationGroup : MonoBehaviour
         string pathName = s.pathName;
         if (!string.IsNullOrEmpty(pathName))
         {
-            Vector3[] path = iTweenPath.GetPath(pathName);
-            return path;
+            return iTweenPath.GetPath(pathName);
         }
         return null;
     }
@@ -413,10 +412,10 @@ public class DestinationGroup : MonoBehaviour
 			zc.SetSortingOrder(sortOrder, true);
         }
 
-        float threshold_x = Mathf.Abs (zc.transform.position.x - marker.transform.position.x);
-        float threshold_y = Mathf.Abs (zc.transform.position.y - marker.transform.position.y);
+        float distanceX = Mathf.Abs (zc.transform.position.x - marker.transform.position.x);
+        float distanceY = Mathf.Abs (zc.transform.position.y - marker.transform.position.y);
 
-        if ((threshold_x > MOVE_THRESHOLD_SHALLOW) || (threshold_y > MOVE_THRESHOLD_SHALLOW)) {
+        if ((distanceX > MOVE_THRESHOLD_SHALLOW) || (distanceY > MOVE_THRESHOLD_SHALLOW)) {
 			Vector3[] path;
 
 			Vector3[] tweenPath = null;
@@ -615,8 +614,8 @@ public class DestinationGroup : MonoBehaviour
 
     
     public static int SortByPosition(MultipartBodyController o1, MultipartBodyController o2) {
-        Vector3 pos1 = ((MonoBehaviour)o1).gameObject.transform.position;
-        Vector3 pos2 = ((MonoBehaviour)o2).gameObject.transform.position;
+        Vector3 pos1 = o1.gameObject.transform.position;
+        Vector3 pos2 = o2.gameObject.transform.position;
 
         if(pos1.y < pos2.y) {
             return 1;

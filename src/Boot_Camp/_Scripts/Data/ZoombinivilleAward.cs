@@ -13,8 +13,7 @@ public class ZoombinivilleAward {
     /// </summary>
     public override string ToString() {
         string seenStr = has_been_seen ? "1" : "0";
-        string output = String.Format("{0}|{1}|{2}|{3}", for_path, for_level, on_date, seenStr);
-        return output;
+        return String.Format("{0}|{1}|{2}|{3}", for_path, for_level, on_date, seenStr);
     }
 
     /// <summary>

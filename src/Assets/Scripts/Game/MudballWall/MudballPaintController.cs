@@ -84,7 +84,7 @@ public class MudballPaintController : SortedEntityAnimationController
 
 	public void PlayIdleAnimation()
 	{
-		string frameLabel = _ballFrameLables[5];
+		string frameLabel = _ballFrameLables[(int)Lables.None];
 		GoToAndStop(frameLabel);
 	}
 	

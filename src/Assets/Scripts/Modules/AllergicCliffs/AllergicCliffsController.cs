@@ -759,13 +759,13 @@ public class AllergicCliffsController : ModuleControllerBase
 		}
 		_puzzleExited = true;
 		
-		List<int> zoombinisMoved = new List<int>();
+		List<int> zoombinisLeftBehind = new List<int>();
 
 		foreach( ZoombiniController zc in _introDestinationGroup.Occupants )
 		{
 			if( zc != null )
 			{
-				zoombinisMoved.Add( zc.Data.id );
+				zoombinisLeftBehind.Add( zc.Data.id );
 			}
 		}
 		
@@ -773,7 +773,7 @@ public class AllergicCliffsController : ModuleControllerBase
 		{
 			if( zc != null )
 			{
-				zoombinisMoved.Add( zc.Data.id );
+				zoombinisLeftBehind.Add( zc.Data.id );
 			}
 		}
 		
@@ -781,7 +781,7 @@ public class AllergicCliffsController : ModuleControllerBase
 		{
 			if( zc != null )
 			{
-				zoombinisMoved.Add( zc.Data.id );
+				zoombinisLeftBehind.Add( zc.Data.id );
 			}
 		}
 		
@@ -791,7 +791,7 @@ public class AllergicCliffsController : ModuleControllerBase
 		{
 			zmbLogData.eventData["reason"] = ZMBLogExitReason.RAN_OUT_OF_TURNS.ToString();
 		}
-		else if( zoombinisMoved.Count == 0 )
+		else if( zoombinisLeftBehind.Count == 0 )
 		{
 			zmbLogData.eventData["reason"] = ZMBLogExitReason.SUCCESSFULLY_MOVED_ALL.ToString();
 		}
@@ -800,13 +800,13 @@ public class AllergicCliffsController : ModuleControllerBase
 			zmbLogData.eventData["reason"] = ZMBLogExitReason.SUCCESSFULLY_MOVED_SOME.ToString();
 		}
 		
-		zmbLogData.eventData["exitCount"] 		= (_zoombiniCount - zoombinisMoved.Count).ToString();
-		zmbLogData.eventData["leftBehindCount"] = zoombinisMoved.Count.ToString();
+		zmbLogData.eventData["exitCount"] 		= (_zoombiniCount - zoombinisLeftBehind.Count).ToString();
+		zmbLogData.eventData["leftBehindCount"] = zoombinisLeftBehind.Count.ToString();
 		zmbLogData.eventData["ejectedCount"]	= "0";
 
 		MainController.Instance.DataArcadeLog(zmbLogData);
 		
-		DataManager.Instance.PuzzleDone( zoombinisMoved );
+		DataManager.Instance.PuzzleDone( zoombinisLeftBehind );
 	}
 	
 	public override void LogLocationQuit()

@@ -65,10 +65,8 @@ public class CustomFleenAnimationSync : CustomAnimationSync
 
 	public void LoadDataForAnimation(CustomZoombiniAnimations animationData, string animationSetName, string animationName, bool offsetByFirstFrame = false)
 	{
-		//store the collection of all animation data 
-		CustomZoombiniAnimations customAnimationData = animationData;
 		//retrieve the selected animations, body part by body part (i.e. arms animation data, head animation data, etc)
-		ZoombiniAnimationSet animationSet = customAnimationData.GetAnimationSet(animationSetName);
+		ZoombiniAnimationSet animationSet = animationData.GetAnimationSet(animationSetName);
 		//retrieve the selected animation (arms_flailing, arms_posed, etc)
 		_frameDataStream = animationSet.GetAnimation(animationName);
 		

@@ -49,27 +49,27 @@ public class CreditsController : MonoBehaviour
 
     private void Update()
     {
-        bool flag = true;
+        bool canChangeTextBox = true;
         for (int i = 0; i < _activeTextBoxes.Count; i++)
         {
             Text t = _activeTextBoxes[i];
             GameObject boxObj = t.gameObject;
             float boxY = boxObj.transform.position.y - t.preferredHeight;
 
-            if (flag && i == 0 && boxY > 0)
+            if (canChangeTextBox && i == 0 && boxY > 0)
             {
                 RemoveTopTextBox();
                 if (_activeTextBoxes.Count == 0)
                 {
                     BeginFadeOut();
                 }
-                flag = false; // Only one textbox should be removed in a pass
+                canChangeTextBox = false; // Only one textbox should be removed in a pass
             }
 
-            if (flag && i == _activeTextBoxes.Count - 1 && boxY > -1700)
+            if (canChangeTextBox && i == _activeTextBoxes.Count - 1 && boxY > -1700)
             {
                 AddNextTextBox();
-                flag = false; // Only one textbox should be added in a pass
+                canChangeTextBox = false; // Only one textbox should be added in a pass
             }
 
             

@@ -106,13 +106,13 @@ public class CliffSceneController : ModuleControllerBase
     {
         string narration = string.Empty;
         NarrationType narrationType = NarrationTypes.GetNarrationTypeForModule(Module.AllergicCliffs, _pathIndex);
-        int return_play = _dm.CurrentUserData.pathLevels.GetLevelForPath(_pathIndex);
+        int pathLevel = _dm.CurrentUserData.pathLevels.GetLevelForPath(_pathIndex);
 
         // determine which Generic Narration to play
         switch (narrationType)
         {
             case NarrationType.GENERIC:
-                if (return_play == 1 || return_play == 2)
+                if (pathLevel == 1 || pathLevel == 2)
                 {
                     switch (Random.Range(0, 6))
                     {

@@ -264,8 +264,8 @@ public class BubblewonderAbyssController : ModuleControllerBase
             // current position = sin ( position_in_cycle * 2pi )
             zb.t += Time.fixedDeltaTime;
 
-            float amplitude = 0.6f; // to switch between wave frequencies           
-            float position = zb.t / amplitude;
+            float period = 0.6f; // to switch between wave frequencies           
+            float position = zb.t / period;
             position %= 1;
 
             // oscillate zoombini, not the bubble ... the bubble only transitions 
@@ -677,14 +677,12 @@ public class BubblewonderAbyssController : ModuleControllerBase
                 break;
         }
 
-        BubblewonderAbyssGridData[] data = UnityEngine.Resources.LoadAll<BubblewonderAbyssGridData>(path);
-        return data;
+        return UnityEngine.Resources.LoadAll<BubblewonderAbyssGridData>(path);
     }
 
     BubblewonderAbyssGridData[] LoadTemplate3AlternateGrid(string path)
     {
-        BubblewonderAbyssGridData[] data = UnityEngine.Resources.LoadAll<BubblewonderAbyssGridData>(path);
-        return data;
+        return UnityEngine.Resources.LoadAll<BubblewonderAbyssGridData>(path);
     }
 
     void SetupLevel(BubblewonderAbyssGridData grid) 
@@ -1802,8 +1800,7 @@ public class BubblewonderAbyssController : ModuleControllerBase
 
     public static GameObject SpawnBubblePrefab()
     {
-        GameObject go = GameObject.Instantiate(_instance._bubblePrefab);
-        return go;
+        return GameObject.Instantiate(_instance._bubblePrefab);
     }
 
     public static CustomZoombiniAnimations GetCustomZoombiniAnimationSet()

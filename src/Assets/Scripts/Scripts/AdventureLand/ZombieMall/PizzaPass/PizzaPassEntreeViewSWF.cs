@@ -83,12 +83,12 @@ public class PizzaPassEntreeViewSWF : SortedEntityAnimationController
 
 	public void PlayAnimation(string animationStartLabel, Action callbackOnLanding)
 	{
-		string text = animationStartLabel + "_end";
-		Clip.addFrameScript(text, delegate
+		string endLabel = animationStartLabel + "_end";
+		Clip.addFrameScript(endLabel, delegate
 		{
 			callbackOnLanding?.Invoke();
 		});
-		GoToAndPlay(Clip.getFrameLabel(animationStartLabel), Clip.getFrameLabel(text));
+		GoToAndPlay(Clip.getFrameLabel(animationStartLabel), Clip.getFrameLabel(endLabel));
 	}
 
 	public void FollowPath(string pathName, Action onCompleteCallback)
