@@ -665,14 +665,12 @@ public class CubbyController : MonoBehaviour
         
         zlist.Sort();
         
-        string s = string.Join(",", zlist.ToArray());
-        return s;
+        return string.Join(",", zlist.ToArray());
     }
 
     private string DA_GetZoombinisInColumn(int columnIndex) {
         List<string> zlist = DA_GetListFromColumn(columnIndex);
-        string s = string.Join(",", zlist.ToArray());
-        return s;
+        return string.Join(",", zlist.ToArray());
     }
     
     private List<string> DA_GetListFromColumn(int columnIndex) {

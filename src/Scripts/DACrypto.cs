@@ -26,11 +26,11 @@ public class DACrypto {
 #region	Encryption
     public static string Encrypt(string input) {
         int ivLength = myRijndael.IV.Length;
-        string temp = string.Empty;
+        string ivPadding = string.Empty;
         for (int i = 0; i < ivLength; ++i) {
-            temp += "x";
+            ivPadding += "x";
         }
-        input = temp + input;
+        input = ivPadding + input;
         byte[] plainText = Encoding.UTF8.GetBytes(input);
 	    myRijndael.GenerateIV();
 	    ICryptoTransform transform = myRijndael.CreateEncryptor();
@@ -47,8 +47,7 @@ public class DACrypto {
         byte[] plainText = transform.TransformFinalBlock(cipherText, 0, cipherText.Length);
         transform.Dispose();
         int ivLength = myRijndael.IV.Length;
-        string ret = Encoding.UTF8.GetString(plainText, ivLength, plainText.Length - ivLength);
-        return ret;
+        return Encoding.UTF8.GetString(plainText, ivLength, plainText.Length - ivLength);
 	}
 #endregion
 }

@@ -398,12 +398,12 @@ public class DASession : MonoBehaviour {
             } else {
                 // format the GET call into a usable URL
                 encryptedData = WWW.EscapeURL(encryptedData, Encoding.UTF8);
-                string gameStuff = "?ID=" + _game_id.ToString();
-                gameStuff += "&Data=" + encryptedData;
+                string queryString = "?ID=" + _game_id.ToString();
+                queryString += "&Data=" + encryptedData;
                 if (IsLoggedIn && !_activeRequest.setPlatform) {
-                    gameStuff += "&ApiKey=" + _loginData.apiKey;
+                    queryString += "&ApiKey=" + _loginData.apiKey;
                 }
-                requestPath += gameStuff;
+                requestPath += queryString;
 
                 WWW response = new WWW(requestPath);
             

@@ -30,8 +30,7 @@ public class DAGameStatus {
     
     public static DAGameStatus LoadFromText (string inputText) {
         XmlSerializer serializer = new XmlSerializer(typeof(DAGameStatus));
-        DAGameStatus obj = serializer.Deserialize(new StringReader(inputText)) as DAGameStatus;
-        return obj;
+        return serializer.Deserialize(new StringReader(inputText)) as DAGameStatus;
     }
 }
 
@@ -65,7 +64,6 @@ public class DALogin {
     
     public static DALogin LoadFromText (string inputText) {
         XmlSerializer serializer = new XmlSerializer(typeof(DALogin));
-        DALogin obj = serializer.Deserialize(new StringReader(inputText)) as DALogin;
-        return obj;
+        return serializer.Deserialize(new StringReader(inputText)) as DALogin;
     }
 }

@@ -133,7 +133,7 @@ public class MirrorLevel : MonoBehaviour {
             toPosNum = "start_failure_through_start_failure";
         }
         sync.SetAnimationBeginFrameName(cartAnimationStartName, cartAnimationEndName);
-        string bodyName = "zmb_MirrorMachine_" + Zoombini.TRAIT_NAMES[3, zmb.Data.GetTraitValue(ZoombiniAttributes.FEET)];
+        string bodyName = "zmb_MirrorMachine_" + Zoombini.TRAIT_NAMES[(int)ZoombiniAttributes.FEET, zmb.Data.GetTraitValue(ZoombiniAttributes.FEET)];
         sync.LoadDataForAnimation(bodyName, toPosNum, true, MirrorMachineController.CustomMirrorAnimations);
         return sync;
     }

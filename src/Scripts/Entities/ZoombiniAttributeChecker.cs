@@ -17,9 +17,9 @@ public abstract class ZoombiniAttributeChecker
 
 	public bool HasTrait(int attributeID, int traitID)
 	{
-		foreach (ZoombiniAttribute zombieAttribute in _attributes)
+		foreach (ZoombiniAttribute attribute in _attributes)
 		{
-			if (zombieAttribute.AttributeID == attributeID && zombieAttribute.TraitID == traitID)
+			if (attribute.AttributeID == attributeID && attribute.TraitID == traitID)
 			{
 				return true;
 			}

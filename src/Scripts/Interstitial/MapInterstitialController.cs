@@ -80,7 +80,7 @@ public class MapInterstitialController : ModuleControllerBase
 		bool completed = _dm.CurrentUserData.pathLevels.GetPathCompleted(_pathIndex);
 
 		bool onNewlyCompletedPath = pathLevel > 0 && !completed;
-		bool on1 = false;
+		bool passedNextModule = false;
 
 		int i = 0;
 
@@ -109,7 +109,7 @@ public class MapInterstitialController : ModuleControllerBase
 
 				int lvl = pathLevel;
 
-				if (onNewlyCompletedPath && on1)
+				if (onNewlyCompletedPath && passedNextModule)
 				{
 					lvl--;
 				}
@@ -118,7 +118,7 @@ public class MapInterstitialController : ModuleControllerBase
 
 				if (module == _next)
 				{
-					on1 = true;
+					passedNextModule = true;
 				}
 			}
 			else

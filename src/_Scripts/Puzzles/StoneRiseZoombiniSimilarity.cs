@@ -91,8 +91,7 @@ public class ZoombiniSimilarityInfo
 	{
 		//Pick one at random, we don't need to be choosy
 		int rand = UnityEngine.Random.Range (0, _matches.Count);
-		ZoombiniController match = _matches [rand];
-		return match;
+		return _matches [rand];
 	}
 
 	/// <summary>
@@ -129,8 +128,7 @@ public class ZoombiniSimilarityInfo
 
 		//Return an attribute of our match at random
 		int rand = UnityEngine.Random.Range (0, attributes.Count);
-		ZoombiniAttributes commonAttribute = attributes [rand];
-		return commonAttribute;
+		return attributes [rand];
 	}
 
 	/// <summary>

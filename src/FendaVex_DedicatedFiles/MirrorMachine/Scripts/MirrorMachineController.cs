@@ -110,14 +110,14 @@ public class MirrorMachineController : ModuleControllerBase
 
     public static GameObject GetSmallShard()
     {
-        GameObject shard = (GameObject)GameObject.Instantiate(_singleton._smallShardPrefab);
+        GameObject shard = GameObject.Instantiate(_singleton._smallShardPrefab);
         shard.transform.parent = _singleton.transform;
         return shard;
     }
 
     public static GameObject GetLargeShard()
     {
-        GameObject shard = (GameObject)GameObject.Instantiate(_singleton._largeShardPrefab);
+        GameObject shard = GameObject.Instantiate(_singleton._largeShardPrefab);
         shard.transform.parent = _singleton.transform;
         return shard;
     }
@@ -332,7 +332,7 @@ public class MirrorMachineController : ModuleControllerBase
                 sync.SetAnimationController(currentCart);
                 sync.SetAnimationBeginFrameName(beginFrame, endFrame);
 
-                string animOwner = "zmb_MirrorMachine_" + Zoombini.TRAIT_NAMES[3, currentZMB.Data.GetTraitValue(ZoombiniAttributes.FEET)];
+                string animOwner = "zmb_MirrorMachine_" + Zoombini.TRAIT_NAMES[(int)ZoombiniAttributes.FEET, currentZMB.Data.GetTraitValue(ZoombiniAttributes.FEET)];
                 sync.LoadDataForAnimation(animOwner, beginFrame, true, CustomMirrorAnimations);
 
                 sync.SyncAndPlay();

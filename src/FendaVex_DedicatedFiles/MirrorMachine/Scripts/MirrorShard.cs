@@ -56,8 +56,7 @@ public class MirrorShard : MultipartBodyController
     public bool IsCycling
     {
         get {
-            bool isCycling = true;
-            return ((_cyclingAttribute != ZoombiniAttributes.NONE) && (_isCycling == isCycling)); }
+            return ((_cyclingAttribute != ZoombiniAttributes.NONE) && _isCycling); }
     }
 
     public override Zoombini Data {

@@ -133,8 +133,8 @@ public class MirrorSpriteController : MonoBehaviour
                 break;
         }
 
-        bool showAttributeImage = attributeObjectsToToggle.activeInHierarchy;
-        attributeObjectsToToggle.SetActive(!showAttributeImage);
+        bool isAttributeImageShown = attributeObjectsToToggle.activeInHierarchy;
+        attributeObjectsToToggle.SetActive(!isAttributeImageShown);
     }
 
     private void UpdateDeformer(MirrorSpriteDeformer deformer)

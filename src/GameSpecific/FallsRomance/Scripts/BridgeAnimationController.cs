@@ -206,14 +206,14 @@ public class BridgeAnimationController : SortedEntityAnimationController
 			int random = UnityEngine.Random.Range(0, 2);
 			if ((int)startFrame < (int)BridgeAnimationFrames.Face2_Peg1)
 			{
-				string successAnimationName = _zoombiniBridgeAnimations[1 + random];
-				_customZoombiniAnimationSync.LoadDataForAnimation(animationSetName, successAnimationName, false);
+				string bridge1FailureAnimationName = _zoombiniBridgeAnimations[1 + random];
+				_customZoombiniAnimationSync.LoadDataForAnimation(animationSetName, bridge1FailureAnimationName, false);
 				_customZoombiniAnimationSync.SyncAndPlay(callback);
 			}
 			else
 			{
-				string failureAnimationName = _zoombiniBridgeAnimations[4 + random];
-				_customZoombiniAnimationSync.LoadDataForAnimation(animationSetName, failureAnimationName, false);
+				string bridge2FailureAnimationName = _zoombiniBridgeAnimations[4 + random];
+				_customZoombiniAnimationSync.LoadDataForAnimation(animationSetName, bridge2FailureAnimationName, false);
 				_customZoombiniAnimationSync.SyncAndPlay(callback);
 			}
 		}

@@ -20,8 +20,7 @@ public class Gatekeeper : ZoombiniAttributeChecker
 	public bool HasTrait(Zoombini zoombini, ZoombiniAttributes attribute)
 	{
 		int traitID = zoombini.GetTraitValue(attribute);
-		bool has=HasTrait((int)attribute, traitID);
-		return has;
+		return HasTrait((int)attribute, traitID);
 	}
 
 	public bool CheckZoombini(Zoombini zoombini)

@@ -124,9 +124,7 @@ public class OptionsController : MonoBehaviour
 	{
 		_dm.SaveCurrentUserData();
 
-		UserManagementMode start = UserManagementMode.LOAD;
-
-		_umc = HUDController.Instance.ShowUserManagement(start);
+		_umc = HUDController.Instance.ShowUserManagement(UserManagementMode.LOAD);
 
 		_umc.newUserCreated += OnNewUserCreated;
 		_umc.userSelected += OnUserSelected;

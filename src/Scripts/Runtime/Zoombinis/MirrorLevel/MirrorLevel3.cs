@@ -136,7 +136,7 @@ public class MirrorLevel3 : MirrorLevel2
         List<ZoombiniAttributes> dontSetAttributes = new List<ZoombiniAttributes>();
         for (int i = 0; i < 4; i++)
         {
-            ZoombiniAttributes attr = (ZoombiniAttributes)((ZoombiniAttributes)i);
+            ZoombiniAttributes attr = (ZoombiniAttributes)i;
             if (retZoombini1.GetTraitValue(attr) != retZoombini2.GetTraitValue(attr))
             {
                 dontSetAttributes.Add(attr);
@@ -157,7 +157,7 @@ public class MirrorLevel3 : MirrorLevel2
 
         for (int i = 0; i < 4; i++)
         {
-            ZoombiniAttributes attr = (ZoombiniAttributes)((ZoombiniAttributes)i);
+            ZoombiniAttributes attr = (ZoombiniAttributes)i;
             if (retZoombini1.IsAttributeSet(attr))
             {
                 attributes[attr].Add(retZoombini1.GetTraitValue((ZoombiniAttributes)i));
@@ -173,7 +173,7 @@ public class MirrorLevel3 : MirrorLevel2
             int attributesSet = r.Next(1, 3);
             for (int j = 0; j < 4; j++)
             {
-                ZoombiniAttributes attr = (ZoombiniAttributes)((ZoombiniAttributes)j);
+                ZoombiniAttributes attr = (ZoombiniAttributes)j;
                 if (rightShardList[i].Data.IsAttributeSet(attr))
                 {
                     attributesSet = 1;
@@ -485,13 +485,11 @@ public class MirrorLevel3 : MirrorLevel2
         zmbCartSync.SetSyncedZoombiniController(zmb);
         zmbCartSync.SetAnimationController(cart);
 
-        string zmbAnimationName = customAnimationName;
-
         zmbCartSync.SetAnimationBeginFrameName(cartAnimationStartFrame, cartAnimationEndName);
 
         string zmbSkinName = "zmb_MirrorMachine_" + Zoombini.TRAIT_NAMES[(int)ZoombiniAttributes.FEET, zmb.Data.GetTraitValue(ZoombiniAttributes.FEET)];
 
-        zmbCartSync.LoadDataForAnimation(zmbSkinName, zmbAnimationName, true, MirrorMachineController.CustomMirrorAnimations);
+        zmbCartSync.LoadDataForAnimation(zmbSkinName, customAnimationName, true, MirrorMachineController.CustomMirrorAnimations);
 
         return zmbCartSync;
     }

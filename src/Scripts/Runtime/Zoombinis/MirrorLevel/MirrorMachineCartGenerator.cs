@@ -18,8 +18,7 @@ public class MirrorMachineCartGenerator : MonoBehaviour
     {
 		for (int i = 0; i < _cartPool.Count; i++)
 		{
-			MirrorMachineCartAnimationController item = _cartPool[i];
-			item.name += "_" + i.ToString();
+			_cartPool[i].name += "_" + i.ToString();
 		}
 
     }

@@ -167,7 +167,7 @@ public class ZoombiniController : MultipartBodyController
 		// outside the editor, lift the dragged zoombini further above the pointer
 		if (!Application.isEditor)
 		{
-			_additionalDragHeightOffset = -87.5f - 50.0f;
+			_additionalDragHeightOffset = _baseDragHeightOffset - 50.0f;
 		}
 		_dragHeightOffset = _baseDragHeightOffset + _additionalDragHeightOffset;
 	}

@@ -90,30 +90,30 @@ public class MudballBaseController : SortedEntityAnimationController
 	
 	public void PlayStartAnimation()
 	{
-		string startFluffy = _frameLables[(int)Lables.Form_Ball];
+		string startLabel = _frameLables[(int)Lables.Form_Ball];
 		
-		GoToAndStop(startFluffy);
+		GoToAndStop(startLabel);
 	}
 	
 	public void PlayBallFly()
 	{
-		string ballflyFluffy = _frameLables[(int)Lables.Ball_Fly];
+		string ballFlyLabel = _frameLables[(int)Lables.Ball_Fly];
 		
-		GoToAndStop(ballflyFluffy);
+		GoToAndStop(ballFlyLabel);
 	}
 	
 	public void PlayBigBallSplat()
 	{
-		string ballSplatBigFluffy = _frameLables[(int)Lables.Ball_Splat_Big];
+		string ballSplatBigLabel = _frameLables[(int)Lables.Ball_Splat_Big];
 		
-		GoToAndStop(ballSplatBigFluffy);
+		GoToAndStop(ballSplatBigLabel);
 	}
 	
 	public void PlayerSmallBallSplat()
 	{
-		string ballSplattSmallFluffy = _frameLables[(int)Lables.Ball_Splat_Small];
+		string ballSplatSmallLabel = _frameLables[(int)Lables.Ball_Splat_Small];
 		
-		GoToAndStop(ballSplattSmallFluffy);
+		GoToAndStop(ballSplatSmallLabel);
 	}
 	
 	public void SetColor(MudballWallColors color)

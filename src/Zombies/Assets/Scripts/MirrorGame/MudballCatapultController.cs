@@ -54,16 +54,16 @@ public class MudballCatapultController : EntityAnimationController
 		switch (platform)
 		{
 			case 0:	//First Catapult
-				int catapultOneIndex = CATAPULT_THREE_INDEX + boulderType;
-				catapultLabel = _catapultAnimationNames[catapultOneIndex];
+				int firstCatapultIndex = CATAPULT_THREE_INDEX + boulderType;
+				catapultLabel = _catapultAnimationNames[firstCatapultIndex];
 				break;
 			case 1:	//Middle Catapult
 				int middleCatapult = CATAPULT_TWO_INDEX + boulderType;
 				catapultLabel = _catapultAnimationNames[middleCatapult];
 				break;
 			case 2:	//Last Catapult
-				int catapultTwoIndex = CATAPULT_ONE_INDEX + boulderType;
-				catapultLabel = _catapultAnimationNames[catapultTwoIndex];
+				int lastCatapultIndex = CATAPULT_ONE_INDEX + boulderType;
+				catapultLabel = _catapultAnimationNames[lastCatapultIndex];
 				break;
 		}
 

@@ -282,7 +282,7 @@ public class MudballController : MonoBehaviour
 
 	public static void CreateMudball(Vector2 position, Vector2 destination, MudballWallColors color, MudballWallShapes shape, MudballWallColors fillColor)
 	{
-		GameObject newMudball = (GameObject)Instantiate(_singleton._mudballPrefab, Vector3.zero, Quaternion.identity);
+		GameObject newMudball = Instantiate(_singleton._mudballPrefab, Vector3.zero, Quaternion.identity);
 		
 		newMudball.transform.parent = _singleton._mudballContainer.transform;
 		newMudball.transform.position = new Vector3(position.x, position.y, 0);

@@ -207,24 +207,24 @@ public class StoneRiseGrid : PuzzleGrid
 			{
 				//Determine which parent node is the closest to the end 
 				//(as they may have branching connections)
-				StoneRiseNode temp = null;
+				StoneRiseNode closestParent = null;
 				int distance = -1;
 				foreach(StoneRiseNode n in current.Parents)
 				{
 					if(n.Powered)
 					{
-						int tempDist = CalculateDistanceToRoot(n);
-						if(distance == -1 || tempDist < distance)
+						int parentDistance = CalculateDistanceToRoot(n);
+						if(distance == -1 || parentDistance < distance)
 						{
-							temp = n;
-							distance = tempDist;
+							closestParent = n;
+							distance = parentDistance;
 							continue;
 						}
 					}
 				}
 
-				path.Add(temp.Tile.transform.position);
-				current = temp;
+				path.Add(closestParent.Tile.transform.position);
+				current = closestParent;
 			}
 		}
 

@@ -27,8 +27,7 @@ public class StoneRiseNode
 	{
 		_position = gridPosition;
 		_parentTiles = new System.Collections.Generic.List<StoneRiseNode>();
-		PuzzleTile puzzleTile = StoneRiseGrid.Instance.GetTile(gridPosition);
-		_tile = (StoneRiseTile)puzzleTile;
+		_tile = (StoneRiseTile)StoneRiseGrid.Instance.GetTile(gridPosition);
 		StoneRiseGrid.AddNode (this);
 	}
 

@@ -95,7 +95,7 @@ public class MudballWallController : ModuleControllerBase
             for (int index = 0; index < _zoombiniCount; index++)
             {
                 GameObject zoombiniPrefab = Resources.Load("Main/ZoombiniController") as GameObject;
-                ZoombiniController zoombiniController = (Instantiate(zoombiniPrefab) as GameObject).GetComponent<ZoombiniController>();
+                ZoombiniController zoombiniController = Instantiate(zoombiniPrefab).GetComponent<ZoombiniController>();
                 zoombiniController.gameObject.transform.parent = gameObject.transform;
                 zoombiniController.gameObject.transform.position = _zoombiniSpawnPoint.transform.position;
 
@@ -120,8 +120,8 @@ public class MudballWallController : ModuleControllerBase
                 }
             }
 
-            int random = _zoombiniCount - 1;
-            _currentMudballConfig = _mudballWallConfigData._data[random];
+            int configIndex = _zoombiniCount - 1;
+            _currentMudballConfig = _mudballWallConfigData._data[configIndex];
 
             _gridController.SetupWall(_currentMudballConfig);
         }

@@ -36,8 +36,7 @@ public class MudballWallGrid : MonoBehaviour
     {
         int randomIndex1 = UnityEngine.Random.Range(0, _rows.Count);
         MudballWallGridRow row = _rows[randomIndex1];
-        MudballWallTile tile = row.GetRandomTile();
-        return tile;
+        return row.GetRandomTile();
     }
 
     public MudballWallTile GetTile(int rowIndex, int columnIndex, int panelIndex)

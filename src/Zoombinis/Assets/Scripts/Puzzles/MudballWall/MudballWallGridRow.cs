@@ -32,8 +32,7 @@ public class MudballWallGridRow : MonoBehaviour
     {
         int randomIndex1 = UnityEngine.Random.Range(0, _columns.Count);
         MudballWallGridColumn column = _columns[randomIndex1];
-        MudballWallTile tile = column.GetRandomTile();
-        return tile;
+        return column.GetRandomTile();
     }
 
     public MudballWallTile GetTile(int columnIndex, int panelIndex)

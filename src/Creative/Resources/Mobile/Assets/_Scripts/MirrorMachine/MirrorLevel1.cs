@@ -23,14 +23,14 @@ public class MirrorLevel1 : MirrorLevel0
 		}
 		
 		// Make sure the shards are all unique, and not in the puzzle zoombinis
-		bool guarded = false;
-		while (!guarded) {
-			guarded = true;
+		bool allUnique = false;
+		while (!allUnique) {
+			allUnique = true;
 			for (int i = 0; i < MirrorMachineController.MirrorShards.Count; i++) {
 				for (int j = 0; j < MirrorMachineController.PuzzleZoombinis.Count; j++) {
 					if (Zoombini.CheckAppearanceEquality(MirrorMachineController.MirrorShards[i].Data, MirrorMachineController.PuzzleZoombinis[j])) {
 						MirrorMachineController.MirrorShards[i].InitWithRandom();
-						guarded = false;
+						allUnique = false;
 					}
 				}
 			}
@@ -40,7 +40,7 @@ public class MirrorLevel1 : MirrorLevel0
 					if (j == i) continue;
 					if (Zoombini.CheckAppearanceEquality(MirrorMachineController.MirrorShards[i].Data, MirrorMachineController.MirrorShards[j].Data)) {
 						MirrorMachineController.MirrorShards[i].InitWithRandom();
-						guarded = false;
+						allUnique = false;
 					}
 				}
 			}
@@ -78,19 +78,19 @@ public class MirrorLevel1 : MirrorLevel0
 		Zoombini bestShardZoombini = Zoombini.GenerateRandomSet(1)[0];
 		
 		// Spread the left side's output traits over the right filters and one shard
-		List<int> parityList1 = new List<int>();
-		List<int> parityList2 = new List<int>();
-		while (parityList1.Count < 3) {
+		List<int> usedPieces = new List<int>();
+		List<int> usedAttributeIndices = new List<int>();
+		while (usedPieces.Count < 3) {
 			int randPiece = rand.Next(1, 4);
 			int randAttributeInd = rand.Next(0, 4);
-			while (parityList1.Contains(randPiece)) {
+			while (usedPieces.Contains(randPiece)) {
 				randPiece = rand.Next(1, 4);
 			}
-			while (parityList2.Contains(randAttributeInd)) {
+			while (usedAttributeIndices.Contains(randAttributeInd)) {
 				randAttributeInd = rand.Next(0, 4);
 			}
-			parityList1.Add(randPiece);
-			parityList2.Add(randAttributeInd);
+			usedPieces.Add(randPiece);
+			usedAttributeIndices.Add(randAttributeInd);
 			if (randPiece == 1) {
 				_rightFilters[1].Data.SetAttributeValue((ZoombiniAttributes)randAttributeInd, leftOutputZoombini.GetTraitValue((ZoombiniAttributes)randAttributeInd));
 			}
@@ -104,7 +104,7 @@ public class MirrorLevel1 : MirrorLevel0
 		
 		int randPiece2 = rand.Next(1, 4);
 		int randAttributeInd2 = rand.Next(0, 4);
-		while (parityList2.Contains(randAttributeInd2)) {
+		while (usedAttributeIndices.Contains(randAttributeInd2)) {
 			randAttributeInd2 = rand.Next(0, 4);
 		}
 		if (randPiece2 == 1) {

@@ -113,7 +113,7 @@ public class FerryboatController : ModuleControllerBase
 			GameObject resource = Resources.Load("Main/ZoombiniController") as GameObject;
 			for (int i=0; i<numZoombinis; i++)
 			{
-				GameObject go = Object.Instantiate(resource) as GameObject;
+				GameObject go = Object.Instantiate(resource);
 				ZoombiniController zc = go.GetComponent<ZoombiniController>();
 
 				go.transform.parent = gameObject.transform;
@@ -422,14 +422,14 @@ public class FerryboatController : ModuleControllerBase
                     rejectLog.eventData["previousLocation"] = previousLocation;
                     rejectLog.eventData["location"] = ZMBLogLocation.GRID.ToString() + spotMarker.dataArcadeLocationID;
 
-                    string previousReason = "Mismatch";
+                    string rejectReason = "Mismatch";
                     incorrectSlots.Sort();
-                    foreach (int is2 in incorrectSlots)
+                    foreach (int incorrectSlot in incorrectSlots)
                     {
-                        previousReason += "_Grid" + is2.ToString();
+                        rejectReason += "_Grid" + incorrectSlot.ToString();
                     }
 
-                    rejectLog.eventData["reason"] = previousReason;
+                    rejectLog.eventData["reason"] = rejectReason;
                     MainController.Instance.DataArcadeLog(rejectLog);
 				}
 			}
@@ -467,7 +467,7 @@ public class FerryboatController : ModuleControllerBase
 			else
 			{
 				List<int> openSlots = _introDestinationGroup.GetOpenSlotIndices();
-                int freeSlot = (int)openSlots.GetRandomElement();
+                int freeSlot = openSlots.GetRandomElement();
 				
 				_introDestinationGroup.AddToSlot(zc, freeSlot);				
 				_introDestinationGroup.SnapIntoPosition(zc);
@@ -751,7 +751,7 @@ public class FerryboatController : ModuleControllerBase
 	private void FallOntoDock()
 	{
 		List<int> openSlots = _introDestinationGroup.GetOpenSlotIndices();
-        int freeSlot = (int)openSlots.GetRandomElement();
+        int freeSlot = openSlots.GetRandomElement();
 		
 		_introDestinationGroup.AddToSlot(_incorrectZoombini, freeSlot);
 		

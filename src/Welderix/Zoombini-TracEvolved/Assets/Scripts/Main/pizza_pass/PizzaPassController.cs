@@ -316,7 +316,7 @@ public class PizzaPassController : ModuleControllerBase
 		for(int i = 0; i < length; i++)
 		{
 			GameObject obj = Resources.Load("Main/ZoombiniController") as GameObject;
-			GameObject zc = GameObject.Instantiate(obj) as GameObject;
+			GameObject zc = GameObject.Instantiate(obj);
 
 			zc.GetComponent<ZoombiniController>().gameObject.transform.parent = this.gameObject.transform;
 			zc.GetComponent<ZoombiniController>().gameObject.transform.position = _zoombiniSpawnPoint.transform.position;
@@ -579,8 +579,8 @@ public class PizzaPassController : ModuleControllerBase
 		{
 			int toppingIndex = (int)Mathf.Pow(2, i);
 			
-			int remains = random.Next(0, trolls.Count);
-			trolls[remains].AddPizzaTopping((PizzaPass_PizzaToppings)toppingIndex);
+			int trollIndex = random.Next(0, trolls.Count);
+			trolls[trollIndex].AddPizzaTopping((PizzaPass_PizzaToppings)toppingIndex);
 		}
 	}
 
@@ -609,8 +609,8 @@ public class PizzaPassController : ModuleControllerBase
 		{
 			int toppingIndex = (int)Mathf.Pow(2, i);
 			
-			int remains = random.Next(0, trolls.Count);
-			trolls[remains].AddSundaeTopping((PizzaPass_SundaeToppings)toppingIndex);
+			int trollIndex = random.Next(0, trolls.Count);
+			trolls[trollIndex].AddSundaeTopping((PizzaPass_SundaeToppings)toppingIndex);
 		}
 	}
 
@@ -1119,9 +1119,9 @@ public class PizzaPassController : ModuleControllerBase
 		{
 			if(acceptingTroll == null)
 			{
-				PizzaPassTroll firstAvailable = GetLastAvailableTroll();
+				PizzaPassTroll lastAvailable = GetLastAvailableTroll();
 				EventSequence_PauseUntilEvent esp = EventSequence_PauseUntilEvent.GetNewPauseEvent();
-				mainSequencer.AddSequenceToSequencer(firstAvailable.GetTossEntreeToPitSequence(_workingEntree, esp.ContinueExecution));
+				mainSequencer.AddSequenceToSequencer(lastAvailable.GetTossEntreeToPitSequence(_workingEntree, esp.ContinueExecution));
 				mainSequencer.AddDataToQueue(esp);
 			}
 		}

@@ -628,7 +628,7 @@ public class PizzaPassTroll : SortedEntityAnimationController
 
 	private PizzaPassTrollPizza GetCustomEntree(PizzaPassEntree view)
 	{
-		GameObject clone = GameObject.Instantiate(customEntree.gameObject) as GameObject; 
+		GameObject clone = GameObject.Instantiate(customEntree.gameObject); 
 		clone.transform.position = customEntree.transform.position; 
 		clone.transform.parent = ModuleControllerBase.SceneRootObject.transform; 
 		PizzaPassTrollPizza cpt = customEntree; 

@@ -519,8 +519,8 @@ public class MirrorLevel2 : MirrorLevel
         string animationName = customAnimationName;
         sync.SetAnimationBeginFrameName(cartAnimationStartFrame, cartAnimationEndName);
 
-        string bootIndex = "zmb_MirrorMachine_" + Zoombini.TRAIT_NAMES[((int)ZoombiniAttributes.FEET), zmb.Data.GetTraitValue(ZoombiniAttributes.FEET)];
-        sync.LoadDataForAnimation(bootIndex, animationName, true, MirrorMachineController.CustomMirrorAnimations);
+        string animationSetName = "zmb_MirrorMachine_" + Zoombini.TRAIT_NAMES[((int)ZoombiniAttributes.FEET), zmb.Data.GetTraitValue(ZoombiniAttributes.FEET)];
+        sync.LoadDataForAnimation(animationSetName, animationName, true, MirrorMachineController.CustomMirrorAnimations);
         return sync;
     }
 
