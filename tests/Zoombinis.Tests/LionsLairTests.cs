@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using pumpkin.events;
 using Xunit;
 
 public class LionsLairTests : IDisposable
@@ -379,6 +380,18 @@ public class LionsLairTests : IDisposable
 		Assert.True(Tile(wrong).GetComponent<DropTargetController>().DropEnabled);
 		Assert.True(Hud.Button("Arrow").interactable);
 		Assert.Equal(1, SceneFields.Get<int>(_llc, "_mistakeCount"));
+	}
+
+	[Fact]
+	public void AGateAnimationThatStopsShortOfItsEndStillCountsTheMistakeAndFreesTheRow()
+	{
+		Arrive(Party(5), 1);
+		_gate.Clip.addFrameScript(_gate.Clip.getFrameLabel("peg1") + 2, e => _gate.Clip.stop());
+		ZoombiniController zc = Row()[0];
+		DropOnTile(zc, WrongTile(zc));
+		Assert.True(GameBoot.RunUntil(() => Row().TrueForAll(z => z.Draggable), 8f));
+		Assert.Equal(1, SceneFields.Get<int>(_llc, "_mistakeCount"));
+		Assert.False(_gate.Clip.hasEventListener(CEvent.ENTER_FRAME));
 	}
 
 	[Theory]

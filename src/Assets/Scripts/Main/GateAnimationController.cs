@@ -103,5 +103,9 @@ public class GateAnimationController : SortedEntityAnimationController
 	public void OnEnterFrame(CEvent e)
 	{
 		UpdatePegAndHoleDisplay();
+		if(!Clip.isPlaying)
+		{
+			InternalCallback();
+		}
 	}
 }
