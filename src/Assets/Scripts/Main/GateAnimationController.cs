@@ -103,7 +103,7 @@ public class GateAnimationController : SortedEntityAnimationController
 	public void OnEnterFrame(CEvent e)
 	{
 		UpdatePegAndHoleDisplay();
-		if(!Clip.isPlaying)
+		if(!IsPlaying)
 		{
 			InternalCallback();
 		}
